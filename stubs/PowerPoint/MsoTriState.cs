@@ -1,0 +1,9 @@
+// Stand-in for Microsoft PowerPoint interop: the Office tri-state flag passed to Presentations.Open.
+namespace Microsoft.Office.Core
+{
+    public enum MsoTriState
+    {
+        msoTrue = -1,
+        msoFalse = 0
+    }
+}
