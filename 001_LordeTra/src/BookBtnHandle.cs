@@ -21,6 +21,7 @@ public class BookBtnHandle : MonoBehaviour {
         // Registers the background change and forced open with the book manager so its events can
         // drive this panel.
         SingletonClass<MegaBookMgr>._Instance.RegisterCallBack(ChangeBackImage, HandleForceOpen);
+        SingletonClass<MegaBookMgr>._Instance.ResgisterPdfCallback(ChangePdfEnable);
         pdfTextTip.enabled = false;
     }
     private void ChangePdfEnable(bool state)

@@ -52,7 +52,7 @@ public class DeskTagMgr : SingletonClass<DeskTagMgr> {
 	/// Tags beyond TimelineTag (including None) are ignored, as is any tag while a car effect is
 	/// active. A tag already placed only moves its ring, and its notice when one is shown.
 	/// </summary>
-	public void LoadOneTag(TagType tagType,Vector2 pos,float angle)
+	public void LoadOneTag(TagType tagType,Vector2 pos,float angle = 0f)
 	{
 		if (tagType > TagType.TimelineTag||(CarTagMgr.me&&CarTagMgr.me.hasCarEffect))
 		{

@@ -368,7 +368,7 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 		_androidJavaObject.Call("SetSavePath", Application.persistentDataPath+"/BottomIcons");
 	}
 	// 新的alert接口
-	public void SetOneMessageToToast(AlertManager.AlertType alertType, string title, string content, RectTransform rectTransform)
+	public void SetOneMessageToToast(AlertManager.AlertType alertType, string title, string content, RectTransform rectTransform = null)
 	{
 		var info = new AlertManager.NoticeInfo(alertType, title, content, rectTransform);
 		AlertManager._Instance.CreateOneAlert(info);

@@ -52,6 +52,7 @@ public class PQNormalEffectMgr : SingletonClass<PQNormalEffectMgr>
 
     public void Init()
     {
+        InitNormalCupTagProXml();
     }
 
     /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Runtime.InteropServices;
 using LordeTra;
+using LordeTra.Phone;
 using System.IO;
 
 namespace LordeTra
@@ -45,11 +46,11 @@ namespace LordeTra
                 string s = File.ReadAllText(path);
                 int number = 2000;
                 int count = s.Length / number;
-                SingletonClass<NetManager>._Instance.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "start:" + path);
+                NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "start:" + path);
                 for (int i = 0; i < count + 1; i++)
                 {
                     int _num = s.Length - i * number < number ? s.Length - i * number : number;
-                    SingletonClass<NetManager>._Instance.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, s.Substring(i * number, _num));
+                    NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, s.Substring(i * number, _num));
                 }
                 int[] x = PluginCore.GetXSet();
                 int[] y = PluginCore.GetYSet();
@@ -70,11 +71,11 @@ namespace LordeTra
                 stry = stry.Substring(0, stry.Length - 1) + "]";
                 stru = stru.Substring(0, stru.Length - 1) + "]";
                 strv = strv.Substring(0, strv.Length - 1) + "]";
-                SingletonClass<NetManager>._Instance.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "X:" + strx);
-                SingletonClass<NetManager>._Instance.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "Y:" + stry);
-                SingletonClass<NetManager>._Instance.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "U:" + stru);
-                SingletonClass<NetManager>._Instance.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "V:" + strv);
-                SingletonClass<NetManager>._Instance.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "end:");
+                NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "X:" + strx);
+                NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "Y:" + stry);
+                NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "U:" + stru);
+                NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "V:" + strv);
+                NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "end:");
                 IEnumerator srcList = new DirectoryInfo(imagePath).GetFiles().GetEnumerator();
                 while (srcList.MoveNext())
                 {
@@ -102,7 +103,7 @@ namespace LordeTra
         ElberexAndroidPluginClass.CallStatic("SavenpsToPath", "/sdcard/OceanView3.0/camera_library/nps.xml");
         PluginCore.InitProcessProc();
 #else
-            string file_path = LordeTra.SingletonClass<LordeTra.ResourceMgr>._Instance.cameraConfigPath;
+            string file_path = LordeTra.SingletonClass<ResourceMgr>._Instance.cameraConfigPath;
             PluginCore.LoadCameraConfiguration(file_path);
 #endif
         }

@@ -33,12 +33,12 @@ namespace LordeTra.Phone
         private const long maxUploadLength = 104857600L; // 视频上传限制长度
         private const int maxUploadFileCount = 20; // 最大上传文件数
 
-        public const string remoteInterHttpUrl = "https://storage-a.example:3391/fileServer/";
-        public const string remoteOuterHttpUrl = "https://storage-b.example:3391/fileServer/";
+        public static string remoteInterHttpUrl = "https://storage-a.example:3391/fileServer/";
+        public static string remoteOuterHttpUrl = "https://storage-b.example:3391/fileServer/";
         public const string localHttpUrl = "http://127.0.0.1:3391/fileServer/";
 
-        public const string remoteInterReadUrl = "https://storage-a.example:3393/";
-        public const string remoteOuterReadUrl = "https://storage-b.example:3393/";
+        public static string remoteInterReadUrl = "https://storage-a.example:3393/";
+        public static string remoteOuterReadUrl = "https://storage-b.example:3393/";
         public const string localreadUrl = "http://127.0.0.1:3393/";
 
         private bool m_isForeign = false;
@@ -78,7 +78,7 @@ namespace LordeTra.Phone
             startTime = new DateTime(2019, 9, 1);
             m_Me = this;
 
-            if (PQLocalizationMgr._Instance.localizationType == LocalizationType.Chinese)
+            if (PQLocalizationMgr._Instance.localizationType == LocalizationType.CH)
             {
                 m_isForeign = false;
             }

@@ -280,5 +280,21 @@ namespace LordeTra.Phone
             }
             PqmlSockets[0].SynSendToClientByNet(data);
         }
+
+        public enum MsgType
+        {
+            MSG_ERROR_LOAD_CONFIG,
+        }
+
+        // 诊断消息，和桌子标志一样发到每个连接：{"MSG_ERROR_LOAD_CONFIG":"..."}
+        public void SendMsg (MsgType type, string message)
+        {
+            if (PqmlSockets == null) return;
+            JsonData json = new JsonData ();
+            json[type.ToString ()] = message;
+            foreach (var socket in PqmlSockets) {
+                socket.Send (json);
+            }
+        }
     }
 }

@@ -160,7 +160,9 @@ namespace LordeTra.Phone
             working = false;
         }
     }
-
+}
+namespace LordeTra
+{
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public class OpenFileName
     {
@@ -171,7 +173,7 @@ namespace LordeTra.Phone
         public String customFilter = null;
         public int maxCustFilter = 0;
         public int filterIndex = 0;
-        public String file = null; //指向文件全路径的字符串指针。当GetOpenFileName或GetSaveFileName返回时，lpstrFile指向的缓冲区包含的是用户选定的文件的驱动器、目录路径和文件名。
+        public IntPtr file = IntPtr.Zero; //指向文件全路径的字符串指针。当GetOpenFileName或GetSaveFileName返回时，lpstrFile指向的缓冲区包含的是用户选定的文件的驱动器、目录路径和文件名。
         public int maxFile = 0; //缓冲区最大长度
         public String fileTitle = null; //指向文件名的字符串指针。当GetOpenFileName或GetSaveFileName返回时，lpstrFileTitle指向的缓冲区包含的是用户选定的文件的文件名和扩展名。
         public int maxFileTitle = 0;

@@ -149,6 +149,7 @@ namespace LordeTra.Phone
                 }
                 
             }
+            if (!isLocalServer) m_ip = ip; // 远端服务器使用调用方给的地址
             m_port = port;
             time = 0;
             recievedCacheBuffer = new byte[maxCacheLength];

@@ -67,7 +67,7 @@ namespace LordeTra.Phone
         /// <summary>
         /// 平台唯一key值
         /// </summary>
-        public static Dictionary<int,PhoneStateValue> PhoneStateValues;
+        public static Dictionary<int,PhoneStateValue> PhoneStateValues = new Dictionary<int,PhoneStateValue>();
 
         /// <summary>
         /// 桌面物理理论DPIPPI：根据iv表格 16寸 3456*2234约为80.11PPI 详见物理文件

@@ -1,10 +1,7 @@
 using LitJson;
-using PartyNet.DataModel;
 using PQ.Multitouch;
-using LordeTra.VideoWall;
 using System.Collections.Generic;
 using UnityEngine;
-using static EmailvCodeVerification;
 
 namespace LordeTra.Phone
 {

@@ -1,0 +1,40 @@
+// Stand-in for Odin Inspector (Sirenix.OdinInspector): the editor-only attributes the settings asset carries.
+using System;
+using System.Diagnostics;
+
+namespace Sirenix.OdinInspector
+{
+    [Conditional("UNITY_EDITOR")]
+    public class LabelTextAttribute : Attribute
+    {
+        public string Text;
+        public LabelTextAttribute(string text) { Text = text; }
+    }
+
+    [Conditional("UNITY_EDITOR")]
+    public class ShowIfAttribute : Attribute
+    {
+        public string Condition;
+        public ShowIfAttribute(string condition) { Condition = condition; }
+    }
+
+    [Conditional("UNITY_EDITOR")]
+    public abstract class PropertyGroupAttribute : Attribute
+    {
+        public string GroupID;
+        public float Order;
+        protected PropertyGroupAttribute(string groupId) { GroupID = groupId; }
+    }
+
+    [Conditional("UNITY_EDITOR")]
+    public class FoldoutGroupAttribute : PropertyGroupAttribute
+    {
+        public FoldoutGroupAttribute(string groupName) : base(groupName) { }
+    }
+
+    [Conditional("UNITY_EDITOR")]
+    public class TitleGroupAttribute : PropertyGroupAttribute
+    {
+        public TitleGroupAttribute(string title) : base(title) { }
+    }
+}
