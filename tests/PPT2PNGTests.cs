@@ -39,7 +39,7 @@ public class PPT2PNGTests
     // Runs PPT2PNG.exe under mono from cwd, as the table app does, and returns PPT2PNG/ppt_temp (null if none).
     static string Run(string cwd, params string[] args)
     {
-        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PPT2PNG.exe");
+        string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PPT2PNG", "PPT2PNG.exe");
         StringBuilder line = new StringBuilder("\"" + exe + "\"");
         foreach (string a in args)
             line.Append(" \"" + a + "\"");

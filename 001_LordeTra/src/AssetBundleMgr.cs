@@ -45,8 +45,8 @@ public class AssetBundleMgr : SingletonClass<AssetBundleMgr> {
 
         }
         /// <summary>
-        /// When the bundle has dependencies, only those are loaded here, and each one gets one more
-        /// reference per call.
+        /// Loads the bundle's dependencies, then the bundle itself; each gets one more reference per
+        /// call.
         /// </summary>
         public  void LoadBundle(string bundleName, bool loadallAssets = true)
         {
@@ -67,6 +67,7 @@ public class AssetBundleMgr : SingletonClass<AssetBundleMgr> {
                     LoadOneBundle(bundle, true);
 
                 }
+                LoadOneBundle(bundleName, true);
             }
         }
 

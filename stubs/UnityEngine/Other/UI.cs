@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    [RequireComponent(typeof(CanvasRenderer))]
+    [RequireComponent(typeof(RectTransform)), RequireComponent(typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         static Material defaultMaterial;
@@ -152,8 +152,12 @@ namespace UnityEngine.UI
         string m_Text = "";
 
         public string text { get => m_Text; set => m_Text = value ?? ""; }
+        public SubmitEvent onEndEdit = new SubmitEvent();
+
+        public class SubmitEvent : UnityEngine.Events.UnityEvent<string> { }
     }
 
+    [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour
     {
     }

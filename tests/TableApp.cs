@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Threading;
+using LordeTraExample;
+using StubServers;
+using UnityEngine;
+
+// Starts the table app from its start (the example's scenes, Boot) in a fresh working folder,
+// with the file servers, the phone relay and a detection feed, and runs its frames.
+public static class TableApp
+{
+    public const int RelayPort = 19988;
+    public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
+    public static readonly string Assets = Path.GetFullPath(Path.Combine(Bin, "../../../../001_LordeTra/Assets"));
+    public static readonly string WorkDir = Path.Combine(Path.GetTempPath(), "lordetra-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+    public static readonly string FeedPath = Path.Combine(WorkDir, "feed.txt");
+    public static PhoneRelay Relay;
+    static FileServer files;
+    static ReadServer reads;
+
+    // Relay messages the table sent (JSON without pqend), oldest first.
+    public static BlockingCollection<string> Sent => Relay.Received;
+
+    public static void Start(string feed = "serial PQ551234568\nstatus 0\n", int width = 1920, int height = 1080, bool relay = true)
+    {
+        if (Directory.Exists(WorkDir)) Directory.Delete(WorkDir, true);
+        Directory.CreateDirectory(WorkDir);
+        foreach (var dir in new[] { "DefaultContent", "PPT2PNG", "PDF2JPG" })
+        {
+            Directory.CreateDirectory(Path.Combine(WorkDir, dir));
+            foreach (var f in Directory.GetFiles(Path.Combine(Bin, dir)))
+                File.Copy(f, Path.Combine(WorkDir, dir, Path.GetFileName(f)));
+        }
+        Environment.CurrentDirectory = WorkDir;
+        if (files == null)
+        {
+            files = new FileServer(WorkDir);
+            files.Start();
+            reads = new ReadServer(WorkDir);
+            reads.Start();
+        }
+        StopRelay();
+        if (relay) StartRelay();
+        Feed(feed);
+        Environment.SetEnvironmentVariable("PQ_DETECTION_FEED", FeedPath);
+        LordeTra.Phone.NetManager.me.Close();
+        LordeTra.Phone.PhoneStateValue.PhoneStateValues.Clear();
+        EngineHost.DataPath = Assets;
+        PlayerPrefs.DeleteAll();
+        Scenes.RelayPort = RelayPort;
+        App.Start(Assets, width, height);
+    }
+
+    public static void StartRelay()
+    {
+        Relay = new PhoneRelay(RelayPort);
+        Relay.Start();
+    }
+
+    public static void StopRelay()
+    {
+        if (Relay != null) Relay.Stop();
+        Relay = null;
+    }
+
+    // Rewrites the detection feed at once, as the device's next frame.
+    public static void Feed(string text)
+    {
+        File.WriteAllText(FeedPath + ".tmp", text);
+        File.Copy(FeedPath + ".tmp", FeedPath, true);
+    }
+
+    // Runs frames of 1/30 s for the given game time.
+    public static void Run(float seconds)
+    {
+        for (float t = 0; t < seconds; t += 1f / 30) App.Frame(1f / 30);
+    }
+
+    // Runs frames until the condition holds, at most for the given real time (network replies
+    // arrive on other threads); false when it never held.
+    public static bool RunUntil(Func<bool> condition, float seconds = 10)
+    {
+        var clock = System.Diagnostics.Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds) return false;
+            App.Frame(1f / 30);
+            Thread.Sleep(5);
+        }
+        return true;
+    }
+
+    // The next message the table sent to the relay that contains the text, within the time.
+    public static string NextSent(string contains, float seconds = 10)
+    {
+        string found = null;
+        RunUntil(() =>
+        {
+            while (found == null && Sent.TryTake(out var m)) if (m.Contains(contains)) found = m;
+            return found != null;
+        }, seconds);
+        return found;
+    }
+}
