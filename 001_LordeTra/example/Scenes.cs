@@ -110,6 +110,8 @@ namespace LordeTraExample
             ocean.GetComponent<Canvas>().worldCamera = camGo.GetComponent<Camera>();
             var res = ResourceMgr._Instance;
             res.ships = new[] { UI("Ship0", ocean.transform).transform, UI("Ship1", ocean.transform).transform };
+            // The ships swim 100 units in front of the camera, where MoveTarget projects its targets.
+            foreach (var ship in res.ships) ship.position = new Vector3(0, 0, 90);
             var pivot = new GameObject("DolphinPivot");
             pivot.transform.SetParent(ocean.transform, false);
             var dolphin = new GameObject("Dolphin", typeof(DolphinController)).GetComponent<DolphinController>();
