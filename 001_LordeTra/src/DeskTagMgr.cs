@@ -54,7 +54,7 @@ public class DeskTagMgr : SingletonClass<DeskTagMgr> {
 	/// </summary>
 	public void LoadOneTag(TagType tagType,Vector2 pos,float angle = 0f)
 	{
-		if (tagType > TagType.TimelineTag||(CarTagMgr.me&&CarTagMgr.me.hasCarEffect))
+		if (tagType > TagType.TimelineTag||tagType < TagType.OceanTag||(CarTagMgr.me&&CarTagMgr.me.hasCarEffect))
 		{
 			return;
 		}
