@@ -50,6 +50,7 @@ public static class TableApp
         Environment.SetEnvironmentVariable("PQ_DETECTION_FEED", FeedPath);
         LordeTra.Phone.NetManager.me.Close();
         LordeTra.Phone.PhoneStateValue.PhoneStateValues.Clear();
+        LordeTra.Phone.PhoneStateValue.spawnPosTouchId = LordeTra.Phone.PhoneStateValue.DEFUALTTOUCHID;
         EngineHost.DataPath = Assets;
         PlayerPrefs.DeleteAll();
         Scenes.RelayPort = RelayPort;
