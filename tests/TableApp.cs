@@ -45,9 +45,12 @@ public static class TableApp
         Feed(feed);
         Environment.SetEnvironmentVariable("PQ_DETECTION_FEED", FeedPath);
         LordeTra.Phone.NetManager.me.Close();
+        LordeTra.Phone.NetManager.me.PqmlSockets = null;
         LordeTra.Phone.PhoneStateValue.PhoneStateValues.Clear();
+        LordeTra.Phone.PhoneStateValue.spawnPosTouchId = LordeTra.Phone.PhoneStateValue.DEFUALTTOUCHID;
         EngineHost.DataPath = Assets;
         PlayerPrefs.DeleteAll();
+        PlayerPrefs.Save();
         Scenes.RelayPort = RelayPort;
         App.Start(Assets, width, height);
     }

@@ -98,6 +98,7 @@ namespace LordeTraExample
             b.phoneManager.canvasRect = (RectTransform)phoneCanvas.transform;
             var effect = phone.GetComponent<L_PhoneEffect>();
             effect.animator = phone.GetComponent<Animator>();
+            EngineHost.AddAnimationEvent(effect.animator, "l_mobileglow", 1f, "ShowVideo");
             effect.background = UI("Background", phone.transform, typeof(Image), typeof(Animation)).GetComponent<Image>();
             effect.backgroundTopBot = UI("BackgroundTopBot", phone.transform);
             effect.avPlayerUI = (RectTransform)UI("AVPlayerUI", phone.transform).transform;

@@ -95,9 +95,11 @@ public class ResourceMgr : SingletonClass<ResourceMgr> {
 		}
 	}
 
+	// A big point left the table: its cup effect goes, and a phone's ripple ends.
 	public void UpdateGrassRemove(int id)
 	{
 		PQNormalEffectMgr._Instance.RemoveEffect(id);
+		if (LordeTra.Phone.Boot.me != null) LordeTra.Phone.Boot.me.rippleEffect.onTouchUp(id);
 	}
 
 	void Update()

@@ -279,6 +279,7 @@ namespace UnityEngine
                 }
             foreach (var mb in behaviours.ToArray())
                 if (Live(mb) && mb.started && mb.isActiveAndEnabled) Call(mb, m => m.Update);
+            Animator.Step(dt);
             foreach (var c in coroutines.ToArray())
                 if (!c.done && !(c.wait is WaitForEndOfFrame) && Ready(c)) Step(c);
             foreach (var mb in behaviours.ToArray())
@@ -316,6 +317,11 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
         public static void Click(GameObject target) => EventSystems.ExecuteEvents.HostClick(target);
         public static bool QuitRequested => Application.quitRequested;
+        public static void AddAnimationEvent(Animator animator, string state, float time, string method)
+        {
+            animator.events.Add(new KeyValuePair<string, KeyValuePair<float, string>>(state, new KeyValuePair<float, string>(time, method)));
+            if (!Animator.withEvents.Contains(animator)) Animator.withEvents.Add(animator);
+        }
         public static void Reset()
         {
             Engine.Reset();

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Animator and Animation (state and parameters kept), AnimationCurve, Keyframe, ParticleSystem.
+// Stand-in for the Unity engine: Animator and Animation (state and parameters kept, clip events fired as state time passes), AnimationCurve, Keyframe, ParticleSystem.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -28,6 +28,26 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer, float normalizedTime) { this.stateName = stateName; stateTime = normalizedTime; }
         public void PlayInFixedTime(string stateName, int layer, float fixedTime) { this.stateName = stateName; stateTime = fixedTime; }
+
+        // The clips' animation events (what the controller asset holds): state, time, method.
+        internal readonly List<KeyValuePair<string, KeyValuePair<float, string>>> events = new List<KeyValuePair<string, KeyValuePair<float, string>>>();
+        internal static readonly List<Animator> withEvents = new List<Animator>();
+
+        // Each frame the playing state's time passes; an event whose time is passed calls its method
+        // on the scripts of the animator's object.
+        internal static void Step(float dt)
+        {
+            withEvents.RemoveAll(a => a == null);
+            foreach (var a in withEvents.ToArray())
+            {
+                if (!a.isActiveAndEnabled || a.stateName == null) continue;
+                float from = a.stateTime;
+                a.stateTime += dt * a.speed;
+                foreach (var e in a.events)
+                    if (e.Key == a.stateName && e.Value.Key > from && e.Value.Key <= a.stateTime)
+                        a.gameObject.SendMessage(e.Value.Value, SendMessageOptions.DontRequireReceiver);
+            }
+        }
     }
 
     public sealed class Animation : Behaviour

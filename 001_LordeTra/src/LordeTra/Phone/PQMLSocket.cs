@@ -198,9 +198,9 @@ namespace LordeTra.Phone
                 //串行方式 
                 IPAddress ipa=IPAddress.Parse(m_ip);
                 IPEndPoint endPoint = new IPEndPoint(ipa, m_port);
-                tcpClient.Client.BeginConnect(endPoint, new AsyncCallback(EndConnect), tcpClient.Client);
                 sendFlag = false;
                 isConnecting = true;
+                tcpClient.Client.BeginConnect(endPoint, new AsyncCallback(EndConnect), tcpClient.Client);
            
             }
             catch (Exception e)

@@ -403,12 +403,13 @@ namespace LordeTra.Phone
             {
 
                 PhoneStateValue.PhoneStateValues[id].showEffect = PhoneStateValue.Command.TTP_Phone_Up;
+                int phoneId = PhoneStateValue.PhoneStateValues[id].phoneId;
 
                 JsonData jd = new JsonData();
                 jd["videostatus"] = 4;
-                NetManager.me.SendToClientByNet(jd, -999);
+                NetManager.me.SendToClientByNet(jd, phoneId);
                 PhoneStateValue.PhoneStateValues.Remove(id);
-                FaPaiMgr.me.OnPhoneUp(id);
+                FaPaiMgr.me.OnPhoneUp(phoneId);
                 if (PhoneStateValue.PhoneStateValues.Count <= 0)
                 {
                     OceanMainCamera._instace.allCanvas[0].gameObject.SetActive(true);
