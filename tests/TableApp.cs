@@ -48,6 +48,7 @@ public static class TableApp
         LordeTra.Phone.PhoneStateValue.PhoneStateValues.Clear();
         EngineHost.DataPath = Assets;
         PlayerPrefs.DeleteAll();
+        PlayerPrefs.Save();
         Scenes.RelayPort = RelayPort;
         App.Start(Assets, width, height);
     }

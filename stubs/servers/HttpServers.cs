@@ -144,13 +144,15 @@ namespace StubServers
             return (int)(h & 0x7fffffff);
         }
 
-        // multipart/form-data: picture, video, thumbnail are stored under their file names; screenshot as screenshot/screenshot.jpg
+        // multipart/form-data: picture, video, thumbnail are stored under their file names; screenshot as screenshot/screenshot.jpg.
+        // A name already in use gets a suffix (a_1.png), the same for all files of one request that share it (video and thumbnail).
         private static string Upload(string dir, HttpListenerRequest req)
         {
             byte[] body = ReadAll(req.InputStream);
             Match m = Regex.Match(req.ContentType ?? "", "boundary=\"?([^\";]+)\"?");
             if (!m.Success) return "{\"result\":\"no multipart body\"}";
             byte[] sep = Encoding.ASCII.GetBytes("--" + m.Groups[1].Value);
+            string suffix = null;
             int stored = 0;
             int pos = IndexOf(body, sep, 0);
             while (pos >= 0)
@@ -167,7 +169,16 @@ namespace StubServers
                     int dataStart = headEnd + 4, dataEnd = next - 2; // CRLF before the boundary
                     string target = null;
                     if (field == "screenshot") target = Path.Combine(dir, "screenshot", "screenshot.jpg");
-                    else if ((field == "picture" || field == "video" || field == "thumbnail") && file.Length > 0) target = Path.Combine(dir, file);
+                    else if ((field == "picture" || field == "video" || field == "thumbnail") && file.Length > 0)
+                    {
+                        string stem = Path.GetFileNameWithoutExtension(file);
+                        if (suffix == null)
+                        {
+                            suffix = "";
+                            for (int n = 1; Directory.Exists(dir) && Directory.GetFiles(dir, stem + suffix + ".*").Length > 0; n++) suffix = "_" + n;
+                        }
+                        target = Path.Combine(dir, stem + suffix + Path.GetExtension(file));
+                    }
                     if (target != null && dataEnd >= dataStart)
                     {
                         Directory.CreateDirectory(Path.GetDirectoryName(target));

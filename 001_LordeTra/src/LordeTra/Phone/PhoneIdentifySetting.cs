@@ -216,6 +216,7 @@ namespace LordeTra.Phone
             DestroyImmediate(minusBtn.transform.parent.gameObject);
             // Only locally added items have an uploadList entry. Server items are passed with
             // their picDics id and are queued in deleteList instead.
+            if (group == 1) index += 10000; // a video's key carries the offset LoadItemExt gave it
             if (uploadList.ContainsKey(index))
             {
                 uploadList.Remove(index);
@@ -317,7 +318,7 @@ namespace LordeTra.Phone
                     var files = new string[list.Count - 1];
                     for (int i = 0; i < files.Length; i++)
                     {
-                        files[i] = list[0] + "\\" + list[i + 1];
+                        files[i] = Path.Combine(list[0], list[i + 1]);
                     }
 
                     StartCoroutine(LoadItemExt(files, index));
@@ -437,6 +438,7 @@ namespace LordeTra.Phone
                     // The document is copied to a fixed temporary name so the converter always
                     // receives an ASCII-safe path. Each new import overwrites the previous copy.
                     doc_file = System.Environment.CurrentDirectory+"/Profile/doc_temp"+ext;
+                    OfficeFileUpload.InitAndCheck(false);
                     File.Copy(files[0], doc_file, true);
                     StartCoroutine(StartParseDocFile(doc_file));
                     yield break;
@@ -564,6 +566,7 @@ namespace LordeTra.Phone
             
             if (files != null && files.Length > 0)
             {
+                System.Array.Sort(files);
                 for (int i = 0; i < files.Length; i++)
                 {
                     // The loop stops after index 20, so at most 21 pages are shown. Every returned
