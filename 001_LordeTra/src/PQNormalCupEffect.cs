@@ -88,7 +88,7 @@ public class PQNormalCupEffect : PQNormalBaseEffect
         storedPos[id].Add(pos);
         if (storedPos[id].Count > storedPosNum)
         {
-            if (container.ContainsKey(id))
+            if (container.ContainsKey(id) && container[id].Count > 0)
             {
                 var _parent = container[id][0].transform.parent.parent as RectTransform;
                 _parent.anchoredPosition = storedPos[id][0];
@@ -259,11 +259,12 @@ public class PQNormalCupEffect : PQNormalBaseEffect
             }
             if (normalEffectNums < 0)
                 normalEffectNums = 0;
-            // The shared asset bundle is unloaded only when the last effect of this component is
-            // gone.
+            // Each cup loaded the shared asset bundle once; the last one also releases the load
+            // of this component, so the bundle is unloaded when the last effect is gone.
+            var bundleName = string.Format("lordetra.{0}", "pqnormalcupeffect");
+            LordeTra.SingletonClass<AssetBundleMgr>._Instance.UnLoadBundle(bundleName);
             if (effectNums <= 0)
             {
-                var bundleName = string.Format("lordetra.{0}", "pqnormalcupeffect");
                 LordeTra.SingletonClass<AssetBundleMgr>._Instance.UnLoadBundle(bundleName);
             }
         }
@@ -457,7 +458,7 @@ public class PQNormalCupEffect : PQNormalBaseEffect
                 files = root.GetFiles();
             }
         }
-        else if (PQNormalEffectMgr._Instance.HasProfile(out tempFilesDir) == true)
+        else if (PQNormalEffectMgr._Instance.HasProfile(out tempFilesDir) == true && tempFilesDir.ContainsKey(index))
         {
             // Profile entries are semicolon-separated paths with a trailing separator, so the last
             // split piece is dropped.

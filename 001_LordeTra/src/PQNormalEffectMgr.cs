@@ -277,6 +277,11 @@ public class PQNormalEffectMgr : SingletonClass<PQNormalEffectMgr>
             }
 
             json = PlayerPrefs.GetString("PQNormalCupFiles");
+            if (string.IsNullOrEmpty(json))
+            {
+                fileInfos = null;
+                return false;
+            }
             fileInfos = JsonUtility.FromJson<Serialization<int, string>>(json).ToDictionary();
             return true;
         }
