@@ -54,6 +54,7 @@ public class CupEffectTests : IDisposable
         Assert.Equal(new Vector2(960, 540), cup.anchoredPosition);
         var items = fan.GetComponentsInChildren<PQMagicCup>();
         Assert.Equal(3, items.Length);
+        Assert.True(TableApp.RunUntil(() => items.All(i => i.rawImage.texture != null)));
         Assert.Equal(new[] { 4, 4, 16 }, items.Select(i => i.rawImage.texture.width).OrderBy(w => w));
         foreach (var i in items)
         {

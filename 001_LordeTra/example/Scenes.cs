@@ -149,7 +149,6 @@ namespace LordeTraExample
             var car = UI("CarTagCanvas", go.transform, typeof(Canvas));
             var effects = UI("EffectCanvas", go.transform, typeof(Canvas));
             effects.tag = "EffectCanvas";
-            effects.GetComponent<Canvas>().worldCamera = cam;
             car.SetActive(false);
             effects.SetActive(false);
             main.allCanvas = new[] { bottom.transform, car.transform, effects.transform };
