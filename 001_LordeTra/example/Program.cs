@@ -38,7 +38,7 @@ namespace LordeTraExample
             {
                 case "click":
                     var go = GameObject.Find(p[1]);
-                    if (go == null) Debug.LogError("no object " + p[1]);
+                    if (go == null) Debug.LogError("no active object " + p[1]);
                     else EngineHost.Click(go);
                     break;
                 case "touch":
@@ -55,7 +55,8 @@ namespace LordeTraExample
                     keys.Add(key);
                     break;
                 case "type":
-                    var field = GameObject.Find(p[1]).GetComponent<InputField>();
+                    var field = GameObject.Find(p[1])?.GetComponent<InputField>();
+                    if (field == null) { Debug.LogError("no active input field " + p[1]); break; }
                     field.text = string.Join(" ", p.Skip(2));
                     field.onEndEdit.Invoke(field.text);
                     break;
