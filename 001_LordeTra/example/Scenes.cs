@@ -115,11 +115,17 @@ namespace LordeTraExample
             var dolphin = new GameObject("Dolphin", typeof(DolphinController)).GetComponent<DolphinController>();
             dolphin.transform.SetParent(pivot.transform, false);
             dolphin.parent = pivot.transform;
-            res.dolphins = new[] { dolphin };
+            var next = new GameObject("Dolphin2", typeof(DolphinController)).GetComponent<DolphinController>();
+            next.transform.SetParent(pivot.transform, false);
+            next.parent = pivot.transform;
+            next._MoveType = DolphinController.MoveType.MoveWithUser;
+            next._Radius = 2;
+            res.dolphins = new[] { dolphin, next };
             var hockey = UI("HockeyGame", ocean.transform);
             hockey.SetActive(false);
             res.hockeyGame = hockey;
-            var exit = UI("ExitHockeyBtn", hockey.transform, typeof(Image), typeof(ExitHockeyGameBtn)).GetComponent<ExitHockeyGameBtn>();
+            var exit = UI("ExitHockeyBtn", hockey.transform, typeof(Image), typeof(Button), typeof(ExitHockeyGameBtn)).GetComponent<ExitHockeyGameBtn>();
+            exit.GetComponent<Button>().onClick.AddListener(exit.OnExitBtnClick);
             exit.tip = (RectTransform)UI("Tip", exit.transform).transform;
             Button("Yes", exit.tip, exit.OnYesBtnClick);
             Button("No", exit.tip, exit.OnNoBtnClick);
@@ -193,6 +199,7 @@ namespace LordeTraExample
                 btn.Press = Blank();
                 mgr.tagBtns[i] = btn;
                 mgr.pages[i] = UI("Page" + i, canvas, typeof(Image), typeof(PQDoubleClick));
+                mgr.pages[i].GetComponent<PQDoubleClick>().carTagMgr = mgr;
                 mgr.pages[i].SetActive(false);
             }
             mgr.logo = UI("Logo", canvas, typeof(Image), typeof(CarLogo)).GetComponent<CarLogo>();
@@ -266,6 +273,8 @@ namespace LordeTraExample
             handle.m_bgSprites = new[] { Blank(), Blank(), Blank() };
             handle.openBtnSprites = new[] { Blank(), Blank() };
             handle.externalPanle = UI("ExternalPanel", canvas.transform, typeof(FileBrowser));
+            Button("LoadImagesBtn", handle.externalPanle.transform, handle.HandleLoadImages);
+            Button("LoadDocBtn", handle.externalPanle.transform, handle.HandleLoadPdf);
             handle.externalPanle.SetActive(false);
             root.SetActive(true);
         }
