@@ -204,6 +204,7 @@ namespace LordeTraExample
             }
             mgr.logo = UI("Logo", canvas, typeof(Image), typeof(CarLogo)).GetComponent<CarLogo>();
             mgr.logo.rt = (RectTransform)mgr.logo.transform;
+            mgr.logo.rt.anchoredPosition = new Vector2(-300, 0);
             mgr.logo.sr = mgr.logo.GetComponent<Image>();
             mgr.fullScreenView = UI("FullScreenView", canvas, typeof(Image));
             mgr.fullScreenView.SetActive(false);

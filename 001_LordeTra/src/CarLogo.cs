@@ -24,7 +24,7 @@ public class CarLogo:MonoBehaviour
         targetPos.x += distance*dir;
         iTween.ValueTo(gameObject,iTween.Hash("from",rt.anchoredPosition,"to",targetPos,"time",1.0f,"easeType",iTween.EaseType.easeOutExpo,"onupdatetarget",gameObject,"onupdate","TweenValue"));
         // Fades the logo in after SetAlpahZero set its alpha to zero.
-        iTween.ColorTo(gameObject,new Color(1,1,1,1),1.0f);
+        sr.CrossFadeAlpha(1,1.0f,true);
     }
     private void TweenValue(Vector2 position)
     {
@@ -33,6 +33,6 @@ public class CarLogo:MonoBehaviour
 
     public void SetAlpahZero()
     {
-        sr.color = new Color(1,1,1,0);
+        sr.canvasRenderer.SetAlpha(0);
     }
 }
