@@ -267,7 +267,7 @@ namespace LordeTraExample
             handle.builder = builder.GetComponent<MegaBookBuilder>();
             handle.Go_Back_Btn = Button("BackBtn", canvas.transform);
             handle.Open_Btn = Button("OpenBtn", canvas.transform);
-            handle.btn_Tip = handle.Open_Btn.GetComponentInChildren<Text>();
+            handle.btn_Tip = handle.Open_Btn.GetComponentInChildren<Text>(true);
             handle.m_TopCanvas = (RectTransform)UI("TopCanvas", canvas.transform).transform;
             handle.pdfTextTip = Add<Text>("PdfTip", canvas.transform);
             handle.m_BackgroundImage = Add<Image>("Background", canvas.transform);

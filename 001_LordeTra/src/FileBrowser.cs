@@ -114,6 +114,7 @@ public class FileBrowser : MonoBehaviour {
                 // The document is copied to one fixed temp name per extension, overwriting any
                 // earlier copy.
                 string tempUrl = Environment.CurrentDirectory + "/Profile/doc_temp"+extension;
+                Directory.CreateDirectory(Path.GetDirectoryName(tempUrl));
                 File.Copy(outUni, tempUrl,true);
                 builder.UpdateFromPdf(tempUrl);
             }
