@@ -1,3 +1,4 @@
+using LordeTraExample;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -144,5 +145,63 @@ public class OceanTests
             Vector2 s = CameraViewManager._Instance.GetRangdomValueInView();
             Assert.True(s.x >= 0 && s.x < 1920 && s.y >= 0 && s.y < 1080, s.ToString());
         }
+    }
+
+    // The Ocean tag in the ocean scene: a toast says so and goes away after 2 s; a long text grows
+    // its panel and the next toast stacks below it.
+    [Fact]
+    public void ToastsShowGrowStackAndGo()
+    {
+        TableApp.Start();
+        TableApp.Run(0.5f);
+        TableApp.Feed("serial PQ551234568\ntag 1 0 0 0.5 0.5 0.1 0.1\n");
+        TableApp.Run(0.2f);
+        var canvas = OceanMainCamera._instace.noticeCanvas;
+        var toast = canvas.GetComponentInChildren<Notice>();
+        Assert.Equal("Already in the Home Screen scene.", toast.m_Title.text);
+        Assert.Equal(80, toast.m_RectTransform.sizeDelta.y);
+        var list = AlertManager._Instance.rectTransforms;
+        Assert.Single(list);
+        TableApp.Run(2);
+        Assert.True(toast == null);
+        Assert.Empty(list);
+
+        AlertManager._Instance.CreateOneAlert(new AlertManager.NoticeInfo(AlertManager.AlertType.Weak, "T", new string('a', 200), null));
+        AlertManager._Instance.CreateOneAlert(new AlertManager.NoticeInfo(AlertManager.AlertType.Weak, "T", "short", null));
+        var long1 = list[0].GetComponent<Notice>();
+        Assert.Equal(92, list[0].sizeDelta.y);
+        Assert.Equal(42, long1.m_Content.rectTransform.sizeDelta.y);
+        Assert.Equal(-21, long1.m_Content.rectTransform.anchoredPosition.y);
+        Assert.Equal(80, list[1].sizeDelta.y);
+        Assert.Equal(-92, list[1].anchoredPosition.y);
+        TableApp.Run(2.1f);
+        Assert.Empty(list);
+        Assert.Empty(canvas.GetComponentsInChildren<Notice>(true));
+    }
+
+    // The hockey exit button: its tip shows once a time and is counted; No hides only the tip, Yes
+    // the game too.
+    [Fact]
+    public void HockeyExitAsksFirst()
+    {
+        TableApp.Start();
+        TableApp.Run(0.1f);
+        var game = ResourceMgr._Instance.hockeyGame;
+        game.SetActive(true);
+        TableApp.Run(0.1f);
+        var tip = game.GetComponentInChildren<ExitHockeyGameBtn>().tip.gameObject;
+        Assert.False(tip.activeSelf);
+        int shown = ExitHockeyGameBtn.showExitNum;
+        App.Input("click Scene/OceanCanvas/HockeyGame/ExitHockeyBtn");
+        App.Input("click Scene/OceanCanvas/HockeyGame/ExitHockeyBtn");
+        Assert.True(tip.activeSelf);
+        Assert.Equal(shown + 1, ExitHockeyGameBtn.showExitNum);
+        App.Input("click Scene/OceanCanvas/HockeyGame/ExitHockeyBtn/Tip/No");
+        Assert.False(tip.activeSelf);
+        Assert.True(ResourceMgr._Instance.IsHockeyShow);
+        App.Input("click Scene/OceanCanvas/HockeyGame/ExitHockeyBtn");
+        Assert.Equal(shown + 2, ExitHockeyGameBtn.showExitNum);
+        App.Input("click Scene/OceanCanvas/HockeyGame/ExitHockeyBtn/Tip/Yes");
+        Assert.False(tip.activeSelf || game.activeSelf || ResourceMgr._Instance.IsHockeyShow);
     }
 }
