@@ -44,6 +44,11 @@ public static class TableApp
         if (relay) StartRelay();
         Feed(feed);
         Environment.SetEnvironmentVariable("PQ_DETECTION_FEED", FeedPath);
+        // The app before this one ends here. Its InputManager's finalizer would release the one
+        // detection device at some later GC, in the middle of the next app: do that work now.
+        var input = LordeTra.SingletonClass<InputManager>._Instance;
+        input.ReleaseByMan();
+        GC.SuppressFinalize(input);
         LordeTra.Phone.NetManager.me.Close();
         LordeTra.Phone.PhoneStateValue.PhoneStateValues.Clear();
         EngineHost.DataPath = Assets;

@@ -230,7 +230,7 @@ namespace LordeTraExample
             Button("PhoneBtn", panel.transform, () => mgr.ShowWidget((int)LeftClickSettingType.PhoneIdentify));
 
             var global = UI("GlobalSetting", panel.transform).AddComponent<GlobalSetting>();
-            global._inputField = UI("TableName", global.transform, typeof(Image), typeof(InputField)).GetComponent<InputField>();
+            global._inputField = UI("TableName", global.transform, typeof(Image), typeof(InputField), typeof(InputFieldOnFocus)).GetComponent<InputField>();
             global._inputField.onEndEdit.AddListener(s => global.OnInputFieldEndEditor());
             global.tipIp = Add<Text>("Ip", global.transform);
             Button("QuitBtn", global.transform, global.QuitApp);
