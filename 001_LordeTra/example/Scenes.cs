@@ -118,11 +118,17 @@ namespace LordeTraExample
             var dolphin = new GameObject("Dolphin", typeof(DolphinController)).GetComponent<DolphinController>();
             dolphin.transform.SetParent(pivot.transform, false);
             dolphin.parent = pivot.transform;
-            res.dolphins = new[] { dolphin };
+            var next = new GameObject("Dolphin2", typeof(DolphinController)).GetComponent<DolphinController>();
+            next.transform.SetParent(pivot.transform, false);
+            next.parent = pivot.transform;
+            next._MoveType = DolphinController.MoveType.MoveWithUser;
+            next._Radius = 2;
+            res.dolphins = new[] { dolphin, next };
             var hockey = UI("HockeyGame", ocean.transform);
             hockey.SetActive(false);
             res.hockeyGame = hockey;
-            var exit = UI("ExitHockeyBtn", hockey.transform, typeof(Image), typeof(ExitHockeyGameBtn)).GetComponent<ExitHockeyGameBtn>();
+            var exit = UI("ExitHockeyBtn", hockey.transform, typeof(Image), typeof(Button), typeof(ExitHockeyGameBtn)).GetComponent<ExitHockeyGameBtn>();
+            exit.GetComponent<Button>().onClick.AddListener(exit.OnExitBtnClick);
             exit.tip = (RectTransform)UI("Tip", exit.transform).transform;
             Button("Yes", exit.tip, exit.OnYesBtnClick);
             Button("No", exit.tip, exit.OnNoBtnClick);
@@ -195,10 +201,12 @@ namespace LordeTraExample
                 btn.Press = Blank();
                 mgr.tagBtns[i] = btn;
                 mgr.pages[i] = UI("Page" + i, canvas, typeof(Image), typeof(PQDoubleClick));
+                mgr.pages[i].GetComponent<PQDoubleClick>().carTagMgr = mgr;
                 mgr.pages[i].SetActive(false);
             }
             mgr.logo = UI("Logo", canvas, typeof(Image), typeof(CarLogo)).GetComponent<CarLogo>();
             mgr.logo.rt = (RectTransform)mgr.logo.transform;
+            mgr.logo.rt.anchoredPosition = new Vector2(-300, 0);
             mgr.logo.sr = mgr.logo.GetComponent<Image>();
             mgr.fullScreenView = UI("FullScreenView", canvas, typeof(Image));
             mgr.fullScreenView.SetActive(false);
@@ -224,7 +232,7 @@ namespace LordeTraExample
             Button("PhoneBtn", panel.transform, () => mgr.ShowWidget((int)LeftClickSettingType.PhoneIdentify));
 
             var global = UI("GlobalSetting", panel.transform).AddComponent<GlobalSetting>();
-            global._inputField = UI("TableName", global.transform, typeof(Image), typeof(InputField)).GetComponent<InputField>();
+            global._inputField = UI("TableName", global.transform, typeof(Image), typeof(InputField), typeof(InputFieldOnFocus)).GetComponent<InputField>();
             global._inputField.onEndEdit.AddListener(s => global.OnInputFieldEndEditor());
             global.tipIp = Add<Text>("Ip", global.transform);
             Button("QuitBtn", global.transform, global.QuitApp);
@@ -261,13 +269,15 @@ namespace LordeTraExample
             handle.builder = builder.GetComponent<MegaBookBuilder>();
             handle.Go_Back_Btn = Button("BackBtn", canvas.transform);
             handle.Open_Btn = Button("OpenBtn", canvas.transform);
-            handle.btn_Tip = handle.Open_Btn.GetComponentInChildren<Text>();
+            handle.btn_Tip = handle.Open_Btn.GetComponentInChildren<Text>(true);
             handle.m_TopCanvas = (RectTransform)UI("TopCanvas", canvas.transform).transform;
             handle.pdfTextTip = Add<Text>("PdfTip", canvas.transform);
             handle.m_BackgroundImage = Add<Image>("Background", canvas.transform);
             handle.m_bgSprites = new[] { Blank(), Blank(), Blank() };
             handle.openBtnSprites = new[] { Blank(), Blank() };
             handle.externalPanle = UI("ExternalPanel", canvas.transform, typeof(FileBrowser));
+            Button("LoadImagesBtn", handle.externalPanle.transform, handle.HandleLoadImages);
+            Button("LoadDocBtn", handle.externalPanle.transform, handle.HandleLoadPdf);
             handle.externalPanle.SetActive(false);
             root.SetActive(true);
         }

@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using LordeTra;
+using LordeTraExample;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class BookCarTests
+{
+    const string Car = "serial PQ551234568\nobject 7 0 4 0.5 0.5 0.1 0.1\n", NoCar = "serial PQ551234568\n";
+
+    static void Tap(int x, int y)
+    {
+        App.Input("touch down 9 " + x + " " + y);
+        TableApp.Run(0.05f);
+        App.Input("touch up 9 " + x + " " + y);
+        TableApp.Run(0.05f);
+    }
+
+    // A car: tabs and logo slide and fade in, a tab click selects its page, a tap on the page goes
+    // full screen and a tap outside returns; lifting the car counts down 2.56 s.
+    [Fact]
+    public void CarPanelFollowsTheCar()
+    {
+        TableApp.Start();
+        TableApp.Run(0.5f);
+        TableApp.Feed(Car);
+        TableApp.Run(0.3f);
+        var mgr = OceanMainCamera._instace.carTagMgr;
+        const string panel = "click OceanMainCamera/CarTagCanvas/";
+        var tab = mgr.tagBtns[1];
+        var image = tab.GetComponent<Image>();
+        GameObject full = mgr.fullScreenView, quit = mgr.quitAnimation.gameObject;
+        Assert.InRange(tab.rt.anchoredPosition.x, 1, 49);
+        Assert.InRange(mgr.logo.rt.anchoredPosition.x, -299, -1);
+        Assert.InRange(image.canvasRenderer.GetAlpha() + mgr.logo.sr.canvasRenderer.GetAlpha(), 0.1f, 1.9f);
+        TableApp.Run(1.2f);
+        Assert.Equal(Vector2.zero, tab.rt.anchoredPosition + mgr.logo.rt.anchoredPosition);
+        Assert.Equal(2, tab.text.canvasRenderer.GetAlpha() + mgr.logo.sr.canvasRenderer.GetAlpha() * mgr.logo.sr.color.a);
+        Assert.True(mgr.pages[0].activeSelf);
+
+        App.Input(panel + "Tab1");
+        Assert.Same(tab.Press, image.sprite);
+        Assert.Same(mgr.tagBtns[0].normal, mgr.tagBtns[0].GetComponent<Image>().sprite);
+        Assert.False(mgr.pages[0].activeSelf || !mgr.pages[1].activeSelf);
+
+        App.Input(panel + "Page1");
+        Tap(960, 540);
+        Assert.True(CarTagMgr.isfullscreen && full.activeSelf);
+        Tap(100, 100);
+        Assert.False(CarTagMgr.isfullscreen || full.activeSelf);
+
+        // Lifted: during the countdown a tap outside keeps full screen. Put back: it stops.
+        App.Input(panel + "Page1");
+        TableApp.Feed(NoCar);
+        TableApp.Run(1);
+        Tap(100, 100);
+        Assert.True(full.activeSelf && quit.activeSelf);
+        TableApp.Feed(Car);
+        TableApp.Run(3);
+        Assert.True(mgr.hasCarEffect && mgr.gameObject.activeSelf && !quit.activeSelf);
+        TableApp.Feed(NoCar);
+        TableApp.Run(2.4f);
+        Assert.True(quit.activeSelf && mgr.gameObject.activeSelf);
+        TableApp.Run(0.3f);
+        Assert.False(full.activeSelf || quit.activeSelf || mgr.gameObject.activeSelf || mgr.hasCarEffect);
+        Assert.True(OceanMainCamera._instace.allCanvas[0].gameObject.activeSelf);
+    }
+
+    static void Pick(string selection, string button)
+    {
+        Environment.SetEnvironmentVariable("PQ_OPENFILE", selection);
+        App.Input("click Book/BookCanvas/ExternalPanel/" + button);
+        Environment.SetEnvironmentVariable("PQ_OPENFILE", null);
+    }
+
+    // The Book tag opens the book. Open toggles the panel, whose buttons fill the book from
+    // pictures in one folder and from a PPTX copied to Profile/doc_temp.pptx; page events act
+    // until Reset; file items call back unless they are JPGs.
+    [Fact]
+    public void BookPanelPagesAndFiles()
+    {
+        TableApp.Start();
+        TableApp.Run(0.5f);
+        TableApp.Feed("serial PQ551234568\ntag 1 0 1 0.5 0.5 0.1 0.1\n");
+        Assert.True(TableApp.RunUntil(() => GameObject.Find("Book/BookCanvas") != null));
+        TableApp.Feed(NoCar);
+        var book = GameObject.Find("Book/BookCanvas").GetComponent<BookBtnHandle>();
+        const string open = "click Book/BookCanvas/OpenBtn";
+        App.Input(open);
+        Assert.True(book.externalPanle.activeSelf && book.btn_Tip.text == "Close" && book.Open_Btn.image.sprite == book.openBtnSprites[1]);
+        App.Input(open);
+        Assert.False(book.externalPanle.activeSelf || book.btn_Tip.text != "Open" || book.Open_Btn.image.sprite != book.openBtnSprites[0]);
+
+        App.Input(open);
+        string dir = Path.Combine(TableApp.WorkDir, "DefaultContent");
+        Pick(dir + "|1.jpg|2.jpg|3.png", "LoadImagesBtn");
+        Assert.Equal(dir + "/1.jpg|" + dir + "/2.jpg|" + dir + "/3.png", book.builder.pagePaths);
+        Assert.Equal(2, book.builder.pages.Count);
+
+        string deck = Path.Combine(TableApp.WorkDir, "talk.pptx");
+        using (var zip = new ZipArchive(File.Create(deck), ZipArchiveMode.Create))
+        {
+            using (var w = new StreamWriter(zip.CreateEntry("ppt/presentation.xml").Open()))
+                w.Write("<p:presentation xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\"><p:sldSz cx=\"9144000\" cy=\"5143500\"/></p:presentation>");
+            for (int i = 1; i <= 3; i++) zip.CreateEntry("ppt/slides/slide" + i + ".xml").Open().Close();
+        }
+        Pick(deck, "LoadDocBtn");
+        Assert.Equal(File.ReadAllBytes(deck), File.ReadAllBytes(Path.Combine(TableApp.WorkDir, "Profile/doc_temp.pptx")));
+        Assert.True(TableApp.RunUntil(() => book.builder.pagePaths.Contains("doc_temp"), 30));
+        Assert.Equal(2, book.builder.pages.Count);
+        Assert.Equal(960, book.builder.pages[0].front.width);
+
+        App.Input(open);
+        var mgr = SingletonClass<MegaBookMgr>._Instance;
+        mgr.OpenFileBrowser();
+        mgr.OpenFileBrowser();
+        Assert.True(book.externalPanle.activeSelf && book.btn_Tip.text == "Close");
+        var bg = new Sprite[4];
+        for (int i = 0; i < 4; i++) { mgr.HandleChangeBackGround(); bg[i] = book.m_BackgroundImage.sprite; }
+        Assert.Equal(new[] { book.m_bgSprites[1], book.m_bgSprites[2], book.m_bgSprites[0], book.m_bgSprites[1] }, bg);
+        Assert.False(book.pdfTextTip.enabled);
+        mgr.ChangePdfVisible(true);
+        Assert.True(book.pdfTextTip.enabled);
+        mgr.ChangePdfVisible(false);
+        mgr.Reset();
+        mgr.ChangePdfVisible(true);
+        mgr.HandleChangeBackGround();
+        App.Input(open);
+        mgr.OpenFileBrowser();
+        Assert.False(book.pdfTextTip.enabled || book.externalPanle.activeSelf || book.m_BackgroundImage.sprite != bg[3]);
+
+        FileContentItem picked = null;
+        var file = Scenes.UI("Item", book.transform, typeof(Image), typeof(Button), typeof(FileContentItem)).GetComponent<FileContentItem>();
+        file.button = file.GetComponent<Button>();
+        file.m_SelectImage = Scenes.UI("Select", file.transform, typeof(Image)).GetComponent<Image>();
+        file.m_SelectImage.gameObject.SetActive(false);
+        file.curFileType = FileContentItem.FileType.JPG;
+        file.callBack = item => picked = item;
+        TableApp.Run(0.1f);
+        App.Input("click Book/BookCanvas/Item");
+        Assert.True(picked == null && !file.m_SelectImage.gameObject.activeSelf);
+        file.curFileType = FileContentItem.FileType.PDF;
+        App.Input("click Book/BookCanvas/Item");
+        Assert.True(picked == file && file.m_SelectImage.gameObject.activeSelf);
+    }
+}
