@@ -24,10 +24,6 @@ public static class TableApp
 
     public static void Start(string feed = "serial PQ551234568\nstatus 0\n", int width = 1920, int height = 1080, bool relay = true)
     {
-        // The previous app is dropped, not quit: its InputManager's finalizer would shut down the
-        // detection device (one a process) that the next app opens.
-        var input = UnityEngine.Object.FindObjectOfType<InputManager>();
-        if (input != null) GC.SuppressFinalize(input);
         if (Directory.Exists(WorkDir)) Directory.Delete(WorkDir, true);
         Directory.CreateDirectory(WorkDir);
         foreach (var dir in new[] { "DefaultContent", "PPT2PNG", "PDF2JPG" })
