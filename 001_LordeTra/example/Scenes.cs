@@ -135,7 +135,7 @@ namespace LordeTraExample
 
             if (OceanMainCamera._instace == null)
             {
-                BuildOverlay(camGo.GetComponent<Camera>());
+                BuildOverlay();
             }
             BuildSettings(root.transform);
 
@@ -145,7 +145,7 @@ namespace LordeTraExample
 
         // OceanMainCamera with its canvases (bottom items, car panel, effects) and tips; it keeps
         // itself across scene loads.
-        static void BuildOverlay(Camera cam)
+        static void BuildOverlay()
         {
             var go = new GameObject("OceanMainCamera");
             go.SetActive(false);
