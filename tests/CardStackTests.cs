@@ -9,7 +9,6 @@ using Xunit;
 // The picture-card stack of a bottle (PQ_SJ) and the looping video on a RawImage.
 public class CardStackTests
 {
-    const string Head = "serial PQ551234568\nstatus 0\n";
     const string Bottle = "object 9 0 3 0.5 0.5 0.1 0.1\n";
 
     static Transform Canvas => GameObject.Find("OceanMainCamera").transform.Find("EffectCanvas");
@@ -35,7 +34,7 @@ public class CardStackTests
     {
         TableApp.Start(relay: false);
         TableApp.Run(1);
-        TableApp.Feed(Head + Bottle);
+        TableApp.Feed(TableApp.Head + Bottle);
         TableApp.Run(3);
         var fx = Canvas.GetComponentInChildren<PQSpecialEffect>();
         var cards = Cards(fx);
@@ -75,7 +74,7 @@ public class CardStackTests
     {
         TableApp.Start(relay: false);
         TableApp.Run(1);
-        TableApp.Feed(Head + Bottle + "object 10 0 6 0.5 0.5 0.1 0.1\n");
+        TableApp.Feed(TableApp.Head + Bottle + "object 10 0 6 0.5 0.5 0.1 0.1\n");
         TableApp.Run(1);
         var fx = Canvas.GetComponentsInChildren<PQSpecialEffect>().Single();
         var cards = Cards(fx);
@@ -94,13 +93,13 @@ public class CardStackTests
         Assert.Same(fx.sprites[0], SpriteOf(cards[1]));
         Assert.True(cards[2].flickGesture.enabled);
 
-        TableApp.Feed(Head);
+        TableApp.Feed(TableApp.Head);
         TableApp.Run(0.2f);
         Assert.Empty(Canvas.GetComponentsInChildren<PQSpecialEffect>(true));
         Assert.Null(AssetBundleMgr._Instance.LoadAllAssetsFromBundle("lordetra.pqsjeffect"));
         Assert.False(Canvas.gameObject.activeSelf);
 
-        TableApp.Feed(Head + Bottle);
+        TableApp.Feed(TableApp.Head + Bottle);
         TableApp.Run(2);
         Assert.Equal(5, Cards(Canvas.GetComponentInChildren<PQSpecialEffect>()).Count(c => c.transform.localScale.x > 0.6f));
     }

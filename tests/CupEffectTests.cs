@@ -12,7 +12,6 @@ public class CupEffectTests : IDisposable
 {
     static readonly string Ext = Path.GetFullPath(Path.Combine(TableApp.Assets, "../ExternalCup"));
     const string Cup = "lordetra.pqnormalcupeffect";
-    const string Head = "serial PQ551234568\nstatus 0\n";
 
     public void Dispose()
     {
@@ -45,7 +44,7 @@ public class CupEffectTests : IDisposable
         Media(Ext + "/0", "a.png", "b.png", "c.mp4");
         TableApp.Start(relay: false);
         TableApp.Run(1);
-        TableApp.Feed(Head + "object 7 0 0 0.5 0.5 0.1 0.1\n");
+        TableApp.Feed(TableApp.Head + "object 7 0 0 0.5 0.5 0.1 0.1\n");
         TableApp.Run(2);
 
         Assert.True(Canvas.activeInHierarchy);
@@ -64,14 +63,14 @@ public class CupEffectTests : IDisposable
             Assert.Equal(i.transform.position, i.lineRenderer.GetPosition(0));
         }
 
-        TableApp.Feed(Head + "object 7 0 0 0.25 0.5 0.1 0.1\n");
+        TableApp.Feed(TableApp.Head + "object 7 0 0 0.25 0.5 0.1 0.1\n");
         TableApp.Run(0.5f);
         Assert.Equal(new Vector2(480, 540), cup.anchoredPosition);
         Assert.Equal(new Vector2(960, 540), fan.anchoredPosition);
         TableApp.Run(1);
         Assert.Equal(new Vector2(480, 540), fan.anchoredPosition);
 
-        TableApp.Feed(Head);
+        TableApp.Feed(TableApp.Head);
         TableApp.Run(0.2f);
         Assert.Empty(Effects);
         Assert.False(Canvas.activeInHierarchy);
@@ -89,24 +88,24 @@ public class CupEffectTests : IDisposable
         TableApp.Start(relay: false);
         TableApp.Run(1);
         Func<int, string> cups = from => string.Concat(Enumerable.Range(from, 8 - from).Select(i => "object " + i + " 0 0 0." + i + " 0.5 0.05 0.05\n"));
-        TableApp.Feed(Head + cups(1));
+        TableApp.Feed(TableApp.Head + cups(1));
         TableApp.Run(2);
         Assert.Single(Effects);
         Assert.Equal(new[] { 1, 2, 0, 0, 0, 0 }, Fans);
 
-        TableApp.Feed(Head + cups(2));
+        TableApp.Feed(TableApp.Head + cups(2));
         TableApp.Run(0.2f);
         Assert.Equal(6, Effects.Single().EffectNums);
         Assert.DoesNotContain(Effects.Single().GetComponentsInChildren<RectTransform>(), t => t.anchoredPosition == new Vector2(192, 540));
         Assert.True(Loaded(Cup));
 
-        TableApp.Feed(Head);
+        TableApp.Feed(TableApp.Head);
         TableApp.Run(0.2f);
         Assert.Empty(Effects);
         Assert.False(Loaded(Cup));
         Assert.False(Canvas.activeInHierarchy);
 
-        TableApp.Feed(Head + "object 3 0 1 0.5 0.5 0.1 0.1\n");
+        TableApp.Feed(TableApp.Head + "object 3 0 1 0.5 0.5 0.1 0.1\n");
         TableApp.Run(0.2f);
         Assert.Equal(PQNormalEffectMgr.NormalEffectType.NormalCup_PQ, Effects.Single().NormalEffectType);
         Assert.Equal(new[] { 4 }, Fans);
@@ -182,7 +181,7 @@ public class CupEffectTests : IDisposable
         Assert.False(mgr.HasProfile(out _));
         foreach (var p in Media(Path.Combine(TableApp.WorkDir, "up"), "u1.png", "u2.mp4")) mgr.AddProfilePath(p, 0);
         TableApp.Run(1);
-        TableApp.Feed(Head + "object 1 0 0 0.2 0.5 0.1 0.1\nobject 2 0 0 0.7 0.5 0.1 0.1\n");
+        TableApp.Feed(TableApp.Head + "object 1 0 0 0.2 0.5 0.1 0.1\nobject 2 0 0 0.7 0.5 0.1 0.1\n");
         TableApp.Run(1);
         Assert.Equal(new[] { 2, 3 }, Fans);
     }

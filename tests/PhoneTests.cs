@@ -15,7 +15,7 @@ public class PhoneTests
     // The feed with phones (touch id, centre x, y) lying on the table.
     public static string Phones(params (int id, float x, float y)[] phones)
     {
-        return "serial PQ551234568\nstatus 0\n" + string.Concat(phones.Select(p =>
+        return TableApp.Head + string.Concat(phones.Select(p =>
             string.Format(CultureInfo.InvariantCulture, "object {0} 0 2 {1} {2} 0.06 0.2\n", p.id, p.x, p.y)));
     }
 

@@ -22,7 +22,10 @@ public static class TableApp
     // Relay messages the table sent (JSON without pqend), oldest first.
     public static BlockingCollection<string> Sent => Relay.Received;
 
-    public static void Start(string feed = "serial PQ551234568\nstatus 0\n", int width = 1920, int height = 1080, bool relay = true)
+    // The feed's first lines: the table's serial number and a working device.
+    public const string Head = "serial PQ551234568\nstatus 0\n";
+
+    public static void Start(string feed = Head, int width = 1920, int height = 1080, bool relay = true)
     {
         if (Directory.Exists(WorkDir)) Directory.Delete(WorkDir, true);
         Directory.CreateDirectory(WorkDir);

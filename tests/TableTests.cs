@@ -8,7 +8,6 @@ using Xunit;
 // Objects read from the device and finger touches on the table.
 public class TableTests
 {
-    const string Head = "serial PQ551234568\nstatus 0\n";
 
     static GameObject Effect(string name)
     {
@@ -18,7 +17,7 @@ public class TableTests
 
     static void Frame(string objects, float seconds = 0.2f)
     {
-        TableApp.Feed(Head + objects);
+        TableApp.Feed(TableApp.Head + objects);
         TableApp.Run(seconds);
     }
 

@@ -10,7 +10,6 @@ using Xunit;
 // Tags on the table: rings, scene switching, toasts, notices and app launches.
 public class TagTests
 {
-    const string Head = "serial PQ551234568\nstatus 0\n";
 
     static DontDestroyedWhenLoadScene Root => Object.FindObjectOfType<DontDestroyedWhenLoadScene>();
 
@@ -21,7 +20,7 @@ public class TagTests
 
     static void Frame(string tags, float seconds = 0.5f)
     {
-        TableApp.Feed(Head + tags);
+        TableApp.Feed(TableApp.Head + tags);
         TableApp.Run(seconds);
     }
 
@@ -32,7 +31,7 @@ public class TagTests
     {
         TableApp.Start(relay: false);
         TableApp.Run(0.5f);
-        TableApp.Feed(Head + "tag 1 0 1 0.5 0.25 0.05 0.05\n");
+        TableApp.Feed(TableApp.Head + "tag 1 0 1 0.5 0.25 0.05 0.05\n");
         var scenes = new List<string>();
         for (int i = 0; i < 10; i++)
         {
