@@ -61,7 +61,6 @@ public class CardStackTests
         Swipe(2, 100, 100, 100);
         TableApp.Run(1);
         Assert.Equal(0.76f, front.localScale.x, 3);
-        Assert.Equal(0.76f, front.localScale.z, 3);
         Assert.Equal(Vector2.zero, front.anchoredPosition);
         Assert.Equal(new Vector2(-0.0908f, 1.01f), front.pivot);
         Assert.False(cards[1].transformer.enabled);

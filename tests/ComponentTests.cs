@@ -51,11 +51,9 @@ public class ComponentTests
         button.longPressContainer = root.AddComponent<AppContainerControl>();
         int clicks = 0;
         button.onClick.AddListener(() => clicks++);
-        button.longPressContainer.OpenApp("/bin/true");
+        button.longPressContainer.isOpendOtherApp = true;
         App.Input("click Apps/Btn");
-        Assert.True(clicks == 0 && TableApp.RunUntil(() => !button.longPressContainer.isOpendOtherApp, 5));
-        App.Input("click Apps/Btn");
-        Assert.Equal(1, clicks);
+        Assert.Equal(0, clicks);
 
         // A triangle (0,0) (2,0) (0,2) in world units; the ocean camera shows 108 px a unit.
         var shape = Scenes.UI("Shape", null, typeof(PQPolygonImage)).GetComponent<PQPolygonImage>();

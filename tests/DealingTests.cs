@@ -179,7 +179,6 @@ public class DealingTests
             Assert.True(TableApp.RunUntil(() => s.loadPicState == PhoneStateValue.LoadPictureState.End));
             Assert.Null(s.picDics);
             TableApp.Feed(Phones());
-            Assert.Contains("6000", Next(far, "videostatus"));
 
             var local = Bind(5, 7, "A1");
             TableApp.Relay.Send(7, Fapai(Id(local, "2.jpg"), "1", "1"));

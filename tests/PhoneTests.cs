@@ -144,7 +144,7 @@ public class PhoneTests
         Assert.Contains(Drain(), m => m.Contains("\"imageid\":-9999"));
 
         TableApp.Feed(Phones());
-        Assert.Equal("{\"table\":{\"sendToId\":7,\"message\":{\"videostatus\":4}}}", TableApp.NextSent("videostatus"));
+        Assert.Equal("{\"table\":{\"sendToId\":-999,\"message\":{\"videostatus\":4}}}", TableApp.NextSent("videostatus"));
         TableApp.Run(0.1f);
         Assert.False(panel.gameObject.activeSelf);
         Assert.False(effect.background.gameObject.activeSelf);

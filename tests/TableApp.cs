@@ -60,6 +60,7 @@ public static class TableApp
         PlayerPrefs.DeleteAll();
         PlayerPrefs.Save();
         Scenes.RelayPort = RelayPort;
+        OceanMainCamera.is_Init = false;
         App.Start(Assets, width, height);
     }
 

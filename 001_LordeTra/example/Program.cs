@@ -21,7 +21,6 @@ namespace LordeTraExample
         public static void Start(string dataPath, int width, int height)
         {
             EngineHost.Reset();
-            OceanMainCamera.is_Init = false;
             touches.Clear();
             EngineHost.DataPath = dataPath;
             Screen.SetResolution(width, height, true);

@@ -22,7 +22,7 @@ public class PQSpecialItem : MonoBehaviour
     private bool isStayOrigin;
     private bool isOldScale;
     private Vector2 originPos;
-    private Vector3 originScale;
+    private Vector2 originScale;
     private Canvas _canvas;
 
     public void Start()

@@ -15,8 +15,8 @@ namespace LordeTra.Phone
         public QRCode QrCode;
         public Transform paiRoot;
 
-        // The relay: the local one is always 127.0.0.1; ip is the remote one (needUpdateRemote).
-        public string ip = "127.0.0.1";
+        // The relay: the local one is always 127.0.0.1; ip, when set, is the remote one (needUpdateRemote).
+        public string ip = "";
         public int port = 9988;
 
         void Awake()

@@ -149,7 +149,7 @@ namespace LordeTra.Phone
                 }
                 
             }
-            if (!isLocalServer) m_ip = ip; // 远端服务器使用调用方给的地址
+            if (!isLocalServer && !string.IsNullOrEmpty(ip)) m_ip = ip; // 调用方给了地址时，远端服务器使用它
             m_port = port;
             time = 0;
             recievedCacheBuffer = new byte[maxCacheLength];

@@ -438,7 +438,7 @@ namespace LordeTra.Phone
                     // The document is copied to a fixed temporary name so the converter always
                     // receives an ASCII-safe path. Each new import overwrites the previous copy.
                     doc_file = System.Environment.CurrentDirectory+"/Profile/doc_temp"+ext;
-                    OfficeFileUpload.InitAndCheck(false);
+                    Directory.CreateDirectory(Path.GetDirectoryName(doc_file));
                     File.Copy(files[0], doc_file, true);
                     StartCoroutine(StartParseDocFile(doc_file));
                     yield break;

@@ -407,7 +407,7 @@ namespace LordeTra.Phone
 
                 JsonData jd = new JsonData();
                 jd["videostatus"] = 4;
-                NetManager.me.SendToClientByNet(jd, phoneId);
+                NetManager.me.SendToClientByNet(jd, -999);
                 PhoneStateValue.PhoneStateValues.Remove(id);
                 FaPaiMgr.me.OnPhoneUp(phoneId);
                 if (PhoneStateValue.PhoneStateValues.Count <= 0)
