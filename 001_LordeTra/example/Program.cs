@@ -29,6 +29,7 @@ namespace LordeTraExample
         }
 
         // One input line: click <path> | touch down|move|up <id> <x> <y> | key <KeyCode> | type <path> <text>
+        // | send <path> <method> [<text>] (the platform's message to an object, as Unity's SendMessage)
         public static void Input(string line)
         {
             var p = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -59,6 +60,12 @@ namespace LordeTraExample
                     field.text = string.Join(" ", p.Skip(2));
                     field.onEndEdit.Invoke(field.text);
                     break;
+                case "send":
+                    var target = GameObject.Find(p[1]);
+                    if (target == null) Debug.LogError("no active object " + p[1]);
+                    else if (p.Length > 3) target.SendMessage(p[2], string.Join(" ", p.Skip(3)), SendMessageOptions.RequireReceiver);
+                    else target.SendMessage(p[2], SendMessageOptions.RequireReceiver);
+                    break;
             }
         }
 
@@ -81,7 +88,7 @@ namespace LordeTraExample
 
     static class Program
     {
-        // LordeTraExample.exe [seconds] [--size WxH] [--data <Assets>] [--port <relay>] [--remote <host>]
+        // LordeTraExample.exe [seconds] [--size WxH] [--data <Assets>] [--port <relay>] [--remote <host>] [--app <path>]...
         static int Main(string[] args)
         {
             string baseDir = AppDomain.CurrentDomain.BaseDirectory;
@@ -101,6 +108,7 @@ namespace LordeTraExample
                     case "--data": data = Path.GetFullPath(args[++i]); break;
                     case "--port": Scenes.RelayPort = int.Parse(args[++i]); break;
                     case "--remote": Scenes.RemoteHost = args[++i]; break;
+                    case "--app": Scenes.Apps.Add(args[++i]); break;
                     default: seconds = double.Parse(args[i], CultureInfo.InvariantCulture); break;
                 }
             }

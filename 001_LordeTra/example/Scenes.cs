@@ -13,6 +13,8 @@ namespace LordeTraExample
         // The remote relay and file servers (HttpManager.needUpdateRemote): null keeps them off.
         public static string RemoteHost;
         public static int RelayPort = 9988;
+        // The apps of the bottom bar (BottomIconsAsset.allBottomIcons).
+        public static readonly System.Collections.Generic.List<string> Apps = new System.Collections.Generic.List<string>();
 
         // The build order gives the scenes' build indexes.
         public static void Register()
@@ -98,6 +100,7 @@ namespace LordeTraExample
             b.phoneManager.canvasRect = (RectTransform)phoneCanvas.transform;
             var effect = phone.GetComponent<L_PhoneEffect>();
             effect.animator = phone.GetComponent<Animator>();
+            EngineHost.AddAnimationEvent(effect.animator, "l_mobileglow", 0.5f, "ShowBackGroundTween");
             EngineHost.AddAnimationEvent(effect.animator, "l_mobileglow", 1f, "ShowVideo");
             effect.background = UI("Background", phone.transform, typeof(Image), typeof(Animation)).GetComponent<Image>();
             effect.backgroundTopBot = UI("BackgroundTopBot", phone.transform);
@@ -118,6 +121,7 @@ namespace LordeTraExample
             var dolphin = new GameObject("Dolphin", typeof(DolphinController)).GetComponent<DolphinController>();
             dolphin.transform.SetParent(pivot.transform, false);
             dolphin.parent = pivot.transform;
+            dolphin._Radius = 3;
             var next = new GameObject("Dolphin2", typeof(DolphinController)).GetComponent<DolphinController>();
             next.transform.SetParent(pivot.transform, false);
             next.parent = pivot.transform;
@@ -127,6 +131,7 @@ namespace LordeTraExample
             var hockey = UI("HockeyGame", ocean.transform);
             hockey.SetActive(false);
             res.hockeyGame = hockey;
+            Button("HockeyBtn", ocean.transform, () => hockey.SetActive(true));
             var exit = UI("ExitHockeyBtn", hockey.transform, typeof(Image), typeof(Button), typeof(ExitHockeyGameBtn)).GetComponent<ExitHockeyGameBtn>();
             exit.GetComponent<Button>().onClick.AddListener(exit.OnExitBtnClick);
             exit.tip = (RectTransform)UI("Tip", exit.transform).transform;
@@ -155,6 +160,16 @@ namespace LordeTraExample
             main.m_SleepImage = main.m_SleepImageObj.GetComponent<Image>();
             main.m_SleepImageObj.SetActive(false);
             var bottom = UI("BottonItemCanvas", go.transform, typeof(Canvas));
+            var icons = ScriptableObject.CreateInstance<BottomIconsAsset>();
+            icons.allBottomIcons = Apps.ToArray();
+            var container = bottom.AddComponent<AppContainerControl>();
+            for (int i = 0; i < icons.allBottomIcons.Length; i++)
+            {
+                string app = icons.allBottomIcons[i];
+                var icon = UI("App" + i, bottom.transform, typeof(Image), typeof(PQButton)).GetComponent<PQButton>();
+                icon.longPressContainer = container;
+                icon.onClick.AddListener(() => DeskTagMgr._Instance.LoadTagNotice(app));
+            }
             var car = UI("CarTagCanvas", go.transform, typeof(Canvas));
             var effects = UI("EffectCanvas", go.transform, typeof(Canvas));
             effects.tag = "EffectCanvas";
@@ -178,6 +193,7 @@ namespace LordeTraExample
             keep.m_tagResParentTrans = UI("TagRes", tags.transform, typeof(Canvas)).transform;
             keep.m_tagNoticeTrans = (RectTransform)UI("TagNotice", tags.transform, typeof(Canvas)).transform;
             keep.m_noticeText = Add<Text>("NoticeText", keep.m_tagNoticeTrans);
+            Button("CancelBtn", keep.m_tagNoticeTrans, () => { DeskTagMgr._Instance.DeleteAllNotice(); keep.m_tagNoticeTrans.gameObject.SetActive(false); });
             keep.m_tagNoticeTrans.gameObject.SetActive(false);
             tags.SetActive(true);
             go.SetActive(true);

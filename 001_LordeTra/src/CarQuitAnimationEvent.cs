@@ -9,6 +9,7 @@ public class CarQuitAnimationEvent : MonoBehaviour
     //播放动画完毕事件
     public Action animationCompleteEvent;
     public SpriteRenderer sr;
+    private Coroutine wait;
     
     public void Play(Action callback)
     {
@@ -18,9 +19,8 @@ public class CarQuitAnimationEvent : MonoBehaviour
             if (gameObject.activeInHierarchy)
                 countDownAnimator.Play("CountDownAni", 0, 0f);
             animationCompleteEvent = callback;
-            // The wait runs on the camera's coroutine host, so StopAllCoroutines in Stop does not
-            // cancel it.
-            OceanMainCamera._instace.ExtCoroutine(PlayCompleteEvent);
+            // The wait runs on the camera's coroutine host; Stop stops it there.
+            wait = OceanMainCamera._instace.ExtCoroutine(PlayCompleteEvent);
         }
     }
 
@@ -40,6 +40,7 @@ public class CarQuitAnimationEvent : MonoBehaviour
         {
             animationCompleteEvent = null;
             StopAllCoroutines();
+            if (wait != null) OceanMainCamera._instace.StopCoroutine(wait);
             sr.sprite = null;
             gameObject.SetActive(false);
         }

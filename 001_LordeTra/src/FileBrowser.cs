@@ -41,8 +41,7 @@ public class FileBrowser : MonoBehaviour {
             long pFile = (long)ofn.file;
             string selectPath = Marshal.PtrToStringAuto(ofn.file);
             System.IO.FileAttributes attr = System.IO.File.GetAttributes(selectPath);
-            // Files are collected only when the first string is a directory, which happens when
-            // several files are picked; a single picked file adds nothing.
+            // The first string is a directory when several files are picked, else the one file.
             if ((attr & System.IO.FileAttributes.Directory) == System.IO.FileAttributes.Directory)
             {
                 string dirname =selectPath;
@@ -67,6 +66,10 @@ public class FileBrowser : MonoBehaviour {
                     // Paths are passed both as FileInfo array and as one '|'-joined string.
                     builder.UpdateWithDir(filepaths.ToArray(),result_file);
                 }               
+            }
+            else
+            {
+                builder.UpdateWithDir(new[] { new FileInfo(selectPath) }, selectPath);
             }
         }
     }

@@ -1,17 +1,21 @@
-using LordeTra;
 using UnityEngine;
 using UnityEngine.UI;
 
 // The settings window: opens and closes it and shows one page at a time; while it is open the
 // ships take no fingers.
-public class GlobalSettingMgr : SingletonClass<GlobalSettingMgr> {
+public class GlobalSettingMgr : MonoBehaviour {
 
-	public static GlobalSettingMgr instance { get { return _Instance; } }
+	public static GlobalSettingMgr instance;
 	public Text captionText;
 	public GameObject settingPanel;
 	public SettingWidget[] widgets;
 	public bool isSettingOpened;
 	private SettingWidget m_curWidget;
+
+	void Awake()
+	{
+		instance = this;
+	}
 
 	public void OpenSetting()
 	{

@@ -225,6 +225,10 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 				curTagTypeIds[i] = tDetail.type;
 				if (status != 2) {
 					DeskTagMgr._Instance.LoadOneTag(type, pos);
+					// A paddle tag (its type has a TagPro.xml entry) shows its menu as a cup does, under
+					// the effect id -1 - type, which no object uses.
+					if (PQNormalEffectMgr._Instance.tagProConfigs != null && PQNormalEffectMgr._Instance.tagProConfigs.ContainsKey(tDetail.type))
+						PQNormalEffectMgr._Instance.LoadEffect(PQNormalEffectMgr.NormalEffectType.NormalCup, -1 - tDetail.type, pos, tDetail.type);
 					if(!tagTypes.Contains(curTagTypeIds[i]))
 					{
 						tagTypes.Add(curTagTypeIds[i]);
@@ -235,6 +239,7 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 					{
 						LordeTra.LogShow.log  = "移除事件 移除tag: "+ type;
 						DeskTagMgr._Instance.RemoveTag(type);
+						PQNormalEffectMgr._Instance.RemoveEffect(-1 - tDetail.type);
 						tagTypes.Remove(curTagTypeIds[i]);
 					}
 				}
@@ -259,6 +264,7 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 					tagTypes.RemoveAt(i);
 					i--;
 					DeskTagMgr._Instance.RemoveTag((DeskTagMgr.TagType)tagCurType);
+					PQNormalEffectMgr._Instance.RemoveEffect(-1 - tagCurType);
 				}
 
 			}

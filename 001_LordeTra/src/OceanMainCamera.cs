@@ -43,6 +43,7 @@ public class OceanMainCamera : MonoBehaviour
     string diviceExsitPath = "/../flag";
     public bool hasWorkingDevice = true;
     SplashType splashType = SplashType.Bright;
+    Coroutine splashFade;
     private CanvasType curCanvasType = CanvasType.BottonItemCanvas;
     private bool checkDeviceFlag = false;
 
@@ -246,7 +247,7 @@ public class OceanMainCamera : MonoBehaviour
         if (state.Equals("true"))
         {
             // Stops a fade-in in progress so it cannot fight the fade-out.
-            StopAllCoroutines();
+            if (splashFade != null) StopCoroutine(splashFade);
             m_isShowSleepImage = true;
             changing = false;
         }
@@ -259,8 +260,8 @@ public class OceanMainCamera : MonoBehaviour
                 m_SleepImage.canvasRenderer.SetAlpha(0);
             }
             splashType = SplashType.Dark;
-            StopAllCoroutines();
-            StartCoroutine(SplashDark());
+            if (splashFade != null) StopCoroutine(splashFade);
+            splashFade = StartCoroutine(SplashDark());
         }
     }
 
@@ -274,7 +275,7 @@ public class OceanMainCamera : MonoBehaviour
         {
             m_SleepImage.CrossFadeAlpha(1, 1f, true);
             yield return new WaitForSeconds(1.1f);
-            StartCoroutine(SplashDark());
+            splashFade = StartCoroutine(SplashDark());
         }
         else
         {
@@ -325,9 +326,9 @@ public class OceanMainCamera : MonoBehaviour
         allCanvas[(int)curCanvasType].gameObject.SetActive(true);
     }
 
-    public void ExtCoroutine(Func<IEnumerator> func)
+    public Coroutine ExtCoroutine(Func<IEnumerator> func)
     {
-        StartCoroutine(func());
+        return StartCoroutine(func());
     }
 
     public void SetResolutionTip()

@@ -38,6 +38,7 @@ public class ResourceMgr : SingletonClass<ResourceMgr> {
 	public GameObject hockeyGame;
 
 	private List<TouchInfo> m_shipInfos = new List<TouchInfo>();
+	private DolphinController[] m_startedDolphins;
 	private bool m_hasSpecial;
 	private int m_specialId;
 
@@ -104,6 +105,12 @@ public class ResourceMgr : SingletonClass<ResourceMgr> {
 
 	void Update()
 	{
+		// The first dolphin of a new scene starts; each dolphin that starts moving starts the next.
+		if (dolphins != m_startedDolphins && dolphins != null && dolphins.Length > 0 && dolphins[0])
+		{
+			m_startedDolphins = dolphins;
+			dolphins[0].StartMove(dolphins[0]._Radius, dolphins[0]._MoveType);
+		}
 		m_shipInfos.RemoveAll(info => info._ship == null);
 		if (ships == null)
 		{

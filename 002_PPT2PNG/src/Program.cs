@@ -133,7 +133,7 @@ namespace PPT2PNG
                 // PowerPoint slide indexes start at 1 and run up to Count inclusive.
                 for (int i = 1; i <= pptPres.Slides.Count; i++)
                 {
-                    Console.WriteLine(dstDir + "/" + dstFilePath + i.ToString("D3") + ".png", "png");
+                    Console.WriteLine(dstDir + "/" + dstFilePath + i.ToString("D3") + ".png");
                     // "D3" pads the number to three digits, so slide 7 becomes test007.png and
                     // files sort in slide order. From slide 1000 on the number simply grows to
                     // four digits. Width and height 0 let PowerPoint use its default export size.

@@ -119,7 +119,7 @@ namespace LordeTra.Phone
             // known picture, nothing is sent.
             foreach (var animtion in faPaiAnimations)
             {
-                if (animtion != null && animtion.phoneStateValue.picDics.ContainsKey(animtion.imageId))
+                if (animtion != null && animtion.phoneStateValue.picDics != null && animtion.phoneStateValue.picDics.ContainsKey(animtion.imageId))
                 {
                     str += animtion.phoneStateValue.picDics[animtion.imageId].name + ",";
                 }

@@ -83,9 +83,10 @@ namespace LordeTra.Phone
             {
                 JsonData json = JsonMapper.ToObject<JsonData>(result);
                 // A response with a "result" key is treated as having no list, so it returns
-                // without building items and leaves the tip text showing.
+                // without building items and leaves the tip text showing; a reset still finishes.
                 if (json.ContainsKey("result"))
                 {
+                    if (reset_clicked) StartCoroutine(LoadPhoneItems());
                     return;
                 }
                 foreach (string key in json.Keys)
@@ -220,6 +221,11 @@ namespace LordeTra.Phone
             if (uploadList.ContainsKey(index))
             {
                 uploadList.Remove(index);
+            }
+            // Keys are sibling indices, so the keys of the items after this one move down a place.
+            for (int k = index + 1; k % 10000 <= horizontalLayoutGroups[group].transform.childCount; k++)
+            {
+                if (uploadList.ContainsKey(k)) { uploadList[k - 1] = uploadList[k]; uploadList.Remove(k); }
             }
             if (picDics.ContainsKey(picDicIndex))
             {

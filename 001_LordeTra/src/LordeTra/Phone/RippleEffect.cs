@@ -206,17 +206,17 @@ namespace LordeTra.Phone
                 touchUpEvent();
                 touchUpEvent = null;
             }
-            if (synAllImagesEvent != null)
-            {
-                synAllImagesEvent();
-                synAllImagesEvent = null;
-            }
             #endregion
 
 
             phoneManager.UpdatePhoneWithRipple(new Vector2(spawnPos.x * 3840f, spawnPos.y * 2160f),
                      spawn,
                      m_CurPhoneEffect);
+            if (synAllImagesEvent != null)
+            {
+                synAllImagesEvent();
+                synAllImagesEvent = null;
+            }
 
             #region 动画下手动更新波纹
             if(updatedByScript)
