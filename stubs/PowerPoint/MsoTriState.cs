@@ -3,7 +3,6 @@ namespace Microsoft.Office.Core
 {
     public enum MsoTriState
     {
-        msoTrue = -1,
         msoFalse = 0
     }
 }

@@ -11,7 +11,7 @@ namespace RenderHeads.Media.AVProVideo
 
     public class MediaPlayer : MonoBehaviour, IMediaProducer
     {
-        public enum FileLocation { AbsolutePathOrURL, RelativeToProjectFolder, RelativeToStreamingAssetsFolder, RelativeToDataFolder, RelativeToPersistentDataFolder }
+        public enum FileLocation { AbsolutePathOrURL, RelativeToProjectFolder, RelativeToStreamingAssetsFolder }
 
         bool playing;
         Texture2D frame;
@@ -24,8 +24,6 @@ namespace RenderHeads.Media.AVProVideo
             {
                 case FileLocation.RelativeToProjectFolder: return Path.GetFullPath(Path.Combine(Application.dataPath, "..")).Replace('\\', '/');
                 case FileLocation.RelativeToStreamingAssetsFolder: return Application.streamingAssetsPath;
-                case FileLocation.RelativeToDataFolder: return Application.dataPath;
-                case FileLocation.RelativeToPersistentDataFolder: return Application.persistentDataPath;
                 default: return string.Empty;
             }
         }

@@ -7,23 +7,20 @@ namespace Sirenix.OdinInspector
     [Conditional("UNITY_EDITOR")]
     public class LabelTextAttribute : Attribute
     {
-        public string Text;
-        public LabelTextAttribute(string text) { Text = text; }
+        public LabelTextAttribute(string text) { }
     }
 
     [Conditional("UNITY_EDITOR")]
     public class ShowIfAttribute : Attribute
     {
-        public string Condition;
-        public ShowIfAttribute(string condition) { Condition = condition; }
+        public ShowIfAttribute(string condition) { }
     }
 
     [Conditional("UNITY_EDITOR")]
     public abstract class PropertyGroupAttribute : Attribute
     {
-        public string GroupID;
         public float Order;
-        protected PropertyGroupAttribute(string groupId) { GroupID = groupId; }
+        protected PropertyGroupAttribute(string groupId) { }
     }
 
     [Conditional("UNITY_EDITOR")]

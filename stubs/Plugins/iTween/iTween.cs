@@ -68,20 +68,6 @@ public class iTween : MonoBehaviour
         });
     }
 
-    // Like iTween, it colours a Renderer's material, on the children too; a UI Graphic is left as it is.
-    public static void ColorTo(GameObject target, Color color, float time)
-    {
-        for (int i = 0; i < target.transform.childCount; i++) ColorTo(target.transform.GetChild(i).gameObject, color, time);
-        Launch(target, Hash("color", color, "time", time), "color", t =>
-        {
-            var r = t.GetComponent<Renderer>();
-            if (r == null) return f => null;
-            Material m = r.material;
-            Color s = m.GetColor("_Color");
-            return f => { m.SetColor("_Color", s + (color - s) * f); return null; };
-        });
-    }
-
     public static void Stop(GameObject target)
     {
         foreach (var t in target.GetComponents<iTween>()) t.Stop();

@@ -29,7 +29,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type systemTypeInstance) =>
             AssetFiles.Load(Application.dataPath + "/Resources", path, systemTypeInstance, cache);
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { m_Done = true };
@@ -72,7 +71,6 @@ namespace UnityEngine
 
     public class AssetBundleRequest : AsyncOperation
     {
-        public Object asset => allAssets.Length > 0 ? allAssets[0] : null;
         public Object[] allAssets { get; internal set; }
     }
 

@@ -9,7 +9,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object wait;
         internal float until;
@@ -40,6 +39,5 @@ namespace UnityEngine
         internal bool m_Done;
         internal virtual bool IsDone() => m_Done;
         public bool isDone => IsDone();
-        public float progress => isDone ? 1f : 0f;
     }
 }

@@ -85,7 +85,7 @@ namespace UnityEngine
             if (type == typeof(Transform)) return go.m_Transform;
             if (type == typeof(RectTransform)) return MakeRect(go);
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                foreach (var t in new[] { rc.m_Type0 })
                     if (t != null && go.GetComponent(t) == null) AddComponent(go, t);
             return AddRaw(go, type);
         }
@@ -202,7 +202,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = mb, routine = routine };
+            var c = new Coroutine { owner = mb };
             c.stack.Push(routine);
             coroutines.Add(c);
             Step(c);
@@ -292,7 +292,6 @@ namespace UnityEngine
                 quitSent = true;
                 foreach (var mb in behaviours.ToArray()) if (Live(mb)) Call(mb, m => m.OnApplicationQuit);
             }
-            Input.EndFrame();
         }
         static bool quitSent;
 

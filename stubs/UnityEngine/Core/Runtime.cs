@@ -14,7 +14,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
-        public static int frameCount => Engine.frame;
         public static float timeScale { get; set; } = 1f;
         internal static void Advance(float dt)
         {
@@ -60,34 +59,27 @@ namespace UnityEngine
     {
         internal static Touch[] s_Touches = new Touch[0];
         static Vector3 s_Mouse;
-        static bool s_Left, s_LeftDown, s_LeftUp;
-        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static bool s_Left;
+        static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
 
         public static int touchCount => s_Touches.Length;
         public static Touch[] touches => (Touch[])s_Touches.Clone();
         public static Touch GetTouch(int index) => s_Touches[index];
         public static Vector3 mousePosition => s_Mouse;
         public static bool GetMouseButton(int button) => button == 0 && s_Left;
-        public static bool GetMouseButtonDown(int button) => button == 0 && s_LeftDown;
-        public static bool GetMouseButtonUp(int button) => button == 0 && s_LeftUp;
         public static bool GetKey(KeyCode key) => held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key);
 
         internal static void SetMouse(Vector3 pos, bool left)
         {
             s_Mouse = pos;
-            if (left && !s_Left) s_LeftDown = true;
-            if (!left && s_Left) s_LeftUp = true;
             s_Left = left;
         }
         internal static void SetKey(KeyCode key, bool isDown)
         {
-            if (isDown && held.Add(key)) down.Add(key);
-            if (!isDown && held.Remove(key)) up.Add(key);
+            if (isDown) held.Add(key);
+            else held.Remove(key);
         }
-        internal static void EndFrame() { s_LeftDown = s_LeftUp = false; down.Clear(); up.Clear(); }
-        internal static void Reset() { EndFrame(); held.Clear(); s_Left = false; s_Mouse = Vector3.zero; s_Touches = new Touch[0]; }
+        internal static void Reset() { held.Clear(); s_Left = false; s_Mouse = Vector3.zero; s_Touches = new Touch[0]; }
     }
 
     public static class Application
@@ -114,8 +106,6 @@ namespace UnityEngine
     {
         static string Text(object m) => m == null ? "Null" : m.ToString();
         public static void Log(object message) => Console.WriteLine(Text(message));
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.WriteLine("Warning: " + Text(message));
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + Text(message));
         public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
@@ -164,9 +154,7 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
         public static void SetInt(string key, int value) => Set(key, value);
         public static string GetString(string key) => Get(key, "");
-        public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
         public static void SetString(string key, string value) => Set(key, value ?? "");
-        public static bool HasKey(string key) { lock (gate) return Prefs().ContainsKey(key); }
         public static void DeleteKey(string key) { lock (gate) Prefs().Remove(key); }
         public static void DeleteAll() { lock (gate) Prefs().Clear(); }
         public static void Save()

@@ -4,20 +4,16 @@ using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single = 0, Additive = 1 }
-
     public struct Scene
     {
-        internal Scene(string name, int buildIndex) { this.name = name; this.buildIndex = buildIndex; }
+        internal Scene(string name) { this.name = name; }
         public string name { get; }
-        public int buildIndex { get; }
-        public bool IsValid() => name != null;
     }
 
     public static class SceneManager
     {
         static readonly List<KeyValuePair<string, Action>> scenes = new List<KeyValuePair<string, Action>>();
-        static Scene active = new Scene("", -1);
+        static Scene active = new Scene("");
         static int pending = -1;
         static AsyncOperation pendingOp;
 
@@ -25,14 +21,13 @@ namespace UnityEngine.SceneManagement
         {
             scenes.Add(new KeyValuePair<string, Action>(name, build));
         }
-        internal static void Reset() { scenes.Clear(); active = new Scene("", -1); pending = -1; pendingOp = null; }
+        internal static void Reset() { scenes.Clear(); active = new Scene(""); pending = -1; pendingOp = null; }
 
         public static Scene GetActiveScene() => active;
 
         public static void LoadScene(string sceneName) => LoadScene(IndexOf(sceneName));
         public static void LoadScene(int sceneBuildIndex) { Request(sceneBuildIndex); }
         public static AsyncOperation LoadSceneAsync(string sceneName) => Request(IndexOf(sceneName));
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => Request(sceneBuildIndex);
 
         static int IndexOf(string name)
         {
@@ -59,7 +54,7 @@ namespace UnityEngine.SceneManagement
             pending = -1; pendingOp = null;
             foreach (var go in Engine.objects.ToArray())
                 if (!go.destroyed && go.transform.parent == null && !go.dontDestroy) Engine.DestroyNow(go);
-            active = new Scene(scenes[index].Key, index);
+            active = new Scene(scenes[index].Key);
             try { scenes[index].Value?.Invoke(); }
             catch (Exception e) { Debug.LogException(e); }
             if (op != null) op.m_Done = true;

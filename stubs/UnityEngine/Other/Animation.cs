@@ -11,20 +11,8 @@ namespace UnityEngine
         internal string stateName;
         internal float stateTime;
 
-        T Get<T>(string name)
-        {
-            object v;
-            return parameters.TryGetValue(name, out v) && v is T ? (T)v : default(T);
-        }
-
         public void SetBool(string name, bool value) => parameters[name] = value;
-        public bool GetBool(string name) => Get<bool>(name);
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => Get<int>(name);
-        public void SetFloat(string name, float value) => parameters[name] = value;
-        public float GetFloat(string name) => Get<float>(name);
-        public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters[name] = false;
 
         public void Play(string stateName, int layer, float normalizedTime) { this.stateName = stateName; stateTime = normalizedTime; }
         public void PlayInFixedTime(string stateName, int layer, float fixedTime) { this.stateName = stateName; stateTime = fixedTime; }
@@ -52,15 +40,11 @@ namespace UnityEngine
 
     public sealed class Animation : Behaviour
     {
-        public bool isPlaying { get; private set; }
-        public bool Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public bool Play() => true;
     }
 
     public struct Keyframe
     {
-        public Keyframe(float time, float value) : this(time, value, 0, 0) { }
-
         public Keyframe(float time, float value, float inTangent, float outTangent)
         {
             this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;

@@ -19,10 +19,7 @@ namespace UnityEngine
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5;
         public float fieldOfView { get; set; } = 60;
-        public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000;
-        public float depth { get; set; }
-        public RenderTexture targetTexture { get; set; }
         public float aspect => Screen.height > 0 ? Screen.width / (float)Screen.height : 1;
 
         // World units per screen pixel at the given distance in front of the camera.

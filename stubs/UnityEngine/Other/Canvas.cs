@@ -1,16 +1,12 @@
-// Stand-in for the Unity engine: Canvas, CanvasRenderer, CanvasGroup, ICanvasRaycastFilter, RectTransformUtility.
+// Stand-in for the Unity engine: Canvas, CanvasRenderer, RectTransformUtility.
 using System;
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     [RequireComponent(typeof(RectTransform))]
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
-        public int sortingOrder { get; set; }
     }
 
     public sealed class CanvasRenderer : Component
@@ -19,18 +15,6 @@ namespace UnityEngine
 
         public float GetAlpha() => alpha;
         public void SetAlpha(float alpha) => this.alpha = alpha;
-    }
-
-    public sealed class CanvasGroup : Behaviour
-    {
-        public float alpha { get; set; } = 1;
-        public bool interactable { get; set; } = true;
-        public bool blocksRaycasts { get; set; } = true;
-    }
-
-    public interface ICanvasRaycastFilter
-    {
-        bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera);
     }
 
     public static class RectTransformUtility

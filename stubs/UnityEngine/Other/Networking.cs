@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine: UnityEngine.Networking (UnityWebRequest over real HTTP, download and certificate handlers).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
@@ -10,25 +9,22 @@ namespace UnityEngine.Networking
         internal override bool IsDone() => webRequest.isDone;
     }
 
-    public class DownloadHandler : IDisposable
+    public class DownloadHandler
     {
         internal byte[] m_Data;
-        public byte[] data => m_Data;
         public string text => m_Data == null ? null : HttpJob.Text(m_Data);
         public bool isDone { get; internal set; }
-        public void Dispose() { }
     }
 
     public sealed class DownloadHandlerBuffer : DownloadHandler
     {
     }
 
-    public class UploadHandler : IDisposable
+    public class UploadHandler
     {
         internal byte[] m_Data;
         public byte[] data => m_Data;
         public string contentType { get; set; }
-        public void Dispose() { }
     }
 
     public sealed class UploadHandlerRaw : UploadHandler
@@ -36,15 +32,13 @@ namespace UnityEngine.Networking
         public UploadHandlerRaw(byte[] data) { m_Data = data; }
     }
 
-    public class CertificateHandler : IDisposable
+    public class CertificateHandler
     {
         protected virtual bool ValidateCertificate(byte[] certificateData) => false;
-        public void Dispose() { }
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
-        readonly Dictionary<string, string> headers = new Dictionary<string, string>();
         HttpJob job;
 
         public UnityWebRequest(string url, string method)
@@ -58,7 +52,6 @@ namespace UnityEngine.Networking
         public int timeout { get; set; }
         public DownloadHandler downloadHandler { get; set; }
         public UploadHandler uploadHandler { get; set; }
-        public CertificateHandler certificateHandler { get; set; }
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
 
@@ -69,11 +62,9 @@ namespace UnityEngine.Networking
             return r;
         }
 
-        public void SetRequestHeader(string name, string value) => headers[name] = value;
-
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var h = new Dictionary<string, string>(headers);
+            var h = new Dictionary<string, string>();
             if (uploadHandler != null && uploadHandler.contentType != null && !h.ContainsKey("Content-Type")) h["Content-Type"] = uploadHandler.contentType;
             job = HttpJob.Start(method, url, uploadHandler?.data, h, timeout);
             return new UnityWebRequestAsyncOperation { webRequest = this };
@@ -93,9 +84,7 @@ namespace UnityEngine.Networking
             }
         }
 
-        public long responseCode => isDone ? job.code : 0;
         public string error => !isDone || job.error == null ? null : job.code != 0 ? "HTTP/1.1 " + job.error : job.error;
 
-        public void Dispose() { }
     }
 }

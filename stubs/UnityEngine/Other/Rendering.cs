@@ -39,11 +39,8 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => props[name] = value;
-        public float GetFloat(string name) => Get<float>(name);
         public void SetColor(string name, Color value) => props[name] = value;
-        public Color GetColor(string name) => Get<Color>(name);
         public void SetVector(string name, Vector4 value) => props[name] = value;
-        public Vector4 GetVector(string name) => Get<Vector4>(name);
         public void SetTexture(string name, Texture value) => props[name] = value;
         public Texture GetTexture(string name) => Get<Texture>(name);
 
@@ -84,7 +81,6 @@ namespace UnityEngine
         }
 
         public int sortingLayerID { get; set; }
-        public int sortingOrder { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -93,8 +89,6 @@ namespace UnityEngine
 
         public float startWidth { get; set; } = 1;
         public float endWidth { get; set; } = 1;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
 
         public int positionCount
         {
@@ -107,7 +101,7 @@ namespace UnityEngine
         }
 
         public void SetVertexCount(int count) => positionCount = count;
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+        public void SetColors(Color start, Color end) { }
         public void SetPosition(int index, Vector3 position)
         {
             if (index >= 0 && index < positions.Count) positions[index] = position;
@@ -120,6 +114,5 @@ namespace UnityEngine
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 }

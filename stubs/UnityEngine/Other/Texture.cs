@@ -7,9 +7,9 @@ using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4 }
+    public enum FilterMode { Bilinear }
+    public enum TextureWrapMode { Clamp }
 
     public class Texture : Object
     {
@@ -21,7 +21,6 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
     }
 
     // Pixels are kept as Color32, row 0 at the bottom as in Unity.
@@ -34,11 +33,9 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            format = textureFormat;
             Reinit(width, height);
         }
 
-        public TextureFormat format { get; private set; }
         public override int width { get => w; set { } }
         public override int height { get => h; set { } }
 
@@ -162,11 +159,9 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
+            new Sprite { rect = rect };
     }
 }

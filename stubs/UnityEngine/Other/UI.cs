@@ -15,7 +15,6 @@ namespace UnityEngine.UI
         int fadeId;
 
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
 
@@ -65,7 +64,7 @@ namespace UnityEngine.UI
     {
     }
 
-    public class Image : MaskableGraphic, ICanvasRaycastFilter
+    public class Image : MaskableGraphic
     {
         public Sprite sprite { get; set; }
 
@@ -168,10 +167,6 @@ namespace UnityEngine.UI
     }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-    }
-
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
     }
 }

@@ -16,7 +16,6 @@ namespace UnityEngine
         public string statusText;
         public byte[] data;
         public string error;
-        public float progress;
 
         public static HttpJob Start(string method, string url, byte[] body, IDictionary<string, string> headers, int timeoutSeconds)
         {
@@ -37,7 +36,6 @@ namespace UnityEngine
             {
                 error = e.Message;
             }
-            progress = 1;
             done = true;
         }
 
@@ -100,12 +98,10 @@ namespace UnityEngine
             using (var ms = new MemoryStream())
             {
                 var buffer = new byte[16384];
-                long total = resp.ContentLength;
                 int n;
                 while ((n = s.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     ms.Write(buffer, 0, n);
-                    if (total > 0) progress = Math.Min(0.99f, ms.Length / (float)total);
                 }
                 data = ms.ToArray();
                 code = (long)resp.StatusCode;
@@ -122,7 +118,7 @@ namespace UnityEngine
         }
     }
 
-    public class WWW : CustomYieldInstruction, IDisposable
+    public class WWW : CustomYieldInstruction
     {
         readonly HttpJob job;
 
@@ -130,19 +126,14 @@ namespace UnityEngine
 
         public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             if (postData != null && headers == null)
                 headers = new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
             job = HttpJob.Start(postData == null ? "GET" : "POST", url, postData, headers, 0);
         }
 
-        public string url { get; private set; }
         public bool isDone => job.done;
-        public float progress => job.progress;
         public override bool keepWaiting => !job.done;
         public string error => job.done ? job.error : null;
         public byte[] bytes => job.done ? job.data ?? new byte[0] : null;
@@ -157,8 +148,6 @@ namespace UnityEngine
                 return tex;
             }
         }
-
-        public void Dispose() { }
     }
 
     public class WWWForm
@@ -168,11 +157,6 @@ namespace UnityEngine
         readonly List<Part> parts = new List<Part>();
         readonly string boundary = "----UnityForm" + Guid.NewGuid().ToString("N");
         bool containsFiles;
-
-        public void AddField(string fieldName, string value) =>
-            parts.Add(new Part { name = fieldName, data = Encoding.UTF8.GetBytes(value ?? ""), mimeType = "text/plain; charset=\"utf-8\"" });
-
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 
         public void AddBinaryData(string fieldName, byte[] contents) => AddBinaryData(fieldName, contents, null, null);
 
