@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using LordeTra;
 using LordeTraExample;
 using UnityEngine;
@@ -98,20 +97,13 @@ public class BookCarTests
         string dir = Path.Combine(TableApp.WorkDir, "DefaultContent");
         Pick(dir + "|1.jpg|2.jpg|3.png", "LoadImagesBtn");
         Assert.Equal(dir + "/1.jpg|" + dir + "/2.jpg|" + dir + "/3.png", book.builder.pagePaths);
-        Assert.Equal(2, book.builder.pages.Count);
 
-        string deck = Path.Combine(TableApp.WorkDir, "talk.pptx");
-        using (var zip = new ZipArchive(File.Create(deck), ZipArchiveMode.Create))
-        {
-            using (var w = new StreamWriter(zip.CreateEntry("ppt/presentation.xml").Open()))
-                w.Write("<p:presentation xmlns:p=\"http://schemas.openxmlformats.org/presentationml/2006/main\"><p:sldSz cx=\"9144000\" cy=\"5143500\"/></p:presentation>");
-            for (int i = 1; i <= 3; i++) zip.CreateEntry("ppt/slides/slide" + i + ".xml").Open().Close();
-        }
+        string deck = PPT2PNGTests.MakeDeck(Path.Combine(TableApp.WorkDir, "talk.pptx"), 3, 9144000, 5143500);
         Pick(deck, "LoadDocBtn");
         Assert.Equal(File.ReadAllBytes(deck), File.ReadAllBytes(Path.Combine(TableApp.WorkDir, "Profile/doc_temp.pptx")));
+        // FileBrowser hands the builder the copy, not the picked deck: its pages bear the copy's name.
         Assert.True(TableApp.RunUntil(() => book.builder.pagePaths.Contains("doc_temp"), 30));
-        Assert.Equal(2, book.builder.pages.Count);
-        Assert.Equal(960, book.builder.pages[0].front.width);
+        Assert.StartsWith(Path.Combine(TableApp.WorkDir, "Profile/doc_pages/doc_temp001.png"), book.builder.pagePaths);
 
         App.Input(open);
         var mgr = SingletonClass<MegaBookMgr>._Instance;

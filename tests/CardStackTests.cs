@@ -108,36 +108,31 @@ public class CardStackTests
     [Fact]
     public void SeaBottomLoopsItsVideoUntilDisabled()
     {
-        string video = Path.Combine(TableApp.Assets, "StreamingAssets/seabottom-test.mp4");
-        File.WriteAllBytes(video, new byte[16]);
-        try
-        {
-            TableApp.Start(relay: false);
-            TableApp.Run(0.1f);
-            var go = Scenes.UI("SeaBottom", GameObject.Find("Scene/OceanCanvas").transform, typeof(RawImage), typeof(MediaPlayer), typeof(SeaBottomMedia));
-            var sea = go.GetComponent<SeaBottomMedia>();
-            sea.rawImage = go.GetComponent<RawImage>();
-            sea.mediaPlayer = go.GetComponent<MediaPlayer>();
-            TableApp.Run(0.2f);
-            Assert.Null(sea.rawImage.texture);
+        TableApp.Start(relay: false);
+        File.WriteAllBytes(Path.Combine(TableApp.Assets, "StreamingAssets/seabottom-test.mp4"), new byte[16]);
+        TableApp.Run(0.1f);
+        var go = Scenes.UI("SeaBottom", GameObject.Find("Scene/OceanCanvas").transform, typeof(RawImage), typeof(MediaPlayer), typeof(SeaBottomMedia));
+        var sea = go.GetComponent<SeaBottomMedia>();
+        sea.rawImage = go.GetComponent<RawImage>();
+        sea.mediaPlayer = go.GetComponent<MediaPlayer>();
+        TableApp.Run(0.2f);
+        Assert.Null(sea.rawImage.texture);
 
-            AssetBundleMgr._Instance.LoadBundle("lordetra.common");
-            sea.SetMedia("seabottom-test.mp4");
-            TableApp.Run(0.2f);
-            Assert.True(sea.rawImage.enabled);
-            Assert.NotNull(sea.rawImage.texture);
-            Assert.Same(sea.mediaPlayer.TextureProducer.GetTexture(), sea.rawImage.texture);
-            var shared = AssetBundleMgr._Instance.LoadAssetFromBundle<Material>("lordetra.common", "PQNormalCupVideoMat");
-            Assert.Same(shared.shader, sea.rawImage.material.shader);
-            Assert.NotSame(shared, sea.rawImage.material);
+        AssetBundleMgr._Instance.LoadBundle("lordetra.common");
+        sea.SetMedia("seabottom-test.mp4");
+        TableApp.Run(0.2f);
+        Assert.True(sea.rawImage.enabled);
+        Assert.NotNull(sea.rawImage.texture);
+        Assert.Same(sea.mediaPlayer.TextureProducer.GetTexture(), sea.rawImage.texture);
+        var shared = AssetBundleMgr._Instance.LoadAssetFromBundle<Material>("lordetra.common", "PQNormalCupVideoMat");
+        Assert.Same(shared.shader, sea.rawImage.material.shader);
+        Assert.NotSame(shared, sea.rawImage.material);
 
-            go.SetActive(false);
-            go.SetActive(true);
-            TableApp.Run(0.2f);
-            Assert.False(sea.rawImage.enabled);
-            Assert.Null(sea.rawImage.texture);
-            Assert.False(sea.enabled);
-        }
-        finally { File.Delete(video); }
+        go.SetActive(false);
+        go.SetActive(true);
+        TableApp.Run(0.2f);
+        Assert.False(sea.rawImage.enabled);
+        Assert.Null(sea.rawImage.texture);
+        Assert.False(sea.enabled);
     }
 }

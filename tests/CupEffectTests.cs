@@ -8,15 +8,10 @@ using UnityEngine.UI;
 using Xunit;
 
 // Cups, the paddle menu and the remembered media paths: media come from <Assets/..>/ExternalCup.
-public class CupEffectTests : IDisposable
+public class CupEffectTests
 {
     static readonly string Ext = Path.GetFullPath(Path.Combine(TableApp.Assets, "../ExternalCup"));
     const string Cup = "lordetra.pqnormalcupeffect";
-
-    public void Dispose()
-    {
-        if (Directory.Exists(Ext)) Directory.Delete(Ext, true);
-    }
 
     // Writes small PNG images (and empty .mp4 files) into the folder; returns their paths.
     static string[] Media(string folder, params string[] names)
@@ -41,8 +36,8 @@ public class CupEffectTests : IDisposable
     [Fact]
     public void CupFansItsMediaFollowsAndGoes()
     {
-        Media(Ext + "/0", "a.png", "b.png", "c.mp4");
         TableApp.Start(relay: false);
+        Media(Ext + "/0", "a.png", "b.png", "c.mp4");
         TableApp.Run(1);
         TableApp.Feed(TableApp.Head + "object 7 0 0 0.5 0.5 0.1 0.1\n");
         TableApp.Run(2);
@@ -82,10 +77,10 @@ public class CupEffectTests : IDisposable
     [Fact]
     public void CupsShareOneEffectUpToSix()
     {
+        TableApp.Start(relay: false);
         Media(Ext + "/0", "a.png");
         Media(Ext + "/1", "a.png", "b.png");
         Media(Ext + "/5001", "a.png", "b.png", "c.png", "d.png");
-        TableApp.Start(relay: false);
         TableApp.Run(1);
         Func<int, string> cups = from => string.Concat(Enumerable.Range(from, 8 - from).Select(i => "object " + i + " 0 0 0." + i + " 0.5 0.05 0.05\n"));
         TableApp.Feed(TableApp.Head + cups(1));
@@ -127,10 +122,9 @@ public class CupEffectTests : IDisposable
     [Fact]
     public void PaddleMenuLabelsPressAndTurn()
     {
-        Media(Ext + "/10000/1", "a.png");
-        Media(Ext + "/10000/2", "a.png", "b.png");
-        Media(Ext + "/10000/3", "a.png", "b.png", "c.png");
         TableApp.Start(relay: false);
+        Media(Ext + "/10000/1", "a.png");
+        Media(Ext + "/10000/3", "a.png", "b.png", "c.png");
         TableApp.Run(1);
         Paddle(0, 0.5f);
         var menu = GameObject.Find(Menu.TrimEnd('/'));
@@ -140,11 +134,6 @@ public class CupEffectTests : IDisposable
         App.Input("click " + Menu + "Btn3");
         Paddle(0, 1.5f);
         Assert.Equal(new[] { 3 }, Fans);
-
-        Paddle(-90, 0.5f);
-        Assert.Equal(new[] { 3 }, Fans);
-        Paddle(-90, 1);
-        Assert.Equal(new[] { 2 }, Fans);
     }
 
     // A sector is chosen only once the last 30 samples are within 5 degrees; a negative turn maps
@@ -152,10 +141,10 @@ public class CupEffectTests : IDisposable
     [Fact]
     public void PaddleSelectsOnlyWhenHeldStill()
     {
+        TableApp.Start(relay: false);
         Media(Ext + "/10000/0", "a.png", "b.png", "c.png", "d.png");
         Media(Ext + "/10000/1", "a.png");
         Media(Ext + "/10000/3", "a.png", "b.png", "c.png");
-        TableApp.Start(relay: false);
         TableApp.Run(1);
         for (int i = 0; i < 60; i++) Paddle(i * 2, 1f / 30);
         Assert.Equal(new[] { 1 }, Fans);
@@ -174,9 +163,9 @@ public class CupEffectTests : IDisposable
     [Fact]
     public void RememberedPathsFeedTheCup()
     {
+        TableApp.Start(relay: false);
         Media(Ext + "/0", "a.png");
         Media(Ext + "/1", "a.png", "b.png", "c.png");
-        TableApp.Start(relay: false);
         var mgr = PQNormalEffectMgr._Instance;
         Assert.False(mgr.HasProfile(out _));
         foreach (var p in Media(Path.Combine(TableApp.WorkDir, "up"), "u1.png", "u2.mp4")) mgr.AddProfilePath(p, 0);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using LordeTra.Phone;
@@ -23,13 +22,6 @@ public class DealingTests
     static Transform Cards => Boot.me.paiRoot;
 
     static void Near(Vector2 expected, Vector2 actual) => Assert.True((expected - actual).magnitude < 0.05f, expected + " != " + actual);
-
-    static string Next(BlockingCollection<string> sent, string text)
-    {
-        string found = null;
-        TableApp.RunUntil(() => { while (found == null && sent.TryTake(out var m)) if (m.Contains(text)) found = m; return found != null; });
-        return found;
-    }
 
     [Fact]
     public void DealtCardFliesOutShowsItsPictureAndMirrorsGeometry()
@@ -142,7 +134,7 @@ public class DealingTests
     {
         using (var remote = new Remote())
         {
-            Assert.NotNull(Next(remote.Relay.Received, "tableid"));
+            Assert.NotNull(TableApp.NextSent(remote.Relay.Received, "tableid"));
             TableApp.Relay.Send(7, "{\"screenshot\":\"\"}");
             string shot = Path.Combine(remote.Dir, "nginx/html/img/11234568/screenshot/screenshot.jpg");
             System.Drawing.Size size = default;
@@ -164,17 +156,17 @@ public class DealingTests
         using (var remote = new Remote())
         {
             var far = remote.Relay.Received;
-            Assert.Equal("{\"tableid\":11234568,\"tablename\":\"" + System.Net.Dns.GetHostName() + "\"}", Next(far, "tableid"));
+            Assert.Equal("{\"tableid\":11234568,\"tablename\":\"" + System.Net.Dns.GetHostName() + "\"}", TableApp.NextSent(far, "tableid"));
             TableApp.Feed(Phones((5, 0.5f, 0.5f)));
-            Assert.NotNull(Next(far, "\"2+5\""));
+            Assert.NotNull(TableApp.NextSent(far, "\"2+5\""));
             TableApp.Feed(Phones());
-            Assert.Equal("{\"table\":{\"sendToId\":-999,\"message\":{\"videostatus\":4}}}", Next(far, "videostatus"));
+            Assert.Equal("{\"table\":{\"sendToId\":-999,\"message\":{\"videostatus\":4}}}", TableApp.NextSent(far, "videostatus"));
             Assert.Contains("-999", TableApp.NextSent("videostatus\":4"));
 
             TableApp.Feed(Phones((6, 0.5f, 0.5f)));
-            Assert.NotNull(Next(far, "\"2+6\""));
+            Assert.NotNull(TableApp.NextSent(far, "\"2+6\""));
             remote.Relay.Send(6000, Info(6, "R1", 1));
-            Assert.Equal("{\"table\":{\"sendToId\":6000,\"message\":{\"showui\":\"\"}}}", Next(far, "showui"));
+            Assert.Equal("{\"table\":{\"sendToId\":6000,\"message\":{\"showui\":\"\"}}}", TableApp.NextSent(far, "showui"));
             var s = PhoneStateValue.PhoneStateValues[6];
             Assert.True(TableApp.RunUntil(() => s.loadPicState == PhoneStateValue.LoadPictureState.End));
             Assert.Null(s.picDics);
@@ -182,9 +174,9 @@ public class DealingTests
 
             var local = Bind(5, 7, "A1");
             TableApp.Relay.Send(7, Fapai(Id(local, "2.jpg"), "1", "1"));
-            Assert.Equal("{\"table_showImages\":\"2.jpg\"}", Next(far, "table_showImages"));
+            Assert.Equal("{\"table_showImages\":\"2.jpg\"}", TableApp.NextSent(far, "table_showImages"));
             TableApp.Relay.Send(7, "{\"reset\":\"A1\"}");
-            Assert.Equal("{\"table_showImages\":\"empty\"}", Next(far, "table_showImages"));
+            Assert.Equal("{\"table_showImages\":\"empty\"}", TableApp.NextSent(far, "table_showImages"));
             Assert.DoesNotContain(PhoneTests.Drain(), m => m.Contains("table_showImages"));
         }
     }

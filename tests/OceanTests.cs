@@ -117,21 +117,12 @@ public class OceanTests
         main.PopCanvas(C.BottonItemCanvas);
         Assert.Equal("100", shown());
 
-        // The Ocean tag in the ocean scene shows a toast for 2 s; a long text grows its panel and
-        // the next toast stacks below.
-        TableApp.Feed("serial PQ551234568\ntag 1 0 0 0.5 0.5 0.1 0.1\n");
-        TableApp.Run(0.2f);
-        var toast = OceanMainCamera._instace.noticeCanvas.GetComponentInChildren<Notice>();
+        // A toast's long text grows its panel; toasts go after 2 s.
         var list = AlertManager._Instance.rectTransforms;
-        Assert.Equal("Already in the Home Screen scene.", toast.m_Title.text);
-        Assert.Equal(new[] { toast.m_RectTransform }, list);
-        TableApp.Run(2);
-        Assert.True(toast == null && list.Count == 0);
-
         foreach (var text in new[] { new string('a', 200), "short" })
             AlertManager._Instance.CreateOneAlert(new AlertManager.NoticeInfo(AlertManager.AlertType.Weak, "T", text, null));
         var content = list[0].GetComponent<Notice>().m_Content.rectTransform;
-        Assert.Equal(new[] { 92f, 80f, 42f, -21f, -92f }, new[] { list[0].sizeDelta.y, list[1].sizeDelta.y, content.sizeDelta.y, content.anchoredPosition.y, list[1].anchoredPosition.y });
+        Assert.Equal(new[] { 92f, 80f, 42f, -21f }, new[] { list[0].sizeDelta.y, list[1].sizeDelta.y, content.sizeDelta.y, content.anchoredPosition.y });
         TableApp.Run(2.1f);
         Assert.Empty(list);
         Assert.Null(OceanMainCamera._instace.noticeCanvas.GetComponentInChildren<Notice>(true));

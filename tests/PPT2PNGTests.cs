@@ -24,8 +24,9 @@ public class PPT2PNGTests
             w.Write(text);
     }
 
-    // A minimal .pptx: the slide size (EMU) in ppt/presentation.xml and empty slide parts.
-    static string MakeDeck(string path, int slides, long cx, long cy)
+    // A minimal .pptx as PowerPoint writes it: the slide size (EMU) in ppt/presentation.xml and one
+    // part a slide. The other tests' decks come from here too.
+    internal static string MakeDeck(string path, int slides, long cx, long cy)
     {
         using (ZipArchive zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
         {

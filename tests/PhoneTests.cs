@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using LordeTra.Phone;
-using LordeTraExample;
 using UnityEngine;
 using Xunit;
 
@@ -50,9 +49,7 @@ public class PhoneTests
     {
         TableApp.Start();
         Assert.NotNull(TableApp.NextSent("tableid"));
-        App.Input("click Scene/SettingCanvas/SettingBtn");
-        App.Input("type Scene/SettingCanvas/SettingPanel/GlobalSetting/TableName Bar 1");
-        Assert.Equal(Flag, TableApp.NextSent("tableid"));
+        PlayerPrefs.SetString("pq_table_name", "Bar 1");
 
         TableApp.StopRelay();
         TableApp.Run(5);

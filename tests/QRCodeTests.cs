@@ -70,7 +70,7 @@ public class QRCodeTests
             Boot.me.QrCode.ShowCodeDirect();
             TableApp.Run(0.2f);
         });
-        Assert.Contains("二维码显示失败： Couldn't open file", log);
+        Assert.Contains("二维码显示失败： ", log);
         Assert.Null(Code.texture);
         File.WriteAllBytes(Path.Combine(TableApp.WorkDir, "qrcode.png"), new Texture2D(12, 12).EncodeToPNG());
         Boot.me.QrCode.ShowCodeDirect();

@@ -1,7 +1,8 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using LordeTraExample;
 using UnityEngine;
@@ -24,20 +25,6 @@ public class SettingsTests
         var png = new Texture2D(8, 8).EncodeToPNG();
         File.WriteAllBytes(path, png);
         using (var f = File.OpenWrite(path)) f.SetLength(png.Length + junk);
-        return path;
-    }
-
-    // A .pptx as PowerPoint writes it: the slide size and one part a slide.
-    static string MakeDeck(string path, int slides)
-    {
-        const string P = "http://schemas.openxmlformats.org/presentationml/2006/main";
-        using (var zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
-        {
-            var parts = new System.Collections.Generic.Dictionary<string, string> { { "ppt/presentation.xml", "<p:presentation xmlns:p=\"" + P + "\"><p:sldSz cx=\"190500\" cy=\"190500\"/></p:presentation>" } };
-            for (int i = 1; i <= slides; i++) parts["ppt/slides/slide" + i + ".xml"] = "<p:sld xmlns:p=\"" + P + "\"/>";
-            foreach (var p in parts)
-                using (var w = new StreamWriter(zip.CreateEntry(p.Key).Open())) w.Write(p.Value);
-        }
         return path;
     }
 
@@ -182,7 +169,7 @@ public class SettingsTests
         OpenPage();
         Click("DocEditBtn");
         Assert.Equal(1, Row(2).childCount);
-        Choose(MakeDeck(Path.Combine(Pick, "Deck.pptx"), 3), Row(2).GetChild(0));
+        Choose(PPT2PNGTests.MakeDeck(Path.Combine(Pick, "Deck.pptx"), 3, 190500, 190500), Row(2).GetChild(0));
         Assert.True(TableApp.RunUntil(() => Tip == "File loaded.", 30), Tip);
         Assert.True(File.Exists(Path.Combine(TableApp.WorkDir, "Profile/doc_temp.pptx")));
         Assert.Equal(3, Row(2).childCount);
@@ -226,8 +213,19 @@ public class SettingsTests
         PlayerPrefs.SetString("pq_table_name", "Table A");
         TableApp.Run(0.1f);
         Assert.Equal("Table A", GameObject.Find(global + "/TableName").GetComponent<InputField>().text);
-        string ip = GameObject.Find(global + "/Ip").GetComponent<Text>().text;
-        Assert.True(ip == "127.0.0.1" || System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces().Length > 1, ip);
+        // The machine's own address: the one its default route leaves from (connecting a UDP
+        // socket sends nothing); loopback when it has no route out.
+        string own = "127.0.0.1";
+        try
+        {
+            using (var s = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            {
+                s.Connect("198.51.100.1", 9);
+                own = ((IPEndPoint)s.LocalEndPoint).Address.ToString();
+            }
+        }
+        catch (SocketException) { }
+        Assert.Equal(own, GameObject.Find(global + "/Ip").GetComponent<Text>().text);
         App.Input("type " + global + "/TableName Table A");
         App.Input("type " + global + "/TableName Table B");
         Assert.Equal("{\"tableid\":11234568,\"tablename\":\"Table B\"}", TableApp.NextSent("tableid"));

@@ -12,8 +12,12 @@ public static class TableApp
 {
     public const int RelayPort = 19988;
     public static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
-    public static readonly string Assets = Path.GetFullPath(Path.Combine(Bin, "../../../../001_LordeTra/Assets"));
     public static readonly string WorkDir = Path.Combine(Path.GetTempPath(), "lordetra-tests-" + System.Diagnostics.Process.GetCurrentProcess().Id);
+    // The app's data folder (Application.dataPath): a copy of the checkout's 001_LordeTra/Assets in
+    // WorkDir, so that what the app and the tests write beside it (Persistent/ with the PlayerPrefs,
+    // ExternalCup/, StreamingAssets/) stays out of the checkout.
+    public static readonly string Assets = Path.Combine(WorkDir, "Assets");
+    static readonly string CheckoutAssets = Path.GetFullPath(Path.Combine(Bin, "../../../../001_LordeTra/Assets"));
     public static readonly string FeedPath = Path.Combine(WorkDir, "feed.txt");
     public static PhoneRelay Relay;
     static FileServer files;
@@ -35,6 +39,10 @@ public static class TableApp
             foreach (var f in Directory.GetFiles(Path.Combine(Bin, dir)))
                 File.Copy(f, Path.Combine(WorkDir, dir, Path.GetFileName(f)));
         }
+        foreach (var dir in Directory.GetDirectories(CheckoutAssets, "*", SearchOption.AllDirectories))
+            Directory.CreateDirectory(Assets + dir.Substring(CheckoutAssets.Length));
+        foreach (var f in Directory.GetFiles(CheckoutAssets, "*", SearchOption.AllDirectories))
+            File.Copy(f, Assets + f.Substring(CheckoutAssets.Length));
         Environment.CurrentDirectory = WorkDir;
         if (files == null)
         {
@@ -83,6 +91,13 @@ public static class TableApp
         File.Copy(FeedPath + ".tmp", FeedPath, true);
     }
 
+    // The detection feed's head with the given objects, then frames for the given game time.
+    public static void Frame(string objects, float seconds = 0.2f)
+    {
+        Feed(Head + objects);
+        Run(seconds);
+    }
+
     // Runs frames of 1/30 s for the given game time.
     public static void Run(float seconds)
     {
@@ -104,12 +119,15 @@ public static class TableApp
     }
 
     // The next message the table sent to the relay that contains the text, within the time.
-    public static string NextSent(string contains, float seconds = 10)
+    public static string NextSent(string contains, float seconds = 10) => NextSent(Sent, contains, seconds);
+
+    // The same for messages another relay received.
+    public static string NextSent(BlockingCollection<string> sent, string contains, float seconds = 10)
     {
         string found = null;
         RunUntil(() =>
         {
-            while (found == null && Sent.TryTake(out var m)) if (m.Contains(contains)) found = m;
+            while (found == null && sent.TryTake(out var m)) if (m.Contains(contains)) found = m;
             return found != null;
         }, seconds);
         return found;

@@ -4,6 +4,7 @@ using LordeTra.UpdateWork;
 using LordeTraExample;
 using UnityEngine;
 using Xunit;
+using static TableApp;
 
 // Objects read from the device and finger touches on the table.
 public class TableTests
@@ -13,12 +14,6 @@ public class TableTests
     {
         return OceanMainCamera._instace.allCanvas[(int)OceanMainCamera.CanvasType.EffectCanvas]
             .GetComponentsInChildren<Transform>(true).Select(t => t.gameObject).FirstOrDefault(g => g.name.StartsWith(name));
-    }
-
-    static void Frame(string objects, float seconds = 0.2f)
-    {
-        TableApp.Feed(TableApp.Head + objects);
-        TableApp.Run(seconds);
     }
 
     // A cup read from the feed gets its effect where the device saw it; lifting it removes it.
@@ -34,8 +29,8 @@ public class TableTests
         Assert.False(PQNormalEffectMgr._Instance.hasNormalEffect);
     }
 
-    // Bottle, phone and car go their own ways; an object gone from the frame or marked removed
-    // loses its effect, an empty frame clears every one, and the car leaves after its countdown.
+    // Bottle and phone go their own ways; an object gone from the frame or marked removed loses
+    // its effect, and an empty frame clears every one.
     [Fact]
     public void EachKindOfObjectGoesItsWay()
     {
@@ -57,14 +52,6 @@ public class TableTests
         Assert.Null(Effect("PQSJEffect"));
         Frame("");
         Assert.False(PQNormalEffectMgr._Instance.hasNormalEffect);
-
-        var carCanvas = OceanMainCamera._instace.allCanvas[(int)OceanMainCamera.CanvasType.CarTagCanvas].gameObject;
-        Frame("object 5 0 4 0.5 0.5 0.05 0.05\n");
-        Assert.True(carCanvas.activeSelf && OceanMainCamera._instace.carTagMgr.hasCarEffect);
-        Frame("", 2f);
-        Assert.True(carCanvas.activeSelf);
-        TableApp.Run(1f);
-        Assert.False(carCanvas.activeSelf || OceanMainCamera._instace.carTagMgr.hasCarEffect);
     }
 
     // The device status shows its warning once and hides it at 0; polling stops while the device

@@ -6,6 +6,7 @@ using LordeTraExample;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static TableApp;
 
 // Tags on the table: rings, scene switching, toasts, notices and app launches.
 public class TagTests
@@ -16,12 +17,6 @@ public class TagTests
     static TagObject Ring(DeskTagMgr.TagType type)
     {
         return Root.m_tagResParentTrans.GetComponentsInChildren<TagObject>().FirstOrDefault(r => r.m_tagType == type);
-    }
-
-    static void Frame(string tags, float seconds = 0.5f)
-    {
-        TableApp.Feed(TableApp.Head + tags);
-        TableApp.Run(seconds);
     }
 
     // A Book tag puts its ring where it lies and opens the book through TempScene; the ring follows
@@ -40,9 +35,9 @@ public class TagTests
         }
         Assert.Equal(new[] { "LordeTraProject", "TempScene", "Book" }, scenes.Distinct().ToArray());
         Assert.Equal(new Vector2(960, 810), Ring(DeskTagMgr.TagType.BookTag).m_ringParentTrans.anchoredPosition);
-        Frame("tag 1 0 1 0.2 0.5 0.05 0.05\n");
+        Frame("tag 1 0 1 0.2 0.5 0.05 0.05\n", 0.5f);
         Assert.Equal(new Vector2(384, 540), Ring(DeskTagMgr.TagType.BookTag).m_ringParentTrans.anchoredPosition);
-        Frame("");
+        Frame("", 0.5f);
         Assert.Null(Ring(DeskTagMgr.TagType.BookTag));
         Assert.False(DeskTagMgr._Instance.HasTag);
         App.Input("click Book/BookCanvas/BackBtn");
@@ -57,7 +52,7 @@ public class TagTests
     {
         TableApp.Start(relay: false);
         TableApp.Run(0.5f);
-        Frame("tag 2 0 0 0.75 0.5 0.05 0.05\n");
+        Frame("tag 2 0 0 0.75 0.5 0.05 0.05\n", 0.5f);
         Assert.Equal("LordeTraProject", SceneManager.GetActiveScene().name);
         var toast = OceanMainCamera._instace.noticeCanvas.GetComponentsInChildren<Notice>().Single();
         Assert.Equal("Already in the Home Screen scene.", toast.m_Title.text);
@@ -69,10 +64,10 @@ public class TagTests
         TableApp.Run(2.5f);
         Assert.Empty(OceanMainCamera._instace.noticeCanvas.GetComponentsInChildren<Notice>());
 
-        Frame("tag 3 0 -1 0.5 0.5 0.05 0.05\n");
+        Frame("tag 3 0 -1 0.5 0.5 0.05 0.05\n", 0.5f);
         const string car = "object 5 0 4 0.5 0.5 0.05 0.05\n";
-        Frame(car);
-        Frame(car + "tag 1 0 1 0.5 0.25 0.05 0.05\n");
+        Frame(car, 0.5f);
+        Frame(car + "tag 1 0 1 0.5 0.25 0.05 0.05\n", 0.5f);
         Assert.Equal("LordeTraProject", SceneManager.GetActiveScene().name);
         Assert.False(DeskTagMgr._Instance.HasTag);
         Assert.Equal(0, Root.m_tagResParentTrans.childCount);
@@ -93,25 +88,25 @@ public class TagTests
         Assert.True(TableApp.RunUntil(() => launches() == 1));
 
         const string ocean = "tag 2 0 0 0.75 0.5 0.05 0.05\n";
-        Frame(ocean + "tag 1 0 1 0.5 0.25 0.05 0.05\n");
+        Frame(ocean + "tag 1 0 1 0.5 0.25 0.05 0.05\n", 0.5f);
         DeskTagMgr._Instance.LoadTagNotice(app);
         var notices = Root.m_tagNoticeTrans.GetComponentsInChildren<TagNotice>();
         Assert.Equal(new[] { new Vector2(1440, 540), new Vector2(960, 810) },
             notices.Select(n => n.m_RectTransform.anchoredPosition).OrderByDescending(p => p.x).ToArray());
         Assert.Equal("Please remove the 2 tag(s) from the table.", Root.m_noticeText.text);
-        Frame(ocean);
+        Frame(ocean, 0.5f);
         Assert.Equal("Please remove the 1 tag(s) from the table.", Root.m_noticeText.text);
         Assert.Single(Root.m_tagNoticeTrans.GetComponentsInChildren<TagNotice>());
-        Frame("");
+        Frame("", 0.5f);
         Assert.False(Root.m_tagNoticeTrans.gameObject.activeSelf);
         Assert.True(TableApp.RunUntil(() => launches() == 2));
 
-        Frame(ocean);
+        Frame(ocean, 0.5f);
         DeskTagMgr._Instance.LoadTagNotice(app);
         DeskTagMgr._Instance.DeleteAllNotice();
         TableApp.Run(0.1f);
         Assert.Empty(Root.m_tagNoticeTrans.GetComponentsInChildren<TagNotice>());
-        Frame("");
+        Frame("", 0.5f);
         System.Threading.Thread.Sleep(300);
         Assert.Equal(2, launches());
     }
