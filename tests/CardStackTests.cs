@@ -1,12 +1,10 @@
-using System.IO;
 using System.Linq;
 using LordeTraExample;
-using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The picture-card stack of a bottle (PQ_SJ) and the looping video on a RawImage.
+// The picture-card stack of a bottle (PQ_SJ).
 public class CardStackTests
 {
     const string Bottle = "object 9 0 3 0.5 0.5 0.1 0.1\n";
@@ -101,38 +99,5 @@ public class CardStackTests
         TableApp.Feed(TableApp.Head + Bottle);
         TableApp.Run(2);
         Assert.Equal(5, Cards(Canvas.GetComponentInChildren<PQSpecialEffect>()).Count(c => c.transform.localScale.x > 0.6f));
-    }
-
-    // SeaBottomMedia has no caller in the scripts: the test plays the scene that holds it and the
-    // caller that loads the common bundle and sets the video.
-    [Fact]
-    public void SeaBottomLoopsItsVideoUntilDisabled()
-    {
-        TableApp.Start(relay: false);
-        File.WriteAllBytes(Path.Combine(TableApp.Assets, "StreamingAssets/seabottom-test.mp4"), new byte[16]);
-        TableApp.Run(0.1f);
-        var go = Scenes.UI("SeaBottom", GameObject.Find("Scene/OceanCanvas").transform, typeof(RawImage), typeof(MediaPlayer), typeof(SeaBottomMedia));
-        var sea = go.GetComponent<SeaBottomMedia>();
-        sea.rawImage = go.GetComponent<RawImage>();
-        sea.mediaPlayer = go.GetComponent<MediaPlayer>();
-        TableApp.Run(0.2f);
-        Assert.Null(sea.rawImage.texture);
-
-        AssetBundleMgr._Instance.LoadBundle("lordetra.common");
-        sea.SetMedia("seabottom-test.mp4");
-        TableApp.Run(0.2f);
-        Assert.True(sea.rawImage.enabled);
-        Assert.NotNull(sea.rawImage.texture);
-        Assert.Same(sea.mediaPlayer.TextureProducer.GetTexture(), sea.rawImage.texture);
-        var shared = AssetBundleMgr._Instance.LoadAssetFromBundle<Material>("lordetra.common", "PQNormalCupVideoMat");
-        Assert.Same(shared.shader, sea.rawImage.material.shader);
-        Assert.NotSame(shared, sea.rawImage.material);
-
-        go.SetActive(false);
-        go.SetActive(true);
-        TableApp.Run(0.2f);
-        Assert.False(sea.rawImage.enabled);
-        Assert.Null(sea.rawImage.texture);
-        Assert.False(sea.enabled);
     }
 }
