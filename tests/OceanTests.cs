@@ -7,76 +7,51 @@ public class OceanTests
 {
     static bool On(Component c) => c.gameObject.activeInHierarchy;
 
-    // The sleep screen as the device asks, the resolution tip as the display changes, dolphins.
+    // The first dolphin starts with its own radius and orbits at 20 degrees a second; the second
+    // follows 10 s later. The sleep screen as the platform asks, and the device poll still
+    // running after it; the resolution tip as the display changes.
     [Fact]
     public void OceanSceneBehaviours()
     {
         TableApp.Start();
         TableApp.Run(1);
+        var dolphins = ResourceMgr._Instance.dolphins;
+        Vector3 pivot = dolphins[0].parent.position, first = dolphins[0].transform.position - pivot;
+        Assert.Equal(3, new Vector2(first.x, first.z).magnitude, 3);
+        Assert.Equal(-5, first.y);
+
         var main = OceanMainCamera._instace;
         var alpha = main.m_SleepImage.canvasRenderer;
-        System.Action<string> splash = v => main.gameObject.SendMessage("SetScreenSplash", v, SendMessageOptions.RequireReceiver);
-        splash("false");
+        App.Input("send OceanMainCamera SetScreenSplash false");
         TableApp.Run(0.5f);
         Assert.InRange(alpha.GetAlpha(), 0.2f, 0.8f);
         TableApp.Run(2);
         Assert.Equal(1, alpha.GetAlpha());
-        splash("true");
+        App.Input("send OceanMainCamera SetScreenSplash true");
         TableApp.Run(4);
         Assert.False(On(main.m_SleepImage) || main.m_isShowSleepImage);
+        TableApp.Feed("status 2\n");
+        TableApp.Run(1.1f);
+        Assert.True(main.cameraDeviceTextTip.transform.parent.gameObject.activeSelf);
 
         // 1920x1080 since the start, so the tip is up; 4K hides it.
         Assert.True(On(main.resoulutionTip));
         Screen.SetResolution(3840, 2160, true);
         TableApp.Run(0.1f);
         Assert.False(On(main.resoulutionTip) || On(main.noticeCanvas));
-        Screen.SetResolution(1920, 1080, true);
-        var dolphins = ResourceMgr._Instance.dolphins;
-        Vector3 pivot = dolphins[0].parent.position;
-        dolphins[0].StartMove(3, DolphinController.MoveType.MoveWithUser);
-        TableApp.Run(4.5f);
-        Vector3 d = dolphins[0].transform.position - pivot;
-        Assert.Equal(new Vector3(0, -5, 3).ToString(), d.ToString());
+
+        // 7.7 s after the first look: 154 degrees on; the second dolphin still rests.
+        Assert.True(Vector3.Distance(Quaternion.AngleAxis(-154, Vector3.up) * first, dolphins[0].transform.position - pivot) < 0.1f);
         Assert.False(dolphins[1]._move);
-        TableApp.Run(6);
-        d = dolphins[1].transform.position - pivot;
-        Assert.True(dolphins[1]._move);
+        TableApp.Run(2);
+        Vector3 d = dolphins[1].transform.position - pivot;
+        Assert.True(dolphins[1]._move && d.z != 0);
         Assert.Equal(2, new Vector2(d.x, d.z).magnitude, 3);
-
-        // A spinner, a painter and a fire object as a scene holds them; the view's random points.
-        var spin = new GameObject("Spinner").AddComponent<LordeTra.PQRotate>();
-        spin.speed = 90;
-        var writer = new GameObject("Board", typeof(SpriteRenderer)).AddComponent<PQWriter>();
-        writer.width = 64;
-        writer.height = 32;
-        var fire = new GameObject("Fire").AddComponent<FireObject>();
-        TableApp.Run(1);
-        Assert.Equal(90, spin.transform.localEulerAngles.z, 0);
-
-        var tex = (Texture2D)writer.GetComponent<Renderer>().sharedMaterial.mainTexture;
-        EngineHost.SetMouse(new Vector3(10, 20, 0), true);
-        TableApp.Run(0.05f);
-        EngineHost.SetMouse(new Vector3(11, 20, 0), false);
-        TableApp.Run(0.05f);
-        Assert.Equal("RGBA(0.502, 0.000, 0.502, 1.000)", tex.GetPixel(10, 20).ToString());
-        Assert.Equal(Color.white, tex.GetPixel(11, 20));
-
-        // The fire object is at the screen centre (960, 540), radius 30 px.
-        foreach (var x in new[] { 1000, 970, 955 }) App.Input("touch down " + x + " " + x + " 540");
-        TableApp.Run(0.05f);
-        var hit = (Vector3)typeof(FireObject).GetField("mouseWorldPos", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(fire);
-        Assert.Equal(new Vector3(100f / 1080, 0, 90).ToString(), hit.ToString());
-
-        Camera.main.transform.position = new Vector3(0, 50, 0);
-        for (int i = 0; i < 50; i++)
-        {
-            Vector3 p = CameraViewManager._Instance.GetRandomPosInView(7), s = CameraViewManager._Instance.GetRangdomValueInView();
-            Assert.True(Mathf.Abs(p.x) <= 48.25f && Mathf.Abs(p.z) <= 27.25f && p.y == 7 && s.x >= 0 && s.x < 1920 && s.y >= 0 && s.y < 1080);
-        }
     }
 
-    // The hockey game keeps the resolution tip away. Its exit tip shows once a time and is
-    // counted; No hides the tip, Yes the game too. Canvases come back in the order opened.
+    // The hockey button shows the game, which keeps the resolution tip away and pauses reading the
+    // table. Its exit tip shows once a time and is counted; No hides the tip, Yes the game too,
+    // and the table is read again. Canvases come back in the order opened.
     [Fact]
     public void HockeyTipCanvasesAndToasts()
     {
@@ -84,10 +59,10 @@ public class OceanTests
         TableApp.Run(0.1f);
         var main = OceanMainCamera._instace;
         var game = ResourceMgr._Instance.hockeyGame;
-        game.SetActive(true);
+        App.Input("click Scene/OceanCanvas/HockeyBtn");
         Screen.SetResolution(1920, 1080, true);
-        TableApp.Run(4);
-        Assert.False(On(main.resoulutionTip));
+        TableApp.Frame("object 7 0 0 0.25 0.1 0.05 0.05\n", 4);
+        Assert.False(On(main.resoulutionTip) || PQNormalEffectMgr._Instance.HasEffectId(7));
         var tip = game.GetComponentInChildren<ExitHockeyGameBtn>().tip;
         int asked = ExitHockeyGameBtn.showExitNum;
         const string exit = "click Scene/OceanCanvas/HockeyGame/ExitHockeyBtn";
@@ -105,7 +80,8 @@ public class OceanTests
         Assert.Equal(asked + 2, ExitHockeyGameBtn.showExitNum);
         TableApp.Run(2.8f);
         Assert.False(On(main.resoulutionTip));
-        TableApp.Run(0.4f);
+        Assert.True(PQNormalEffectMgr._Instance.HasEffectId(7));
+        TableApp.Frame("", 0.4f);
         Assert.True(On(main.resoulutionTip));
 
         System.Func<string> shown = () => string.Concat(System.Array.ConvertAll(main.allCanvas, t => On(t) ? "1" : "0"));

@@ -55,7 +55,7 @@ public class TableTests
     }
 
     // The device status shows its warning once and hides it at 0; polling stops while the device
-    // is down or the hockey game shows, and the table is read again afterwards.
+    // is down, and the table is read again afterwards.
     [Fact]
     public void DeviceStatusWarnsAndGatesPolling()
     {
@@ -87,14 +87,6 @@ public class TableTests
         TableApp.Feed("status 7\n");
         TableApp.Run(1.1f);
         Assert.Equal("The detection service has stopped. Please restart the software.", tip.text);
-        Frame("", 1.1f);
-
-        ResourceMgr._Instance.hockeyGame.SetActive(true);
-        Frame(cup);
-        Assert.False(PQNormalEffectMgr._Instance.HasEffectId(7));
-        ResourceMgr._Instance.HideHockey();
-        TableApp.Run(0.2f);
-        Assert.True(PQNormalEffectMgr._Instance.HasEffectId(7));
     }
 
     // A finger's pointer raises the PQTouch events, is counted, and steers the first ship to it,
