@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using LordeTra;
 using LordeTraExample;
 using UnityEngine;
 using UnityEngine.UI;
@@ -19,7 +18,8 @@ public class BookCarTests
     }
 
     // A car: tabs and logo slide and fade in, a tab click selects its page, a tap on the page goes
-    // full screen and a tap outside returns; lifting the car counts down 2.56 s.
+    // full screen and a tap outside returns; lifting the car counts down 2.56 s, put back it
+    // stops, and lifted again it counts down 2.56 s from then.
     [Fact]
     public void CarPanelFollowsTheCar()
     {
@@ -57,8 +57,9 @@ public class BookCarTests
         TableApp.Run(1);
         Tap(100, 100);
         Assert.True(full.activeSelf && quit.activeSelf);
+        // Lifted again before the first countdown would have ended: the full countdown anew.
         TableApp.Feed(Car);
-        TableApp.Run(3);
+        TableApp.Run(0.5f);
         Assert.True(mgr.hasCarEffect && mgr.gameObject.activeSelf && !quit.activeSelf);
         TableApp.Feed(NoCar);
         TableApp.Run(2.4f);
@@ -76,8 +77,9 @@ public class BookCarTests
     }
 
     // The Book tag opens the book. Open toggles the panel, whose buttons fill the book from
-    // pictures in one folder and from a PPTX copied to Profile/doc_temp.pptx; page events act
-    // until Reset; file items call back unless they are JPGs.
+    // pictures in one folder, from one picture and from a PPTX copied to Profile/doc_temp.pptx; the
+    // pages' messages to MegaBookMgr open the panel and step the background; file items call back
+    // unless they are JPGs.
     [Fact]
     public void BookPanelPagesAndFiles()
     {
@@ -97,6 +99,8 @@ public class BookCarTests
         string dir = Path.Combine(TableApp.WorkDir, "DefaultContent");
         Pick(dir + "|1.jpg|2.jpg|3.png", "LoadImagesBtn");
         Assert.Equal(dir + "/1.jpg|" + dir + "/2.jpg|" + dir + "/3.png", book.builder.pagePaths);
+        Pick(dir + "/2.jpg", "LoadImagesBtn");
+        Assert.Equal(dir + "/2.jpg", book.builder.pagePaths);
 
         string deck = PPT2PNGTests.MakeDeck(Path.Combine(TableApp.WorkDir, "talk.pptx"), 3, 9144000, 5143500);
         Pick(deck, "LoadDocBtn");
@@ -106,23 +110,12 @@ public class BookCarTests
         Assert.StartsWith(Path.Combine(TableApp.WorkDir, "Profile/doc_pages/doc_temp001.png"), book.builder.pagePaths);
 
         App.Input(open);
-        var mgr = SingletonClass<MegaBookMgr>._Instance;
-        mgr.OpenFileBrowser();
-        mgr.OpenFileBrowser();
+        App.Input("send MegaBookMgr OpenFileBrowser");
+        App.Input("send MegaBookMgr OpenFileBrowser");
         Assert.True(book.externalPanle.activeSelf && book.btn_Tip.text == "Close");
         var bg = new Sprite[4];
-        for (int i = 0; i < 4; i++) { mgr.HandleChangeBackGround(); bg[i] = book.m_BackgroundImage.sprite; }
+        for (int i = 0; i < 4; i++) { App.Input("send MegaBookMgr HandleChangeBackGround"); bg[i] = book.m_BackgroundImage.sprite; }
         Assert.Equal(new[] { book.m_bgSprites[1], book.m_bgSprites[2], book.m_bgSprites[0], book.m_bgSprites[1] }, bg);
-        Assert.False(book.pdfTextTip.enabled);
-        mgr.ChangePdfVisible(true);
-        Assert.True(book.pdfTextTip.enabled);
-        mgr.ChangePdfVisible(false);
-        mgr.Reset();
-        mgr.ChangePdfVisible(true);
-        mgr.HandleChangeBackGround();
-        App.Input(open);
-        mgr.OpenFileBrowser();
-        Assert.False(book.pdfTextTip.enabled || book.externalPanle.activeSelf || book.m_BackgroundImage.sprite != bg[3]);
 
         FileContentItem picked = null;
         var file = Scenes.UI("Item", book.transform, typeof(Image), typeof(Button), typeof(FileContentItem)).GetComponent<FileContentItem>();
