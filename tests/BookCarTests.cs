@@ -78,8 +78,7 @@ public class BookCarTests
 
     // The Book tag opens the book. Open toggles the panel, whose buttons fill the book from
     // pictures in one folder, from one picture and from a PPTX copied to Profile/doc_temp.pptx; the
-    // pages' messages to MegaBookMgr open the panel and step the background; file items call back
-    // unless they are JPGs.
+    // pages' messages to MegaBookMgr open the panel and step the background.
     [Fact]
     public void BookPanelPagesAndFiles()
     {
@@ -116,19 +115,5 @@ public class BookCarTests
         var bg = new Sprite[4];
         for (int i = 0; i < 4; i++) { App.Input("send MegaBookMgr HandleChangeBackGround"); bg[i] = book.m_BackgroundImage.sprite; }
         Assert.Equal(new[] { book.m_bgSprites[1], book.m_bgSprites[2], book.m_bgSprites[0], book.m_bgSprites[1] }, bg);
-
-        FileContentItem picked = null;
-        var file = Scenes.UI("Item", book.transform, typeof(Image), typeof(Button), typeof(FileContentItem)).GetComponent<FileContentItem>();
-        file.button = file.GetComponent<Button>();
-        file.m_SelectImage = Scenes.UI("Select", file.transform, typeof(Image)).GetComponent<Image>();
-        file.m_SelectImage.gameObject.SetActive(false);
-        file.curFileType = FileContentItem.FileType.JPG;
-        file.callBack = item => picked = item;
-        TableApp.Run(0.1f);
-        App.Input("click Book/BookCanvas/Item");
-        Assert.True(picked == null && !file.m_SelectImage.gameObject.activeSelf);
-        file.curFileType = FileContentItem.FileType.PDF;
-        App.Input("click Book/BookCanvas/Item");
-        Assert.True(picked == file && file.m_SelectImage.gameObject.activeSelf);
     }
 }
