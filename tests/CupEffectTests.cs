@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// Cups, the paddle menu and the remembered media paths: media come from <Assets/..>/ExternalCup.
+// Cups, the paddle tag's menu and the remembered media paths: media come from <Assets/..>/ExternalCup.
 public class CupEffectTests
 {
     static readonly string Ext = Path.GetFullPath(Path.Combine(TableApp.Assets, "../ExternalCup"));
@@ -106,55 +106,28 @@ public class CupEffectTests
         Assert.Equal(new[] { 4 }, Fans);
     }
 
-    // Drives a paddle tag as its missing caller would: LoadEffect every frame with the special
-    // index and the tag's turn (in units of pi, as UpdateEffect expects).
-    static void Paddle(float degrees, float seconds)
-    {
-        for (float t = 0; t < seconds; t += 1f / 30)
-        {
-            PQNormalEffectMgr._Instance.LoadEffect(PQNormalEffectMgr.NormalEffectType.NormalCup, -2, new Vector3(960, 540), 0, degrees / 180);
-            App.Frame(1f / 30);
-        }
-    }
-
     const string Menu = "OceanMainCamera/EffectCanvas/NormalCup(Clone)/NormalCupProPrefab(Clone)/";
 
+    // A paddle tag (type 3, TagPro.xml's Ocean entry) shows its menu and item 1's media from
+    // ExternalCup/10003/1, a pressed item shows its own; lifting the tag takes the effect and the
+    // bundle. The tag detail has no angle, so turning the menu is not reachable from the feed.
     [Fact]
-    public void PaddleMenuLabelsPressAndTurn()
+    public void PaddleTagShowsItsMenuAndThePressedItemUntilLifted()
     {
         TableApp.Start(relay: false);
-        Media(Ext + "/10000/1", "a.png");
-        Media(Ext + "/10000/3", "a.png", "b.png", "c.png");
+        Media(Ext + "/10003/1", "a.png");
+        Media(Ext + "/10003/3", "a.png", "b.png", "c.png");
         TableApp.Run(1);
-        Paddle(0, 0.5f);
+        TableApp.Frame("tag 1 0 3 0.5 0.5 0.1 0.1\n", 0.5f);
         var menu = GameObject.Find(Menu.TrimEnd('/'));
         Assert.Equal(new[] { "Fish", "Coral", "Whales", "Turtles" }, menu.GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<Text>().text));
         Assert.Equal(new[] { 1 }, Fans);
 
         App.Input("click " + Menu + "Btn3");
-        Paddle(0, 1.5f);
-        Assert.Equal(new[] { 3 }, Fans);
-    }
-
-    // A sector is chosen only once the last 30 samples are within 5 degrees; a negative turn maps
-    // to the sectors in reverse; removing the paddle takes its menu and media and the bundle.
-    [Fact]
-    public void PaddleSelectsOnlyWhenHeldStill()
-    {
-        TableApp.Start(relay: false);
-        Media(Ext + "/10000/0", "a.png", "b.png", "c.png", "d.png");
-        Media(Ext + "/10000/1", "a.png");
-        Media(Ext + "/10000/3", "a.png", "b.png", "c.png");
-        TableApp.Run(1);
-        for (int i = 0; i < 60; i++) Paddle(i * 2, 1f / 30);
-        Assert.Equal(new[] { 1 }, Fans);
-        Paddle(-60, 1.2f);
-        Assert.Equal(new[] { 4 }, Fans);
-        Paddle(-180, 1.2f);
+        TableApp.Run(1.5f);
         Assert.Equal(new[] { 3 }, Fans);
 
-        PQNormalEffectMgr._Instance.RemoveEffect(-2);
-        TableApp.Run(0.1f);
+        TableApp.Frame("tag 1 2 3 0.5 0.5 0.1 0.1\n");
         Assert.Empty(Effects);
         Assert.False(Loaded(Cup));
         Assert.False(Canvas.activeInHierarchy);

@@ -46,8 +46,9 @@ public class DealingTests
         TableApp.Relay.Send(7, "{\"fapai_end\":\"\"}");
         Assert.True(TableApp.RunUntil(() => Cards.childCount == 1));
 
+        // The card's offset after the move is taken from the panel's new place.
         TableApp.Feed(Phones((5, 0.6f, 0.5f)));
-        Assert.NotNull(TableApp.NextSent("\"imageid\":" + one));
+        Assert.NotNull(TableApp.NextSent("\"offset_x\":\"" + ((card.anchoredPosition.x + 960 - 1152) / PhoneStateValue.TableDPI).ToString("f3")));
         TableApp.Run(0.1f);
         TableApp.Relay.Send(7, "{\"P2T_SynImage\":{\"imageid\":" + one + ",\"width\":3,\"height\":2,\"offset_x\":1,\"offset_y\":1}}");
         Assert.True(TableApp.RunUntil(() => card.sizeDelta.x > 240));
@@ -101,6 +102,28 @@ public class DealingTests
         Bind(6, 8, "B2", 0.3f);
         Assert.Equal("{\"table\":{\"sendToId\":7,\"message\":{\"reset\":\"\"}}}", TableApp.NextSent("reset"));
         Assert.True(TableApp.RunUntil(() => Cards.childCount == 0));
+    }
+
+    // With no pictures on the server ("no file") a dealt card comes to rest without an exception.
+    [Fact]
+    public void CardFromAnEmptyPictureListRestsWithoutError()
+    {
+        TableApp.Start();
+        Assert.NotNull(TableApp.NextSent("tableid"));
+        foreach (var f in Directory.GetFiles(Path.Combine(TableApp.WorkDir, "nginx/html/img/11234568"))) File.Delete(f);
+        Assert.Null(Bind(5, 7, "A1").picDics);
+        var log = new StringWriter();
+        var was = Console.Error;
+        Console.SetError(log);
+        try
+        {
+            TableApp.Relay.Send(7, Fapai(1, "1", "0"));
+            Assert.NotNull(TableApp.NextSent("\"imageid\":1,"));
+            TableApp.Run(0.2f);
+        }
+        finally { Console.SetError(was); }
+        Assert.Equal(1, Cards.childCount);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     // The remote relay and file server on another loopback address (needUpdateRemote).

@@ -55,11 +55,12 @@ public class PPT2PNGTests
         return File.Exists(status) ? File.ReadAllText(status) : null;
     }
 
+    // The deck's name has braces: the page paths printed on the way are no format strings.
     [Fact]
     public void ConvertsEachSlideToPngOfSlideSize()
     {
         string dir = NewDir();
-        string deck = MakeDeck(Path.Combine(dir, "talk.pptx"), 3, 9144000, 5143500);
+        string deck = MakeDeck(Path.Combine(dir, "Plan {v2}.pptx"), 3, 9144000, 5143500);
         string outDir = Path.Combine(dir, "out");
         Directory.CreateDirectory(outDir);
         File.WriteAllText(Path.Combine(outDir, "old.png"), "old");
@@ -69,9 +70,9 @@ public class PPT2PNGTests
         string status = Run(dir, "ppt", deck, outDir);
 
         Assert.Equal("success", status.Split('\n')[0].TrimEnd('\r'));
-        Assert.Equal(new[] { "talk001.png", "talk002.png", "talk003.png" }, Directory.GetFiles(outDir).Select(Path.GetFileName).OrderBy(n => n));
+        Assert.Equal(new[] { "Plan {v2}001.png", "Plan {v2}002.png", "Plan {v2}003.png" }, Directory.GetFiles(outDir).Select(Path.GetFileName).OrderBy(n => n));
         for (int i = 1; i <= 3; i++)
-            using (Bitmap bmp = new Bitmap(Path.Combine(outDir, "talk00" + i + ".png")))
+            using (Bitmap bmp = new Bitmap(Path.Combine(outDir, "Plan {v2}00" + i + ".png")))
                 Assert.Equal(new Size(960, 540), bmp.Size);
         Directory.Delete(dir, true);
     }

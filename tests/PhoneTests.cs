@@ -134,6 +134,7 @@ public class PhoneTests
 
         Drain();
         TableApp.Run(1.2f);
+        Assert.True(effect.background.enabled);
         var sent = Drain();
         Assert.Contains(sent, m => m.StartsWith("{\"table\":{\"sendToId\":7,\"message\":{\"imagesyn\":{") && m.Contains("\"imageid\":-10000"));
         Assert.DoesNotContain(sent, m => m.Contains("-9999"));

@@ -65,8 +65,8 @@ public class SettingsTests
 
     static string NextReset(float seconds = 10) => TableApp.NextSent("{\"reset\":\"\"}", seconds);
 
-    // Job 1: list, edit, add images and videos, remove a new video and a server image, commit,
-    // reload, tell the phones.
+    // Job 1: list, edit, add images and videos, remove server items before new ones and then a new
+    // image (the keys of new items follow removals), commit, reload, tell the phones.
     [Fact]
     public void PhoneContentIsEditedAndCommitted()
     {
@@ -92,19 +92,19 @@ public class SettingsTests
         Choose(Pick + "|a.png|b.png", Row(0).GetChild(3));
         Assert.True(TableApp.RunUntil(() => Row(0).childCount == 6));
         Choose(Pick + "/c.mp4", Row(1).GetChild(1));
-        Choose(Pick + "/c.mp4", Row(1).GetChild(2));
         TableApp.Run(0.1f);
-        Assert.Equal(4, Row(1).childCount);
-        EngineHost.Click(Row(1).GetChild(2).Find("MinusBtn").gameObject);
+        Assert.Equal(3, Row(1).childCount);
+        EngineHost.Click(Row(1).GetChild(0).Find("MinusBtn").gameObject);
         Assert.Equal("ObjDetectAddBtn(Clone)", Row(0).GetChild(5).name);
         EngineHost.Click(Row(0).GetChild(0).Find("MinusBtn").gameObject);
-        Assert.Equal(5, Row(0).childCount);
+        EngineHost.Click(Row(0).GetChild(2).Find("MinusBtn").gameObject);
+        Assert.Equal(4, Row(0).childCount);
 
         Click("CommitBtn");
         Assert.Equal("{\"table\":{\"sendToId\":-999,\"message\":{\"reset\":\"\"}}}", NextReset());
-        Assert.True(TableApp.RunUntil(() => Tip == Synced && Row(0).childCount == 4 && Row(1).childCount == 2), Tip);
+        Assert.True(TableApp.RunUntil(() => Tip == Synced && Row(0).childCount == 3 && Row(1).childCount == 1), Tip);
         Assert.False(File.Exists(Path.Combine(Img, "1.jpg")));
-        Assert.Equal(8, ServerFiles);
+        Assert.Equal(5, ServerFiles);
         Assert.True(File.Exists(Path.Combine(Pick, "c.png")));
     }
 
@@ -140,7 +140,8 @@ public class SettingsTests
     }
 
     // Job 2: set default saves the table's folder as DefaultContent; reset brings it back, reloads
-    // and tells the phones once.
+    // and tells the phones once. An empty default (the server answers "no file") is reset the same
+    // way and unlocks the page.
     [Fact]
     public void ResetRestoresTheDefaultContent()
     {
@@ -159,6 +160,13 @@ public class SettingsTests
         Assert.Equal(4, Row(0).childCount);
         TableApp.Run(1);
         Assert.Null(NextReset(0.5f));
+
+        foreach (var f in Directory.GetFiles(Img)) File.Delete(f);
+        Click("SetDefaultBtn");
+        Click("ResetBtn");
+        Assert.NotNull(NextReset());
+        Click("ImageVideoEditBtn");
+        Assert.Equal(1, Row(0).childCount);
     }
 
     // Job 3: a .pptx goes through PPT2PNG into Profile/Temp, its pages are shown, and the commit
