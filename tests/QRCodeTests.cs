@@ -35,7 +35,7 @@ public class QRCodeTests
             TableApp.Start();
             TableApp.Run(0.04f);
             var icon = Boot.me.QrCode.icon;
-            icon.SetPixels(Array.ConvertAll(icon.GetPixels(), c => UnityEngine.Color.red));
+            icon.SetPixels(Array.ConvertAll(icon.GetPixels(), c => new UnityEngine.Color(1, 0, 0, 1)));
             string file = Path.Combine(TableApp.WorkDir, "11234568h5code.jpg");
             Assert.True(TableApp.RunUntil(() => Code.texture != null && File.Exists(file)));
             Assert.Equal(330, Code.texture.width);

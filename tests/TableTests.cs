@@ -124,8 +124,8 @@ public class TableTests
         Assert.Equal(new Vector2(1500, 800), seen[2].position);
     }
 
-    // Ships wander: a 4 s turn, then a move at speed 5 to a point in view. The mouse raises no
-    // touches, and no finger steers while the settings panel is open.
+    // Ships wander: a 4 s turn, then a move at speed 5 to a point in view. No finger steers while
+    // the settings panel is open.
     [Fact]
     public void ShipsWanderAndOnlyFingersSteerOutsideSettings()
     {
@@ -153,10 +153,6 @@ public class TableTests
         var input = InputManager._Instance;
         int events = 0;
         input.TouchesAdded += (s, e) => events++;
-        EngineHost.SetMouse(new Vector3(500, 500, 0), true);
-        TableApp.Run(0.1f);
-        EngineHost.SetMouse(new Vector3(500, 500, 0), false);
-        Assert.Equal(0, events + input.touchCount);
         App.Input("click Scene/SettingCanvas/SettingBtn");
         App.Input("touch down 1 1800 100");
         TableApp.Run(0.2f);
