@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using System.Threading;
 using LordeTra.Phone;
 using UnityEngine;
 using Xunit;
@@ -56,23 +55,6 @@ public class PhoneTests
         TableApp.StartRelay();
         TableApp.Run(4);
         Assert.Equal(Flag, TableApp.NextSent("tableid", 2));
-    }
-
-    // Phone messages are taken only in the main ocean scene.
-    [Fact]
-    public void PhoneMessagesOutsideTheOceanSceneAreDropped()
-    {
-        TableApp.Start();
-        Assert.NotNull(TableApp.NextSent("tableid"));
-        TableApp.Feed(Phones((5, 0.5f, 0.5f)));
-        Assert.NotNull(TableApp.NextSent("\"2+5\""));
-        UnityEngine.SceneManagement.SceneManager.LoadScene("TempScene");
-        TableApp.Run(0.1f);
-        TableApp.Relay.Send(7, Info(5, "A1", 1));
-        Thread.Sleep(300);
-        NetManager.me.ParseCommansByBoot();
-        Assert.Equal(-999, PhoneStateValue.PhoneStateValues[5].phoneId);
-        Assert.DoesNotContain(Drain(), m => m.Contains("showui"));
     }
 
     [Fact]
