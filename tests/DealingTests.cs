@@ -112,18 +112,14 @@ public class DealingTests
         Assert.NotNull(TableApp.NextSent("tableid"));
         foreach (var f in Directory.GetFiles(Path.Combine(TableApp.WorkDir, "nginx/html/img/11234568"))) File.Delete(f);
         Assert.Null(Bind(5, 7, "A1").picDics);
-        var log = new StringWriter();
-        var was = Console.Error;
-        Console.SetError(log);
-        try
+        string log = TableApp.Logged(() =>
         {
             TableApp.Relay.Send(7, Fapai(1, "1", "0"));
             Assert.NotNull(TableApp.NextSent("\"imageid\":1,"));
             TableApp.Run(0.2f);
-        }
-        finally { Console.SetError(was); }
+        });
         Assert.Equal(1, Cards.childCount);
-        Assert.DoesNotContain("Exception", log.ToString());
+        Assert.DoesNotContain("Exception", log);
     }
 
     // The remote relay and file server on another loopback address (needUpdateRemote).

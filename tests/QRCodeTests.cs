@@ -12,17 +12,6 @@ public class QRCodeTests
 {
     static RawImage Code => GameObject.Find("Scene/PhoneCanvas/QRCode").GetComponent<RawImage>();
 
-    static string Logged(Action action)
-    {
-        TextWriter was = Console.Out, wasError = Console.Error;
-        var log = new StringWriter();
-        Console.SetOut(log);
-        Console.SetError(log);
-        try { action(); }
-        finally { Console.SetOut(was); Console.SetError(wasError); }
-        return log.ToString();
-    }
-
     // Job 5: when the remote relay link opens, the join code of the saved table is written as
     // <tableId>h5code.jpg with the icon in its centre and shown.
     [Fact]
@@ -67,6 +56,6 @@ public class QRCodeTests
         TableApp.Run(0.1f);
         var texts = PQLocalizationMgr._Instance;
         Assert.Equal("File loaded.", texts.GetText("文件加载成功."));
-        Assert.Contains("没有这句", Logged(() => Assert.Equal("没有这句", texts.GetText("没有这句"))));
+        Assert.Contains("没有这句", TableApp.Logged(() => Assert.Equal("没有这句", texts.GetText("没有这句"))));
     }
 }

@@ -132,4 +132,16 @@ public static class TableApp
         }, seconds);
         return found;
     }
+
+    // What the app writes to the console (log and errors) while the action runs.
+    public static string Logged(Action action)
+    {
+        TextWriter was = Console.Out, wasError = Console.Error;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        Console.SetError(log);
+        try { action(); }
+        finally { Console.SetOut(was); Console.SetError(wasError); }
+        return log.ToString();
+    }
 }
