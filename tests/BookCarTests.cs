@@ -78,7 +78,8 @@ public class BookCarTests
 
     // The Book tag opens the book. Open toggles the panel, whose buttons fill the book from
     // pictures in one folder, from one picture and from a PPTX copied to Profile/doc_temp.pptx; the
-    // pages' messages to MegaBookMgr open the panel and step the background.
+    // pages' messages to MegaBookMgr open the panel, step the background and show or hide the PDF
+    // tip.
     [Fact]
     public void BookPanelPagesAndFiles()
     {
@@ -115,5 +116,9 @@ public class BookCarTests
         var bg = new Sprite[4];
         for (int i = 0; i < 4; i++) { App.Input("send MegaBookMgr HandleChangeBackGround"); bg[i] = book.m_BackgroundImage.sprite; }
         Assert.Equal(new[] { book.m_bgSprites[1], book.m_bgSprites[2], book.m_bgSprites[0], book.m_bgSprites[1] }, bg);
+        MegaBookMgr._Instance.ChangePdfVisible(true);
+        Assert.True(book.pdfTextTip.enabled);
+        MegaBookMgr._Instance.ChangePdfVisible(false);
+        Assert.False(book.pdfTextTip.enabled);
     }
 }

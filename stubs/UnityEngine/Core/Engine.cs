@@ -312,6 +312,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime) => Engine.Frame(deltaTime);
         public static void RegisterScene(string name, Action build) => SceneManagement.SceneManager.Register(name, build);
         public static void SetTouches(params Touch[] touches) => Input.s_Touches = touches ?? new Touch[0];
+        public static void SetMouse(Vector3 position, bool leftButton) => Input.SetMouse(position, leftButton);
         public static void SetKey(KeyCode key, bool down) => Input.SetKey(key, down);
         public static void Click(GameObject target) => EventSystems.ExecuteEvents.HostClick(target);
         public static bool QuitRequested => Application.quitRequested;

@@ -69,6 +69,7 @@ namespace UnityEngine
         public static bool GetMouseButton(int button) => button == 0 && s_Left;
         public static bool GetKey(KeyCode key) => held.Contains(key);
 
+        internal static void SetMouse(Vector3 pos, bool left) { s_Mouse = pos; s_Left = left; }
         internal static void SetKey(KeyCode key, bool isDown)
         {
             if (isDown) held.Add(key);
