@@ -30,7 +30,7 @@ public class ComponentTests
         Directory.CreateDirectory(dir + "LordeTraExt/SmartTable/image");
         File.WriteAllText(bad, text);
         Assert.Equal(2, CameraConfigUtils.LoadConfig(bad));
-        var sent = Enumerable.Range(0, 3).Select(i => (string)JsonMapper.ToObject(TableApp.NextSent("MSG_ERROR_LOAD_CONFIG", 5))["MSG_ERROR_LOAD_CONFIG"]);
+        var sent = Enumerable.Range(0, 3).Select(i => (string)JsonMapper.ToObject(TableApp.NextSent("MSG_ERROR_LOAD_CONFIG", 5))["MSG_ERROR_LOAD_CONFIG"]).ToArray();
         Assert.Equal(new[] { "start:" + bad, text.Substring(0, 2000), text.Substring(2000) }, sent);
     }
 
@@ -112,9 +112,9 @@ public class ComponentTests
         Func<int, int, bool> hits = (x, y) => shape.IsRaycastLocationValid(new Vector2(960 + x, 540 + y), Camera.main);
         Assert.Equal(new[] { true, false, false }, new[] { hits(54, 54), hits(162, 162), hits(-20, 54) });
 
-        Scenes.UI("Files", null, typeof(Canvas));
+        var files = Scenes.UI("Files", null, typeof(Canvas));
         FileContentItem picked = null;
-        var file = Scenes.UI("Item", GameObject.Find("Files").transform, typeof(Image), typeof(Button), typeof(FileContentItem)).GetComponent<FileContentItem>();
+        var file = Scenes.UI("Item", files.transform, typeof(Image), typeof(Button), typeof(FileContentItem)).GetComponent<FileContentItem>();
         file.button = file.GetComponent<Button>();
         file.m_SelectImage = Scenes.UI("Select", file.transform, typeof(Image)).GetComponent<Image>();
         file.m_SelectImage.gameObject.SetActive(false);
@@ -134,17 +134,16 @@ public class ComponentTests
     {
         TableApp.Start(relay: false);
         TableApp.Run(0.1f);
-        var code = GameObject.Find("Scene/PhoneCanvas/QRCode").GetComponent<RawImage>();
         Assert.Contains("二维码显示失败： ", TableApp.Logged(() =>
         {
             Boot.me.QrCode.ShowCodeDirect();
             TableApp.Run(0.2f);
         }));
-        Assert.Null(code.texture);
+        Assert.Null(QRCodeTests.Code.texture);
         File.WriteAllBytes(Path.Combine(TableApp.WorkDir, "qrcode.png"), new Texture2D(12, 12).EncodeToPNG());
         Boot.me.QrCode.ShowCodeDirect();
-        Assert.True(TableApp.RunUntil(() => code.texture != null, 2));
-        Assert.Equal(12, code.texture.width);
+        Assert.True(TableApp.RunUntil(() => QRCodeTests.Code.texture != null, 2));
+        Assert.Equal(12, QRCodeTests.Code.texture.width);
     }
 
     // A JSON list becomes textures by id from the read server (missing files left out); a profile

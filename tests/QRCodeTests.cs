@@ -10,7 +10,7 @@ using Xunit;
 
 public class QRCodeTests
 {
-    static RawImage Code => GameObject.Find("Scene/PhoneCanvas/QRCode").GetComponent<RawImage>();
+    internal static RawImage Code => GameObject.Find("Scene/PhoneCanvas/QRCode").GetComponent<RawImage>();
 
     // Job 5: when the remote relay link opens, the join code of the saved table is written as
     // <tableId>h5code.jpg with the icon in its centre and shown.
