@@ -126,6 +126,9 @@ public class CupEffectTests
         App.Input("click " + Menu + "Btn3");
         TableApp.Run(1.5f);
         Assert.Equal(new[] { 3 }, Fans);
+        App.Input("click " + Menu + "Btn2");
+        TableApp.Run(1.5f);
+        Assert.Equal(new[] { 0 }, Fans);
 
         TableApp.Frame("tag 1 2 3 0.5 0.5 0.1 0.1\n");
         Assert.Empty(Effects);
@@ -148,7 +151,7 @@ public class CupEffectTests
         Assert.Equal(new[] { 2, 3 }, Fans);
     }
 
-    // Per-key lists: add, delete the first match, keep an emptied key, drop paths whose files are
+    // Per-key lists: add, delete the first match, drop an emptied key, drop paths whose files are
     // gone, and clear all on a profile version change.
     [Fact]
     public void ProfileListsKeepAndDropPaths()
@@ -170,7 +173,7 @@ public class CupEffectTests
         Assert.Equal(f[2] + ";", lists[3]);
 
         mgr.DeleteProfilePath(f[2], 3);
-        Assert.True(mgr.HasProfileKey(3));
+        Assert.False(mgr.HasProfileKey(3));
         File.Delete(f[1]);
         Assert.True(mgr.HasProfile(out lists));
         Assert.Equal(new Dictionary<int, string> { { 0, f[0] + ";" } }, lists);

@@ -220,12 +220,13 @@ public class PQNormalCupEffect : PQNormalBaseEffect
 
     /// <summary>
     /// Non-negative ids own their media parent under their own key. Negative ids store it under a
-    /// derived key, so the key is found by matching the parent object.
+    /// derived key (id * 10000 minus the selected item), so the key is found from the id.
     /// </summary>
     public override void Dispose(int id)
     {
         if (effectObjs.ContainsKey(id))
         {
+            Destroy(effectObjs[id].rectTransform.GetComponent<Image>().material);
             DestroyImmediate(effectObjs[id].rectTransform.gameObject);
             effectObjs.Remove(id);
             storedPos.Remove(id);
@@ -242,7 +243,7 @@ public class PQNormalCupEffect : PQNormalBaseEffect
             {
                 if (container.ContainsKey(id))
                 {
-                    Transform _randomItem_Parent = container[id][0].transform.parent.parent;
+                    Transform _randomItem_Parent = pQRandomItemsParent.First(item => item.Key / 10000 == id).Value;
                     int tempKey = 0;
                     foreach (var item in pQRandomItemsParent)
                     {
@@ -296,8 +297,8 @@ public class PQNormalCupEffect : PQNormalBaseEffect
         var newMaterial = new Material(image.material);
         var newHSVAAdjust = new Vector4(UnityEngine.Random.Range(0f, 1f), 0f, 0f, 0f);
         newMaterial.SetVector("_HSVAAdjust", newHSVAAdjust);
-        image.material = newMaterial;
         var newobj = Instantiate(loadObj, transform);
+        newobj.GetComponent<Image>().material = newMaterial;
         (newobj.transform as RectTransform).anchoredPosition = pos;
         var randomItemsParent = LordeTra.SingletonClass<AssetBundleMgr>._Instance.LoadAssetFromBundle<GameObject>("lordetra.pqnormalcupeffect", "PQRandomItemsParent");
         var tempNormalEffectParent = Instantiate(randomItemsParent, transform);
@@ -496,10 +497,10 @@ public class PQNormalCupEffect : PQNormalBaseEffect
                         (_generator.transform as RectTransform).anchoredPosition = Vector2.zero;
                         (_generator.transform as RectTransform).localScale = Vector3.zero;
                         PQMagicCup _pqMagicCup = _generator.GetComponentInChildren<PQMagicCup>();
-                        float delta = normalCupRandomList.GetRandomInfo(i);
+                        float delta = normalCupRandomList.GetRandomInfo(j);
                         // Alternating radii of 500 and 550 stagger neighbouring items so they
                         // overlap less.
-                        var maxendpos = i % 2 == 0 ? 500 : 550;
+                        var maxendpos = j % 2 == 0 ? 500 : 550;
                         var endpos = new Vector2(maxendpos * Mathf.Cos(delta), maxendpos * Mathf.Sin(delta));
                         _pqMagicCup.TweenPos(endpos, 1.3f);
                         _pqMagicCup.LoadItem(files[i].FullName);

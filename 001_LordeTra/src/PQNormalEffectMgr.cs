@@ -310,11 +310,15 @@ public class PQNormalEffectMgr : SingletonClass<PQNormalEffectMgr>
             int nextPathIndex = 0;
             for (int i = 0; i < paths.Length; i++)
             {
-                // Only the first matching path is removed. A key whose last path is removed stays
-                // with an empty string, so HasProfileKey still reports it.
+                // Only the first matching path is removed. A key whose last path is removed is
+                // dropped, so HasProfileKey no longer reports it.
                 if (string.Compare(path, paths[i]) == 0)
                 {
                     fileInfos[key] = fileInfos[key].Remove(nextPathIndex, path.Length + 1);
+                    if (fileInfos[key].Length == 0)
+                    {
+                        fileInfos.Remove(key);
+                    }
                     PlayerPrefs.SetString("PQNormalCupFiles", JsonUtility.ToJson(new Serialization<int, string>(fileInfos)));
                     break;
                 }

@@ -151,6 +151,10 @@ public class PQSpecialItem : MonoBehaviour
             originScale = rect.localScale;
             TouchManager.Instance.PointersAdded += HandlePointPressed;
         }
+        else
+        {
+            TouchManager.Instance.PointersAdded -= HandlePointPressed;
+        }
     }
 
     public void CancelDestroy()
