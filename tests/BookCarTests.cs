@@ -19,7 +19,7 @@ public class BookCarTests
 
     // A car: tabs and logo slide and fade in, a tab click selects its page, a tap on the page goes
     // full screen and a tap outside returns; lifting the car counts down 2.56 s, put back it
-    // stops, and lifted again it counts down 2.56 s from then.
+    // stops (a tap outside then leaves full screen), and lifted again it counts down 2.56 s from then.
     [Fact]
     public void CarPanelFollowsTheCar()
     {
@@ -61,6 +61,9 @@ public class BookCarTests
         TableApp.Feed(Car);
         TableApp.Run(0.5f);
         Assert.True(mgr.hasCarEffect && mgr.gameObject.activeSelf && !quit.activeSelf);
+        // Full screen is still open, and a tap outside now leaves it.
+        Tap(100, 100);
+        Assert.False(full.activeSelf);
         TableApp.Feed(NoCar);
         TableApp.Run(2.4f);
         Assert.True(quit.activeSelf && mgr.gameObject.activeSelf);

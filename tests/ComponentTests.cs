@@ -32,6 +32,7 @@ public class ComponentTests
         Assert.Equal(2, CameraConfigUtils.LoadConfig(bad));
         var sent = Enumerable.Range(0, 3).Select(i => (string)JsonMapper.ToObject(TableApp.NextSent("MSG_ERROR_LOAD_CONFIG", 5))["MSG_ERROR_LOAD_CONFIG"]).ToArray();
         Assert.Equal(new[] { "start:" + bad, text.Substring(0, 2000), text.Substring(2000) }, sent);
+        Assert.Equal(1, CameraConfigUtils.LoadConfig(dir + "missing.cfg"));
     }
 
     // A spinner turns at its speed; a painter paints under the held mouse button.
@@ -111,6 +112,8 @@ public class ComponentTests
         shape.GetComponent<PolygonCollider2D>().points = new[] { Vector2.zero, new Vector2(2, 0), new Vector2(0, 2) };
         Func<int, int, bool> hits = (x, y) => shape.IsRaycastLocationValid(new Vector2(960 + x, 540 + y), Camera.main);
         Assert.Equal(new[] { true, false, false }, new[] { hits(54, 54), hits(162, 162), hits(-20, 54) });
+        // On an overlay canvas there is no camera: screen pixels are world units.
+        Assert.Equal(new[] { true, false }, new[] { shape.IsRaycastLocationValid(new Vector2(1, 0.5f), null), shape.IsRaycastLocationValid(new Vector2(3, 0), null) });
 
         var files = Scenes.UI("Files", null, typeof(Canvas));
         FileContentItem picked = null;

@@ -93,8 +93,9 @@ public class PPT2PNGTests
         string error = Run(dir, "ppt", bad, outDir);
         Assert.StartsWith("error: " + bad + "\n " + outDir + "\n", error);
         Assert.True(error.Length > ("error: " + bad + "\n " + outDir + "\n").Length + 1);
-        Assert.Null(Run(dir, "ppt", notes, outDir));
+        Assert.Equal("file type not supported", Run(dir, "ppt", notes, outDir).TrimEnd());
         Assert.False(Directory.Exists(outDir));
+        Assert.Equal("success", Run(dir, "ppt", MakeDeck(Path.Combine(dir, "upper.PPTX"), 1, 9144000, 6858000), outDir).TrimEnd());
         Directory.Delete(dir, true);
     }
 }

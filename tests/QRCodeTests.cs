@@ -35,7 +35,7 @@ public class QRCodeTests
                 var centre = bitmap.GetPixel(165, 165);
                 Assert.True(centre.R > 200 && centre.G < 60 && centre.B < 60, centre.ToString());
                 var read = new ZXing.BarcodeReader().Decode(bitmap);
-                Assert.Equal("https://qrsvc.example:3394//#11234568?" + System.Net.Dns.GetHostName(), read.Text);
+                Assert.Equal("https://qrsvc.example:3394/#11234568?" + System.Net.Dns.GetHostName(), read.Text);
             }
         }
         finally

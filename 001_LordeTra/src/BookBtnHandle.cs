@@ -88,10 +88,9 @@ public class BookBtnHandle : MonoBehaviour {
         FileBrowser.OpenFileExplorDoc(builder);
     }
     /// <summary>
-    /// Listeners are removed on disable but added in Start, so a re-enabled object does not get
-    /// them back.
+    /// Listeners are added in Start, once, and removed when the panel is destroyed.
     /// </summary>
-    private void OnDisable()
+    private void OnDestroy()
     {
         Go_Back_Btn.onClick.RemoveListener(HandleBack);
         Open_Btn.onClick.RemoveListener(HandleOpen);

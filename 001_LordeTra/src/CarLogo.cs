@@ -22,7 +22,7 @@ public class CarLogo:MonoBehaviour
         // with dir -1 gives (-100, 0).
         targetPos = Vector2.zero;
         targetPos.x += distance*dir;
-        iTween.ValueTo(gameObject,iTween.Hash("from",rt.anchoredPosition,"to",targetPos,"time",1.0f,"easeType",iTween.EaseType.easeOutExpo,"onupdatetarget",gameObject,"onupdate","TweenValue"));
+        iTween.ValueTo(gameObject,iTween.Hash("from",rt.anchoredPosition,"to",targetPos,"time",time,"easeType",iTween.EaseType.easeOutExpo,"onupdatetarget",gameObject,"onupdate","TweenValue"));
         // Fades the logo in after SetAlpahZero set its alpha to zero.
         sr.CrossFadeAlpha(1,1.0f,true);
     }

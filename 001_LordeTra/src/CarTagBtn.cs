@@ -35,10 +35,11 @@ public class CarTagBtn : MonoBehaviour
     /// </summary>
     public void PlayAnim()
     {
-        // Adds another click listener on every call, on top of the one from Awake, so repeated
-        // calls raise OnMouseDown more than once per click.
+        // The click listener from Awake or an earlier call is replaced, so a click raises
+        // OnMouseDown once.
         sr = GetComponent<Image>();
         m_btn = GetComponent<Button>();
+        m_btn.onClick.RemoveListener(OnMouseDown);
         m_btn.onClick.AddListener(OnMouseDown);
         iTween.ValueTo(gameObject,iTween.Hash("from",rt.anchoredPosition,"to",rawPos,"time",1.17f,"easeType",iTween.EaseType.easeOutExpo,"onupdatetarget",gameObject,"onupdate","TweenValue"));
         // Alpha is set on the canvas renderer so CrossFadeAlpha can fade from zero up to the

@@ -24,6 +24,7 @@ public class FileBrowser : MonoBehaviour {
         // 1024-character buffer the dialog fills; maxFile must match its length.
         string str = new string(new char[1024]);
         ofn.file = Marshal.StringToBSTR(str);
+        IntPtr buffer = ofn.file; // the walk below moves ofn.file; the buffer is freed at the end
         ofn.maxFile = str.Length;
         string fileTitle = new string(new char[64]);
         ofn.fileTitle = fileTitle;
@@ -72,6 +73,7 @@ public class FileBrowser : MonoBehaviour {
                 builder.UpdateWithDir(new[] { new FileInfo(selectPath) }, selectPath);
             }
         }
+        Marshal.FreeBSTR(buffer);
     }
 
     public static void OpenFileExplorDoc(MegaBookBuilder builder)
@@ -86,6 +88,7 @@ public class FileBrowser : MonoBehaviour {
         ofn.filter = "PDF/PPT File(*.pdf *.ppt *.pptx)\0*.pdf;*.ppt;*.pptx"+ "\0";
         string str = new string(new char[1024]);
         ofn.file = Marshal.StringToBSTR(str);
+        IntPtr buffer = ofn.file; // the walk below moves ofn.file; the buffer is freed at the end
         ofn.maxFile = str.Length;
         string fileTitle = new string(new char[64]);
         ofn.fileTitle = fileTitle;
@@ -122,5 +125,6 @@ public class FileBrowser : MonoBehaviour {
                 builder.UpdateFromPdf(tempUrl);
             }
         }
+        Marshal.FreeBSTR(buffer);
     }
 }

@@ -81,9 +81,10 @@ public partial class InputFieldOnFocus : MonoBehaviour, IPointerClickHandler
 
     private void DelayOpen()
     {
-        // Polls every 100 ms and launches TabTip.exe on each pass until its window exists. Once
+        // Polls every 100 ms until its window exists, launching TabTip.exe on the first pass. Once
         // the window is found, the keyboard is toggled only if its pane currently has zero size,
         // so a keyboard that is already visible is not closed again.
+        bool launched = false;
         while (openThread != null && openThread.ThreadState != System.Threading.ThreadState.Aborted)
         {
             int key = FindWindow("IPTIP_Main_Window", String.Empty);
@@ -96,7 +97,11 @@ public partial class InputFieldOnFocus : MonoBehaviour, IPointerClickHandler
                 break;
             }
 
-            Process.Start(exePath);
+            if (!launched)
+            {
+                Process.Start(exePath)?.Dispose();
+                launched = true;
+            }
             System.Threading.Thread.Sleep(100);
         }
     }
@@ -136,6 +141,7 @@ public partial class InputFieldOnFocus : MonoBehaviour, IPointerClickHandler
         var pane = (IFrameworkInputPane)new FrameworkInputPane();
         Rectangle rect;
         pane.Location(out rect);
+        Marshal.ReleaseComObject(pane);
         // A pane rectangle of zero width and zero height is taken to mean the keyboard is not
         // visible.
         return rect.Width == 0 && rect.Height == 0;

@@ -62,9 +62,9 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 		_curDotType = DotType.None;
 		_preTouchCount = 0;
 		// For any nonzero dpi the factor works out to 0.5. For example, dpi 96 gives pixel 192,
-		// and 96 / 192 = 0.5.
+		// and 96 / 192 = 0.5. An unknown dpi (0) gives 0.5 too.
 		float pixel = Screen.dpi / 0.5f;
-		_Screen_Factor = Screen.dpi / pixel; 
+		_Screen_Factor = pixel > 0 ? Screen.dpi / pixel : 0.5f; 
         UpdateUsbInfo();
 		RegisterTouch();
         _inited = true;
@@ -364,6 +364,7 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 		p.StartInfo.UseShellExecute = true;
 		p.StartInfo.FileName = packageName;
 		p.Start();
+		p.Dispose();
 	}
 	//保存下载的pdf icon到安卓目录下
 	public void SetAndroidSavePath()

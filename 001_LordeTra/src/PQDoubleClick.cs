@@ -47,8 +47,8 @@ public class PQDoubleClick : MonoBehaviour,IPointerDownHandler,IPointerUpHandler
             {
                 if (carTagMgr && !CarTagMgr.isfullscreen)
                 {
-                    // Subscribes only when opening full screen, and unsubscribes after the first
-                    // outside tap.
+                    // Subscribes only when opening full screen, and unsubscribes on an outside tap
+                    // unless full screen stays open.
                     TouchClickedMeHandler.clickMeEvent += this.HandleClickMeEvent;
                     carTagMgr.FullScreen();
                 }
@@ -63,13 +63,20 @@ public class PQDoubleClick : MonoBehaviour,IPointerDownHandler,IPointerUpHandler
         {
             //退出详情显示
             TouchClickedMeHandler.clickMeEvent -= this.HandleClickMeEvent;
-            // Exit is skipped while the car effect animation has not finished, but the handler is
-            // already removed.
+            // Exit is skipped while the quit countdown plays; the handler then stays for a later tap.
             if (CarTagMgr.isfullscreen && carTagMgr.hasCarEffect && !carTagMgr.carAnimationPlayed)
             {
                 carTagMgr.ExitFullScreen();
             }
+            else if (CarTagMgr.isfullscreen)
+            {
+                TouchClickedMeHandler.clickMeEvent += this.HandleClickMeEvent;
+            }
         }
     }
 
+    private void OnDestroy()
+    {
+        TouchClickedMeHandler.clickMeEvent -= this.HandleClickMeEvent;
+    }
 }

@@ -24,10 +24,11 @@ public class PQPolygonImage : Image
 
     /// <summary>
     /// A touch hits the image only inside the PolygonCollider2D outline, so touches on transparent
-    /// corners of the rectangle pass through to what lies below.
+    /// corners of the rectangle pass through to what lies below. On an overlay canvas (no event
+    /// camera) world units are screen pixels.
     /// </summary>
     public override bool IsRaycastLocationValid(Vector2 screenPoint, Camera eventCamera)
     {
-        return Polygon.OverlapPoint(eventCamera.ScreenToWorldPoint(screenPoint));
+        return Polygon.OverlapPoint(eventCamera != null ? (Vector2)eventCamera.ScreenToWorldPoint(screenPoint) : screenPoint);
     }
 }

@@ -21,6 +21,7 @@ public class QRCode : MonoBehaviour
     private bool genEvent;
 
     private string codePath;
+    private Texture2D shownCode;
 
 
     public void GenerateQRBySerialNum(string serinalNum)
@@ -108,7 +109,7 @@ public class QRCode : MonoBehaviour
 			{
                 name = System.Net.Dns.GetHostName();
             }
-            HttpManager.me.StartCoroutine(GenerateQRImage(h5_code + "/#" + tableId+ "?" + name, 330, 330, icon));
+            HttpManager.me.StartCoroutine(GenerateQRImage(h5_code + "#" + tableId+ "?" + name, 330, 330, icon));
         }
     }
 
@@ -125,7 +126,8 @@ public class QRCode : MonoBehaviour
         if (www.isDone && string.IsNullOrEmpty(www.error))
         {
             rawImage = GetComponent<RawImage>();
-            rawImage.texture = www.texture;
+            if (shownCode != null) Destroy(shownCode); // the code shown before
+            rawImage.texture = shownCode = www.texture;
             if (!gameObject.activeSelf)
             {
                 gameObject.SetActive(true);

@@ -12,6 +12,7 @@ public class SeaBottomMedia : MonoBehaviour {
     public RawImage rawImage;
     private bool startUpdate = false;
     public MediaPlayer mediaPlayer;
+    private Material videoMat;
 
     // Update is called once per frame
     void Update()
@@ -45,8 +46,9 @@ public class SeaBottomMedia : MonoBehaviour {
 
         Material pqMat = AssetBundleMgr._Instance.LoadAssetFromBundle<Material>("lordetra.common", "PQNormalCupVideoMat");
         // A fresh material is built from the bundle material's shader, so setting it here leaves
-        // the shared bundle asset unchanged.
-        rawImage.material = new Material(pqMat.shader);
+        // the shared bundle asset unchanged; the one an earlier call built is destroyed.
+        if (videoMat != null) Destroy(videoMat);
+        rawImage.material = videoMat = new Material(pqMat.shader);
 
         startUpdate = true;
     }

@@ -84,9 +84,20 @@ namespace PPT2PNG
                     fs.Close();
                     return;
                 }
-                string ext = Path.GetExtension(srcFilePathName);
+                string ext = Path.GetExtension(srcFilePathName).ToLower();
                 if (ext != ".ppt" && ext != ".pptx")
+                {
+                    FileStream fs = new FileStream("PPT2PNG/ppt_temp", FileMode.Create);
+                    string str = "file type not supported";
+                    //开始写入
+                    StreamWriter sw = new StreamWriter(fs);
+                    sw.WriteLine(str, System.Text.Encoding.UTF8);
+                    //清空缓冲区
+                    sw.Close();
+                    //关闭流
+                    fs.Close();
                     return;
+                }
                 ApplicationClass pptApp = new ApplicationClass();
                 // The file is opened read-only, keeping its own title, and with no window shown.
                 Presentation pptPres = pptApp.Presentations.Open(srcFilePathName, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse, Microsoft.Office.Core.MsoTriState.msoFalse);
@@ -156,9 +167,9 @@ namespace PPT2PNG
             {
                 Console.WriteLine("异常出错： " + e.Message);
                 FileStream fs = new FileStream("PPT2PNG/ppt_temp", FileMode.Create);
-                // The error text holds the source path, the target folder and the exception
-                // message on separate lines.
-                string str = "error: " + args[1] + "\n " + args[2] + "\n" + e.Message;
+                // The error text holds the source path, the target folder (when given) and the
+                // exception message on separate lines.
+                string str = "error: " + (args != null && args.Length == 3 ? args[1] + "\n " + args[2] : "") + "\n" + e.Message;
                 //开始写入
                 StreamWriter sw = new StreamWriter(fs);
                 sw.WriteLine(str);

@@ -43,7 +43,7 @@ namespace LordeTra
             if (result != 0)
             {
                 string imagePath = SingletonClass<PQAppManager>._Instance.pciPhoneDemoVideoApp.videoPath + Path.DirectorySeparatorChar + "image";
-                string s = File.ReadAllText(path);
+                string s = File.Exists(path) ? File.ReadAllText(path) : string.Empty;
                 int number = 2000;
                 int count = s.Length / number;
                 NetManager.me.SendMsg(NetManager.MsgType.MSG_ERROR_LOAD_CONFIG, "start:" + path);

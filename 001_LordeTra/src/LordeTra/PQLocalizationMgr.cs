@@ -27,15 +27,22 @@ namespace LordeTra
 
         public void InitLocalization()
         {
-            // A parser already set means the texts were loaded; later calls do nothing.
-            if (xml_config != null)
+            // A root already set means the texts were read and parsed; later calls do nothing.
+            if (xml_root != null)
             {
                 return;
             }
             all_localization = new Dictionary<LocalizationType, Dictionary<string, string>>();
             xml_config = new SecurityParser();
             xml_path = Application.streamingAssetsPath + "/LocalizationConfig.xml";
+#if UNITY_ANDROID && !UNITY_EDITOR
+            // On Android the streaming assets lie inside the packed archive, out of File's reach.
+            WWW www = new WWW(xml_path);
+            while (!www.isDone) { }
+            xml_config.LoadXml(www.text);
+#else
             xml_config.LoadXml(File.ReadAllText(xml_path));
+#endif
             xml_root = xml_config.ToXml();
             InitKeysCollection();
         }

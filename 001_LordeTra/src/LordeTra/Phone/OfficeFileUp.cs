@@ -117,6 +117,7 @@ namespace LordeTra.Phone
 
                 string fileStr = new string(new char[1024]);
                 ofn.file = Marshal.StringToBSTR(fileStr);
+                IntPtr buffer = ofn.file; // the walk below moves ofn.file; the buffer is freed at the end
                 ofn.maxFile = fileStr.Length;//必须设置，告诉文件选择面板返回文件名字符串的长度，否则面板是不会返回文件名的。
 
                 ofn.fileTitle = new string(new char[64]);
@@ -156,6 +157,7 @@ namespace LordeTra.Phone
                         
                     }
                 }
+                Marshal.FreeBSTR(buffer);
             }
             working = false;
         }
