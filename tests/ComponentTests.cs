@@ -146,17 +146,18 @@ public class ComponentTests
         Assert.Equal(12, QRCodeTests.Code.texture.width);
     }
 
-    // A JSON list becomes textures by id from the read server (missing files left out); a profile
-    // is written once and then kept while its JSON is the same.
+    // A JSON list becomes textures by id from the (foreign) read server (missing files left out); a
+    // profile is written once and then kept while its JSON is the same. An upload asked for while
+    // another runs is refused and the running one keeps its callback; an image over 5 MB is not sent.
     [Fact]
     public void WebHelpersFetchTexturesAndKeepProfiles()
     {
-        string read = HttpManager.remoteInterReadUrl;
+        string read = HttpManager.remoteOuterReadUrl;
         try
         {
             TableApp.Start();
             Assert.NotNull(TableApp.NextSent("tableid"));
-            HttpManager.remoteInterReadUrl = HttpManager.localreadUrl;
+            HttpManager.remoteOuterReadUrl = HttpManager.localreadUrl;
             PQIntTex2DDictionary got = null;
             HttpManager.me.createSpritesFromWeb("{\"a\":{\"id\":5,\"name\":\"3.png\"},\"b\":{\"id\":6,\"name\":\"none.png\"},\"c\":{\"id\":7,\"name\":\"1.jpg\"}}",
                 d => got = d, "11234568");
@@ -166,7 +167,15 @@ public class ComponentTests
             png.LoadImage(File.ReadAllBytes(Path.Combine(TableApp.WorkDir, "nginx/html/img/11234568/3.png")));
             Assert.Equal(png.width, got[5].width);
         }
-        finally { HttpManager.remoteInterReadUrl = read; }
+        finally { HttpManager.remoteOuterReadUrl = read; }
+
+        string big = Path.Combine(TableApp.WorkDir, "big.png");
+        File.WriteAllBytes(big, new byte[5 * 1024 * 1024 + 1]);
+        var said = new System.Collections.Generic.List<string>();
+        HttpManager.me.Upload(new[] { big }, "camera", (ok, m) => said.Add(ok + " " + m));
+        HttpManager.me.Upload(new[] { big }, "camera", (ok, m) => said.Add("second " + m));
+        Assert.True(TableApp.RunUntil(() => !HttpManager.me.uploading && said.Count > 2));
+        Assert.Equal(new[] { "second precheck|The file is being uploaded, please wait.", "False big.png exceeds the 5 MB limit", "True " }, said);
 
         var web = HttpManager.me;
         Assert.False(web.CheckOrWriteProfile("cups", "{\"a\":1,\"b\":[1,2]}"));

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using LordeTraExample;
 using UnityEngine;
 using UnityEngine.UI;
@@ -65,6 +66,20 @@ public class SettingsTests
 
     static string NextReset(float seconds = 10) => TableApp.NextSent("{\"reset\":\"\"}", seconds);
 
+    // The file server answers the request (getPicList_<table>_table…) with 503 until this is closed.
+    static IDisposable Refuse(string request)
+    {
+        var down = new HttpListener();
+        down.Prefixes.Add("http://127.0.0.1:3391/fileServer/" + request + "/");
+        down.Start();
+        new Thread(() =>
+        {
+            try { while (true) { var c = down.GetContext(); c.Response.StatusCode = 503; c.Response.Close(); } }
+            catch (Exception) { }
+        }) { IsBackground = true }.Start();
+        return down;
+    }
+
     // Job 1: list, edit, add images and videos, remove server items before new ones and then a new
     // image (the keys of new items follow removals), commit, reload, tell the phones.
     [Fact]
@@ -124,7 +139,7 @@ public class SettingsTests
         Click("CommitBtn");
         Click("ImageVideoEditBtn");
         Assert.Equal("Please wait for the upload to complete.", Tip);
-        Assert.True(TableApp.RunUntil(() => Tip == "big.png exceeds the 5 MB limit"), Tip);
+        Assert.True(TableApp.RunUntil(() => OceanMainCamera._instace.noticeCanvas.GetComponentsInChildren<Notice>().Any(n => n.m_Title.text == "big.png exceeds the 5 MB limit")), Tip);
         Assert.NotNull(NextReset());
         Assert.Equal(3, ServerFiles);
 
@@ -137,6 +152,30 @@ public class SettingsTests
         Assert.True(TableApp.RunUntil(() => Tip == "The number of uploaded files exceeds the maximum limit."), Tip);
         TableApp.Run(1);
         Assert.Equal(21, ServerFiles);
+    }
+
+    // A file list the server does not give: a commit is refused with a tip, a reset still tells
+    // the phones; the page takes edits after both.
+    [Fact]
+    public void AFailedFileListLeavesThePageUsable()
+    {
+        OpenPage();
+        Click("ImageVideoEditBtn");
+        EngineHost.Click(Row(0).GetChild(0).Find("MinusBtn").gameObject);
+        using (Refuse("getPicList_11234568_table"))
+        {
+            Click("CommitBtn");
+            Assert.True(TableApp.RunUntil(() => Tip == "Failed to get the file list."), Tip);
+        }
+        Assert.Equal(3, ServerFiles);
+        using (Refuse("getPicList_11234568_table_"))
+        {
+            Click("ResetBtn");
+            Assert.NotNull(NextReset());
+            Assert.Equal("Failed to synchronize the resource list.", Tip);
+        }
+        Click("ImageVideoEditBtn");
+        Assert.Equal(1, Row(0).childCount);
     }
 
     // Job 2: set default saves the table's folder as DefaultContent; reset brings it back, reloads
@@ -188,8 +227,9 @@ public class SettingsTests
         Assert.False(File.Exists(Path.Combine(Img, "1.jpg")));
     }
 
-    // A document the converter cannot read shows the failure and unlocks the page; a PDF goes
-    // through Pdf2Jpg and its first 21 pages are shown in order.
+    // A document the converter cannot read shows the failure and unlocks the page, and with no
+    // converter its commit has nothing to do; a PDF goes through Pdf2Jpg and its first 21 pages are
+    // shown in order; a reset drops them, so a later commit of a picture uploads that picture.
     [Fact]
     public void DocumentsFailPlainlyOrShowTheirFirstPages()
     {
@@ -199,6 +239,10 @@ public class SettingsTests
         Choose(Path.Combine(Pick, "Bad.pptx"), Row(2).GetChild(0));
         Assert.True(TableApp.RunUntil(() => Tip == "Failed to parse the file.", 30), Tip);
         Assert.True(GameObject.Find(Page + "/DocEditBtn").GetComponent<Button>().interactable);
+        File.Delete(Path.Combine(TableApp.WorkDir, "PPT2PNG/PPT2PNG.exe"));
+        Click("DocEditBtn");
+        Choose(Path.Combine(Pick, "Bad.pptx"), Row(2).GetChild(0));
+        Assert.DoesNotContain("Exception", TableApp.Logged(() => Click("DocCommitBtn")));
 
         Click("DocEditBtn");
         Assert.Equal(1, Row(2).childCount);
@@ -208,6 +252,14 @@ public class SettingsTests
         Assert.Equal(21, Row(2).childCount);
         for (int i = 1; i < 21; i++)
             Assert.True(Row(2).GetChild(i).GetComponent<RawImage>().texture.width > Row(2).GetChild(i - 1).GetComponent<RawImage>().texture.width);
+
+        Click("ResetBtn");
+        Assert.NotNull(NextReset());
+        Click("ImageVideoEditBtn");
+        Choose(MakeImage(Path.Combine(Pick, "a.png")), Row(0).GetChild(3));
+        Assert.True(TableApp.RunUntil(() => Row(0).childCount == 5));
+        Click("CommitBtn");
+        Assert.True(TableApp.RunUntil(() => Tip == Synced && Row(0).childCount == 4), Tip);
     }
 
     // Job 4: the global page shows the saved name and the address; a changed name is saved and

@@ -86,5 +86,7 @@ namespace UnityEngine.Networking
 
         public string error => !isDone || job.error == null ? null : job.code != 0 ? "HTTP/1.1 " + job.error : job.error;
 
+        public void Dispose() { }
+
     }
 }

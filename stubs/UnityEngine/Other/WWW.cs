@@ -139,6 +139,8 @@ namespace UnityEngine
         public byte[] bytes => job.done ? job.data ?? new byte[0] : null;
         public string text => job.done ? HttpJob.Text(job.data) : null;
 
+        public void Dispose() { }
+
         public Texture2D texture
         {
             get

@@ -96,6 +96,7 @@ namespace LordeTra.Phone
 
         public void Upload(string[] files, string serialNum = "2", Action<bool, string> callback = null, bool m_isUpload = true)
         {
+            Action<bool, string> running = upload_Image;
             this.upload_Image = callback;
             if (Check(files, serialNum))
             {
@@ -111,6 +112,10 @@ namespace LordeTra.Phone
 
                 StartCoroutine(GetPicList(localHttpUrl, m_isUpload, string.Format("{0}_table", serialNum), PreCheckFileList));
                 #endregion
+            }
+            else if (isUploading)
+            {
+                this.upload_Image = running; // the running upload keeps its callback
             }
         }
 
@@ -146,6 +151,11 @@ namespace LordeTra.Phone
                 temp.isUpload = isUpload;
                 UploadFileList(temp);
             }
+            else
+            {
+                isUploading = false;
+                if (upload_Image != null) upload_Image(false, "precheck|Failed to get the file list.");
+            }
         }
 
         void UploadFileList(object fileClass)
@@ -163,7 +173,6 @@ namespace LordeTra.Phone
             {
                 Debug.Log("precheck|The file is being uploaded, please wait.");
                 if (upload_Image != null) upload_Image(false, "precheck|The file is being uploaded, please wait.");
-                isUploading = false;
                 return false;
             }
 
@@ -237,12 +246,12 @@ namespace LordeTra.Phone
                 {
                     if (url.StartsWith(localHttpUrl))
                     {
-                        hasUploadFile = true;
                         //如果超出了视频的限制大小，那么就直接将此文件过滤掉并且提示操作者
                         //如果是视频文件
                         byte[] fileBuffer = System.IO.File.ReadAllBytes(files[0]);
                         if (fileBuffer.LongLength <= maxUploadLength)
                         {
+                            hasUploadFile = true;
                             //正常上传文件
                             string tempFileName = DateTime.Now.Subtract(startTime).TotalSeconds.ToString("0000");
                             form.AddBinaryData("video", fileBuffer, tempFileName + Path.GetExtension(files[0]));
@@ -251,7 +260,7 @@ namespace LordeTra.Phone
                         }
                         else
                         {
-                            string fileName = System.IO.Path.GetFileName(files[1]);
+                            string fileName = System.IO.Path.GetFileName(files[0]);
                             if (upload_Image != null) upload_Image(false, string.Format("{0} {1}", fileName, PQLocalizationMgr._Instance.GetText("超出100M的限制")));
                             InputManager._Instance.SetOneMessageToToast(AlertManager.AlertType.Weak, string.Format("{0} {1}", fileName, PQLocalizationMgr._Instance.GetText("超出100M的限制")), string.Empty);
                         }
@@ -260,10 +269,10 @@ namespace LordeTra.Phone
                 else
                 {
                     #region 图片文件进行本地化
-                    hasUploadFile = true;
                     byte[] fileBuffer = System.IO.File.ReadAllBytes(filePath);
                     if (fileBuffer.LongLength <= 5 * 1024 * 1024)
                     {
+                        hasUploadFile = true;
                         #region 上传图片
                         string tempFileName = DateTime.Now.Subtract(startTime).TotalSeconds.ToString("0000") + String.Format("{0}", System.IO.Path.GetExtension(filePath));
 
@@ -298,6 +307,7 @@ namespace LordeTra.Phone
                             if (upload_Image != null) upload_Image(false, filePath + " File upload error " + www.error);
                         }
                     }
+                    www.Dispose();
                 }
             }
             else
@@ -333,6 +343,7 @@ namespace LordeTra.Phone
                         if (upload_Image != null) upload_Image(false, filePath + " File deletion error");
                     }
                 }
+                www.Dispose();
             }
         }
 
@@ -354,6 +365,7 @@ namespace LordeTra.Phone
                     if (get_PicList != null) get_PicList(true, get.downloadHandler.text, url, isUpload);
                 }
             }
+            get.Dispose();
         }
 
 
@@ -412,7 +424,7 @@ namespace LordeTra.Phone
             #region Serlize handle sprite idx
             yield return null;
 
-            string url = HttpManager.remoteInterReadUrl + serialNum;
+            string url = (isForeign ? HttpManager.remoteOuterReadUrl : HttpManager.remoteInterReadUrl) + serialNum;
             PQIntTex2DDictionary sprites = new PQIntTex2DDictionary();
             JsonData jsons = JsonMapper.ToObject<JsonData>(data);
 
@@ -429,10 +441,12 @@ namespace LordeTra.Phone
                 {
                     int key_int = (int)json["id"];
                     sprites.Add(key_int, request.texture);
+                    request.Dispose();
                 }
                 else
                 {
                     Debug.Log("读取文件出错    ：" + path + "    " + request.error);
+                    request.Dispose();
                     continue;
                 }
                 #endregion
@@ -505,6 +519,7 @@ namespace LordeTra.Phone
                 {
                     callback(false, request.error);
                 }
+                request.Dispose();
             }
         }
 

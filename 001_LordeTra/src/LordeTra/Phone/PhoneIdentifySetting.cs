@@ -106,6 +106,7 @@ namespace LordeTra.Phone
             }
             else
             {
+                if (reset_clicked) StartCoroutine(LoadPhoneItems()); // a reset still finishes
                 curTipText.text = SingletonClass<PQLocalizationMgr>._Instance.GetText("同步资源列表出错.");
             }
         }
@@ -177,7 +178,8 @@ namespace LordeTra.Phone
             }
             curTipText.text =  "End of synchronization resource.";
             // After a reset, clients are told to refresh only once the new list has been loaded
-            // here. The flag is cleared so the next ordinary load does not broadcast again.
+            // here, or could not be. The flag is cleared so the next ordinary load does not
+            // broadcast again.
             if (reset_clicked)
             {
                 reset_clicked = false;
@@ -263,6 +265,7 @@ namespace LordeTra.Phone
             string defaultfiles = new string(new char[1024]);
 
             op.file = Marshal.StringToBSTR(defaultfiles);
+            System.IntPtr buffer = op.file;
             op.maxFile = defaultfiles.Length;
             op.fileTitle = new string(new char[64]);
             op.maxFileTitle = op.fileTitle.Length;
@@ -330,6 +333,7 @@ namespace LordeTra.Phone
                     StartCoroutine(LoadItemExt(files, index));
                 }
             }
+            Marshal.FreeBSTR(buffer);
         }
 
         IEnumerator LoadItemExt(string[] files,int index)
@@ -581,7 +585,7 @@ namespace LordeTra.Phone
                     {
                         break;
                     }
-                    WWW image_www = new WWW(files[i]);
+                    WWW image_www = new WWW("file:///" + files[i]);
 
                     yield return image_www;
 
@@ -929,7 +933,7 @@ namespace LordeTra.Phone
                     DestroyImmediate(edititem);
                 }
             }
-            else if (index == 1)
+            else if (index == 1 && horizontalLayoutGroups[2].transform.childCount > 0)
             {
                 GameObject edititem = horizontalLayoutGroups[2].transform.GetChild(horizontalLayoutGroups[2].transform.childCount - 1).gameObject;
                 RectTransform itemRect = edititem.transform as RectTransform;
@@ -981,6 +985,7 @@ namespace LordeTra.Phone
         {
             uploadList.Clear();
             deleteList.Clear();
+            docSavedList.Clear();
             Start();
             isUploading = false;
         }
