@@ -265,7 +265,7 @@ namespace LordeTra.Phone
             string defaultfiles = new string(new char[1024]);
 
             op.file = Marshal.StringToBSTR(defaultfiles);
-            System.IntPtr buffer = op.file;
+            System.IntPtr buffer = op.file; // the walk below moves op.file; the buffer is freed at the end
             op.maxFile = defaultfiles.Length;
             op.fileTitle = new string(new char[64]);
             op.maxFileTitle = op.fileTitle.Length;
