@@ -51,6 +51,10 @@ public class PhoneTests
         PlayerPrefs.SetString("pq_table_name", "Bar 1");
 
         TableApp.StopRelay();
+        // The dropped link ends the receive loop; it does not spin on empty reads.
+        var cpu = System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime;
+        System.Threading.Thread.Sleep(1000);
+        Assert.True(System.Diagnostics.Process.GetCurrentProcess().TotalProcessorTime - cpu < System.TimeSpan.FromSeconds(0.5));
         TableApp.Run(5);
         TableApp.StartRelay();
         TableApp.Run(4);

@@ -73,6 +73,7 @@ namespace LordeTra.Phone
         /// 最大解析字符串
         /// </summary>
         StringBuilder recievedBuffer = null;
+        Decoder bodyDecoder = null;
         int totalLength = 0;
         const int headerSize = 6;
         byte[] headerBuffer = null;
@@ -155,6 +156,7 @@ namespace LordeTra.Phone
             recievedCacheBuffer = new byte[maxCacheLength];
             curCacheIndex = 0;
             recievedBuffer = new StringBuilder();
+            bodyDecoder = Encoding.UTF8.GetDecoder();
             commands = new Dictionary<int, Queue<JsonData>>();
             cachedcommands = new CachedCommand(-999, null);
             headerBuffer = new byte[headerSize];
@@ -235,14 +237,14 @@ namespace LordeTra.Phone
                     ushort headId;
                     ushort length;
                     int left = headerSize;
-                    while (ParseHeader(headerSize, ref left) != 0)
+                    while (ParseHeader(client, headerSize, ref left) != 0)
                     {
                         continue;
                     }
                     headId = BitConverter.ToUInt16(headerBuffer, 0);
                     length = BitConverter.ToUInt16(headerBuffer, 4);
                     int left2 = length;
-                    while (length > 0 && ParseBody(length, ref left2) != 0)
+                    while (length > 0 && ParseBody(client, length, ref left2) != 0)
                     {
                         continue;
                     }
@@ -261,20 +263,24 @@ namespace LordeTra.Phone
            
         }
 
-        private int ParseHeader(int total,ref int left)
+        private int ParseHeader(Socket client, int total,ref int left)
         {
-            int recievedLength = tcpClient.Client.Receive(headerBuffer, total - left, left, SocketFlags.None);
+            int recievedLength = client.Receive(headerBuffer, total - left, left, SocketFlags.None);
+            if (recievedLength == 0) throw new SocketException((int)SocketError.ConnectionReset); // 服务器关闭了连接
             left -= recievedLength;
             return left;
         }
 
         
-        private int ParseBody(int total, ref int left)
+        private int ParseBody(Socket client, int total, ref int left)
         {
                 byte[] tmp = new byte[left];
 
-                int recievedLength = tcpClient.Client.Receive(tmp, 0, left, SocketFlags.None);
-                string bodyStr = Encoding.UTF8.GetString(tmp, 0, recievedLength);
+                int recievedLength = client.Receive(tmp, 0, left, SocketFlags.None);
+                if (recievedLength == 0) throw new SocketException((int)SocketError.ConnectionReset); // 服务器关闭了连接
+                char[] chars = new char[bodyDecoder.GetCharCount(tmp, 0, recievedLength)];
+                bodyDecoder.GetChars(tmp, 0, recievedLength, chars, 0); // 分段到达的多字节字符留到下一段再解码
+                string bodyStr = new string(chars);
                 Debug.Log(String.Format("<color=yellow><size=20>{0}</size></color>", bodyStr));
                 recievedBuffer.Append(bodyStr);
                 left -= recievedLength;
@@ -486,10 +492,10 @@ namespace LordeTra.Phone
                 {
                     UnityEngine.Debug.LogError("touchid " + info.touchid + "    修改了videostate    phoneid" + cachedcommands.phoneId);
                     phoneState.phoneId = cachedcommands.phoneId;
-                    phoneState.image_width_inch = float.Parse(info.image_width_inch);
-                    phoneState.image_height_inch = float.Parse(info.image_height_inch);
-                    phoneState.screen_width_inch = float.Parse(info.screen_width_inch);
-                    phoneState.screen_height_inch = float.Parse(info.screen_height_inch);
+                    phoneState.image_width_inch = float.Parse(info.image_width_inch, CultureInfo.InvariantCulture);
+                    phoneState.image_height_inch = float.Parse(info.image_height_inch, CultureInfo.InvariantCulture);
+                    phoneState.screen_width_inch = float.Parse(info.screen_width_inch, CultureInfo.InvariantCulture);
+                    phoneState.screen_height_inch = float.Parse(info.screen_height_inch, CultureInfo.InvariantCulture);
                     phoneState.IMEI = info.imei;
                     phoneState.loadPicState = PhoneStateValue.LoadPictureState.Start;
                     phoneState.showEffect = (PhoneStateValue.Command)info.videostatus;
@@ -521,8 +527,8 @@ namespace LordeTra.Phone
                             //发牌信息
                             if (command.ContainsKey("fapai_horizontalMove"))
                             {
-                                command["fapai_horizontalMove"]["horizontalMove"] = (double)(float.Parse((string)command["fapai_horizontalMove"]["horizontalMove"]));
-                                command["fapai_horizontalMove"]["offset"] = (double)(float.Parse((string)command["fapai_horizontalMove"]["offset"]));
+                                command["fapai_horizontalMove"]["horizontalMove"] = (double)(float.Parse((string)command["fapai_horizontalMove"]["horizontalMove"], CultureInfo.InvariantCulture));
+                                command["fapai_horizontalMove"]["offset"] = (double)(float.Parse((string)command["fapai_horizontalMove"]["offset"], CultureInfo.InvariantCulture));
                                 FaPai_Internal_L info = JsonMapper.ToObject<FaPai_Internal_L>(command["fapai_horizontalMove"].ToJson());
                                 info.phonestate = phoneStateVal;
                                 FaPaiMgr.me.SetData(info);
@@ -539,9 +545,9 @@ namespace LordeTra.Phone
 
                             else if (command.ContainsKey("fapai"))
                             {
-                                command["fapai"]["offset"] = (double)(float.Parse((string)command["fapai"]["offset"]));
-                                command["fapai"]["x_dir"] = (double)(float.Parse((string)command["fapai"]["x_dir"]));
-                                command["fapai"]["y_dir"] = (double)(float.Parse((string)command["fapai"]["y_dir"]));
+                                command["fapai"]["offset"] = (double)(float.Parse((string)command["fapai"]["offset"], CultureInfo.InvariantCulture));
+                                command["fapai"]["x_dir"] = (double)(float.Parse((string)command["fapai"]["x_dir"], CultureInfo.InvariantCulture));
+                                command["fapai"]["y_dir"] = (double)(float.Parse((string)command["fapai"]["y_dir"], CultureInfo.InvariantCulture));
                                 FaPaiData info = JsonMapper.ToObject<FaPaiData>(command["fapai"].ToJson());
                                 info.phonestate = phoneStateVal;
                                 FaPaiMgr.me.SetData(info);
@@ -580,10 +586,10 @@ namespace LordeTra.Phone
                                     UnityEngine.Debug.LogError("touchid " + info.touchid + "    修改了videostate    phoneid" + item.Key);
 
                                     phoneStateVal.phoneId = item.Key;
-                                    phoneStateVal.image_width_inch = float.Parse(info.image_width_inch);
-                                    phoneStateVal.image_height_inch = float.Parse(info.image_height_inch);
-                                    phoneStateVal.screen_width_inch = float.Parse(info.screen_width_inch);
-                                    phoneStateVal.screen_height_inch = float.Parse(info.screen_height_inch);
+                                    phoneStateVal.image_width_inch = float.Parse(info.image_width_inch, CultureInfo.InvariantCulture);
+                                    phoneStateVal.image_height_inch = float.Parse(info.image_height_inch, CultureInfo.InvariantCulture);
+                                    phoneStateVal.screen_width_inch = float.Parse(info.screen_width_inch, CultureInfo.InvariantCulture);
+                                    phoneStateVal.screen_height_inch = float.Parse(info.screen_height_inch, CultureInfo.InvariantCulture);
                                     phoneStateVal.IMEI = info.imei;
                                     phoneStateVal.loadPicState = PhoneStateValue.LoadPictureState.Start;
                                     phoneStateVal.showEffect = (PhoneStateValue.Command)info.videostatus;
