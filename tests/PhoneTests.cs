@@ -61,6 +61,13 @@ public class PhoneTests
         Assert.Equal(Flag, TableApp.NextSent("tableid", 2));
     }
 
+    // A portrait screen has more cell rows than columns.
+    [Fact]
+    public void PortraitScreenStartsWithoutError()
+    {
+        Assert.DoesNotContain("Exception", TableApp.Logged(() => { TableApp.Start(width: 1440, height: 2560); TableApp.Run(0.1f); }));
+    }
+
     [Fact]
     public void PlacedPhoneIsIdentifiedAndLoadsItsPictureList()
     {

@@ -114,7 +114,7 @@ namespace LordeTra.Phone
             {
                 for (int j = 1; j < yCount; j++)
                 {
-                    int key = i * xCount + j;
+                    int key = i * yCount + j;
                     Vector2 cell = new Vector2((i + 0.5f) * cellSize + 20, (j + 0.5f) * cellSize + 10);
                     cellNet.Add(key, cell);
                     keys.Add(key);
