@@ -104,6 +104,57 @@ public class DealingTests
         Assert.True(TableApp.RunUntil(() => Cards.childCount == 0));
     }
 
+    // Phones 7 (touch 5, A1) and 8 (touch 6, B2) on the table together; with video status 2 the
+    // IMEI check runs every frame.
+    static void TwoPhones(int videostatus)
+    {
+        TableApp.Start();
+        TableApp.Feed(Phones((5, 0.3f, 0.5f), (6, 0.7f, 0.5f)));
+        Assert.NotNull(TableApp.NextSent("\"2+6\""));
+        TableApp.Relay.Send(7, Info(5, "A1", 1, videostatus));
+        TableApp.Relay.Send(8, Info(6, "B2", 1, videostatus));
+        Assert.True(TableApp.RunUntil(() => PhoneStateValue.PhoneStateValues.Values.All(p => p.loadPicState == PhoneStateValue.LoadPictureState.End)));
+        TableApp.Run(1);
+    }
+
+    // Each phone deals a card and resets: no card is left on the table.
+    [Fact]
+    public void ResetsOfTwoPhonesLeaveNoCard()
+    {
+        TwoPhones(1);
+        TableApp.Relay.Send(7, Fapai(1, "1", "0"));
+        TableApp.Relay.Send(8, Fapai(1, "-1", "0"));
+        Assert.True(TableApp.RunUntil(() => Cards.childCount == 2));
+        TableApp.Relay.Send(7, "{\"reset\":\"A1\"}");
+        Assert.True(TableApp.RunUntil(() => Cards.childCount < 2));
+        TableApp.Relay.Send(8, "{\"reset\":\"B2\"}");
+        Assert.True(TableApp.RunUntil(() => Cards.childCount == 0, 2));
+    }
+
+    // The second phone's streamed card is cleared by the IMEI check; its next stream deals a new one.
+    [Fact]
+    public void StreamAfterTheIMEICheckDealsANewCard()
+    {
+        TwoPhones(2);
+        string move = "{\"fapai_horizontalMove\":{\"horizontalMove\":\"0.1\",\"offset\":\"0.5\",\"id\":1,\"isVideo\":false}}";
+        TableApp.Relay.Send(8, move);
+        Assert.Equal("{\"table\":{\"sendToId\":8,\"message\":{\"reset\":\"\"}}}", TableApp.NextSent("reset"));
+        Assert.True(TableApp.RunUntil(() => Cards.childCount == 0));
+        TableApp.Relay.Send(8, move);
+        Assert.True(TableApp.RunUntil(() => Cards.childCount == 1, 2));
+    }
+
+    // Phones lifted with a card on the table and the IMEI check still pending: the panel closes.
+    [Fact]
+    public void LiftBeforeTheIMEICheckClosesThePanel()
+    {
+        TwoPhones(2);
+        TableApp.Relay.Send(7, Fapai(1, "1", "0"));
+        Assert.True(TableApp.RunUntil(() => Cards.childCount == 1));
+        TableApp.Feed(Phones());
+        Assert.True(TableApp.RunUntil(() => !Boot.me.phoneManager.gameObject.activeSelf, 2));
+    }
+
     // With no pictures on the server ("no file") a dealt card comes to rest without an exception.
     [Fact]
     public void CardFromAnEmptyPictureListRestsWithoutError()

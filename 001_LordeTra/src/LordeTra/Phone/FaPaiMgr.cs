@@ -149,7 +149,7 @@ namespace LordeTra.Phone
             bool effectState = false;
             foreach(var animtion in faPaiAnimations)
             {
-                if (animtion.phoneStateValue.IMEI != values[0].Value.IMEI)
+                if (values.Count > 0 && animtion.phoneStateValue.IMEI != values[0].Value.IMEI)
                 {
                     effectState = true;
                     JsonData jsonData = new JsonData();
@@ -210,6 +210,7 @@ namespace LordeTra.Phone
                         faPaiAnimations.RemoveAt(i);
                     }
                 }
+                curAnimation = null;
             }
             else
             {
@@ -231,9 +232,9 @@ namespace LordeTra.Phone
                             faPaiAnimations[i].OnDestory(false);
                             faPaiAnimations.RemoveAt(i);
                         }
-                        // Any card seen from this phone id, whether removed or not, makes the
-                        // whole list be emptied. The server is then told "empty" and the shared
-                        // video player is stopped and released.
+                        // Any card seen from this phone id, whether removed or not, makes every
+                        // card on the table be removed. The server is then told "empty" and the
+                        // shared video player is stopped and released.
                         if (animationValue.phoneId == phoneId)
                         {
                             isNull = true;
@@ -242,7 +243,7 @@ namespace LordeTra.Phone
                     if (isNull)
                     {
                         curAnimation = null;
-                        faPaiAnimations.Clear();
+                        RemoveAllImages("all");
                         Send2ServerEmptyImages();
                         if(FaPaiAnimation.s_GpuVideoPlayer != null)
                         {
