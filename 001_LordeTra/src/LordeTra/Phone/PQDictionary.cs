@@ -26,7 +26,7 @@ namespace LordeTra.Phone
             int count = Math.Min(keys.Count, values.Count);
             for (int i = 0; i < count; ++i)
             {
-                this.Add(keys[i], values[i]);
+                this[keys[i]] = values[i];
             }
         }
     }
@@ -46,7 +46,7 @@ namespace LordeTra.Phone
         {
             this.Clear();
 
-            int count = Math.Min(keys.Count, values.Count);
+            int count = useIndex ? values.Count : Math.Min(keys.Count, values.Count);
             if (useIndex)
             {
                 for (int i = 0; i < count; i++)
@@ -58,7 +58,7 @@ namespace LordeTra.Phone
             {
                 for (int i = 0; i < count; i++)
                 {
-                    this.Add(keys[i], values[i]);
+                    this[keys[i]] = values[i];
                 }
             }
         }
