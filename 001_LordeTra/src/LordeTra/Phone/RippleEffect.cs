@@ -103,6 +103,12 @@ namespace LordeTra.Phone
             UpdateShaderParameters();
         }
 
+        void OnDestroy()
+        {
+            Destroy(material);
+            Destroy(gradTexture);
+        }
+
         // No Update()
 
         #endregion
@@ -173,11 +179,12 @@ namespace LordeTra.Phone
                 if (PhoneStateValue.PhoneStateValues.ContainsKey(touchId))
                 {
                     PhoneStateValue.PhoneStateValues[touchId].showEffect = PhoneStateValue.Command.TTP_Phone_Up;
+                    int phoneId = PhoneStateValue.PhoneStateValues[touchId].phoneId;
                     JsonData jd = new JsonData();
                     jd["videostatus"] = 4;
                     NetManager.me.SendToClientByNet(jd, PhoneStateValue.PhoneStateValues[touchId].phoneId);
                     PhoneStateValue.PhoneStateValues.Remove(touchId);
-                    FaPaiMgr.me.OnPhoneUp(touchId);
+                    FaPaiMgr.me.OnPhoneUp(phoneId);
 
                     if (PhoneStateValue.PhoneStateValues.Count <= 0)
                     {
