@@ -120,6 +120,8 @@ public class SettingsTests
         Assert.True(TableApp.RunUntil(() => Tip == Synced && Row(0).childCount == 3 && Row(1).childCount == 1), Tip);
         Assert.False(File.Exists(Path.Combine(Img, "1.jpg")));
         Assert.Equal(5, ServerFiles);
+        // Files sent within one second have names of their own: the server gave none a suffix.
+        Assert.DoesNotContain(Directory.GetFiles(Img), f => f.Contains("_1."));
         Assert.True(File.Exists(Path.Combine(Pick, "c.png")));
     }
 

@@ -253,7 +253,7 @@ namespace LordeTra.Phone
                         {
                             hasUploadFile = true;
                             //正常上传文件
-                            string tempFileName = DateTime.Now.Subtract(startTime).TotalSeconds.ToString("0000");
+                            string tempFileName = DateTime.Now.Subtract(startTime).TotalMilliseconds.ToString("0000");
                             form.AddBinaryData("video", fileBuffer, tempFileName + Path.GetExtension(files[0]));
                             byte[] thumbnailBuffer = System.IO.File.ReadAllBytes(files[1]);
                             form.AddBinaryData("thumbnail", thumbnailBuffer, tempFileName + ".png");
@@ -274,7 +274,7 @@ namespace LordeTra.Phone
                     {
                         hasUploadFile = true;
                         #region 上传图片
-                        string tempFileName = DateTime.Now.Subtract(startTime).TotalSeconds.ToString("0000") + String.Format("{0}", System.IO.Path.GetExtension(filePath));
+                        string tempFileName = DateTime.Now.Subtract(startTime).TotalMilliseconds.ToString("0000") + String.Format("{0}", System.IO.Path.GetExtension(filePath));
 
                         form.AddBinaryData("picture", fileBuffer, tempFileName);
 
