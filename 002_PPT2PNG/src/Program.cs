@@ -116,7 +116,7 @@ namespace PPT2PNG
                 }
                 // The source name without its extension becomes the image prefix, e.g.
                 // data/test.ppt gives "test".
-                string dstFilePath = Path.GetFileNameWithoutExtension(srcFilePathName);
+                string dstFileName = Path.GetFileNameWithoutExtension(srcFilePathName);
                 if (pptPres.Slides.Count == 0)
                 {
                     FileStream fs = new FileStream("PPT2PNG/ppt_temp", FileMode.Create);
@@ -144,11 +144,11 @@ namespace PPT2PNG
                 // PowerPoint slide indexes start at 1 and run up to Count inclusive.
                 for (int i = 1; i <= pptPres.Slides.Count; i++)
                 {
-                    Console.WriteLine(dstDir + "/" + dstFilePath + i.ToString("D3") + ".png");
+                    Console.WriteLine(dstDir + "/" + dstFileName + i.ToString("D3") + ".png");
                     // "D3" pads the number to three digits, so slide 7 becomes test007.png and
                     // files sort in slide order. From slide 1000 on the number simply grows to
                     // four digits. Width and height 0 let PowerPoint use its default export size.
-                    pptPres.Slides[i].Export(dstDir + "/" + dstFilePath + i.ToString("D3") + ".png", "png", 0, 0);
+                    pptPres.Slides[i].Export(dstDir + "/" + dstFileName + i.ToString("D3") + ".png", "png", 0, 0);
                 }
 
                 //文件转换成功
