@@ -1,7 +1,5 @@
 using System;
-using System.Text;
 using Microsoft.Office.Interop.PowerPoint;
-using Microsoft.Win32;
 using System.IO;
 
 ///功能：将指定的ppt、pptx文件转换为png图片
@@ -66,9 +64,8 @@ namespace PPT2PNG
                     return;
                 }
 
-                // Only the count of three arguments matters for the first one; its value is not
-                // used below.
-                string type = args[0];
+                // Only the count of three arguments matters for the first one (the type); its value
+                // is not used.
                 string srcFilePathName = args[1];
                 string dstDir = args[2];
                 if (!File.Exists(srcFilePathName))
