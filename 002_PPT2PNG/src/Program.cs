@@ -41,7 +41,7 @@ namespace PPT2PNG
                     string str = "args is  null";
                     //开始写入
                     StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(str, System.Text.Encoding.UTF8);
+                    sw.WriteLine(str);
                     //清空缓冲区
                     sw.Close();
                     //关闭流
@@ -56,7 +56,7 @@ namespace PPT2PNG
                     string str = "args length is not 3";
                     //开始写入
                     StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(str, System.Text.Encoding.UTF8);
+                    sw.WriteLine(str);
                     //清空缓冲区
                     sw.Close();
                     //关闭流
@@ -74,7 +74,7 @@ namespace PPT2PNG
                     string str = "file not exist";
                     //开始写入
                     StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(str, System.Text.Encoding.UTF8);
+                    sw.WriteLine(str);
                     //清空缓冲区
                     sw.Close();
                     //关闭流
@@ -88,7 +88,7 @@ namespace PPT2PNG
                     string str = "file type not supported";
                     //开始写入
                     StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(str, System.Text.Encoding.UTF8);
+                    sw.WriteLine(str);
                     //清空缓冲区
                     sw.Close();
                     //关闭流
@@ -104,7 +104,7 @@ namespace PPT2PNG
                     string str = "ppt file open failed";
                     //开始写入
                     StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(str, System.Text.Encoding.UTF8);
+                    sw.WriteLine(str);
                     //清空缓冲区
                     sw.Close();
                     //关闭流
@@ -120,7 +120,7 @@ namespace PPT2PNG
                     string str = "empty content";
                     //开始写入
                     StreamWriter sw = new StreamWriter(fs);
-                    sw.WriteLine(str, System.Text.Encoding.UTF8);
+                    sw.WriteLine(str);
                     //清空缓冲区
                     sw.Close();
                     //关闭流
@@ -153,7 +153,7 @@ namespace PPT2PNG
                 string str1 = "success";
                 //开始写入
                 StreamWriter sw1 = new StreamWriter(fs1);
-                sw1.WriteLine(str1, System.Text.Encoding.UTF8);
+                sw1.WriteLine(str1);
                 //清空缓冲区
                 sw1.Close();
                 //关闭流
