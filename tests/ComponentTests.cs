@@ -140,6 +140,7 @@ public class ComponentTests
         Assert.Contains("二维码显示失败： ", TableApp.Logged(() =>
         {
             Boot.me.QrCode.ShowCodeDirect();
+            System.Threading.Thread.Sleep(300); // the file is read on another thread
             TableApp.Run(0.2f);
         }));
         Assert.Null(QRCodeTests.Code.texture);
