@@ -202,7 +202,7 @@ public class PQNormalCupEffect : PQNormalBaseEffect
             storedPos = new Dictionary<int, List<Vector2>>();
         // A new tag is only created while fewer than 6 are active and the parent object is shown;
         // otherwise a known id is just moved.
-        if (!effectObjs.ContainsKey(id) && (effectNums < 6))
+        if (!effectObjs.ContainsKey(id) && (effectNums < maxEffectNums))
         {
             if (transform.parent.gameObject.activeSelf == true)
             {
