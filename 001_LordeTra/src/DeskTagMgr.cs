@@ -207,7 +207,7 @@ public class DeskTagMgr : SingletonClass<DeskTagMgr> {
 	{
 		// No scene change while loading, while in the temporary scene, while a notice is pending,
 		// or while the phone spawn touch id is anything but -876.
-		if (FrameStateMgr._Instance.IsLoadingScene() || FrameStateMgr._Instance.IsTempScene || m_hasTagNotice || LordeTra.Phone.PhoneStateValue.spawnPosTouchId != -876)
+		if (FrameStateMgr._Instance.IsLoadingScene() || FrameStateMgr._Instance.IsTempScene || m_hasTagNotice || LordeTra.Phone.PhoneStateValue.spawnPosTouchId != LordeTra.Phone.PhoneStateValue.DEFUALTTOUCHID)
 		{
 			return;
 		}

@@ -115,7 +115,7 @@ public class OceanMainCamera : MonoBehaviour
                     }
                     // -876 marks no active spawn touch; otherwise the pending touch is released so
                     // its ripple does not stay on screen.
-                    if (LordeTra.Phone.PhoneStateValue.spawnPosTouchId != -876 && LordeTra.Phone.Boot.me != null)
+                    if (LordeTra.Phone.PhoneStateValue.spawnPosTouchId != LordeTra.Phone.PhoneStateValue.DEFUALTTOUCHID && LordeTra.Phone.Boot.me != null)
                     {
                         LordeTra.Phone.Boot.me.rippleEffect.onTouchUp(LordeTra.Phone.PhoneStateValue.spawnPosTouchId);
                     }

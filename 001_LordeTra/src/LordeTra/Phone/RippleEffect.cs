@@ -138,7 +138,7 @@ namespace LordeTra.Phone
                             PhoneStateValue.PhoneStateValues[touchId].showEffect = PhoneStateValue.Command.TTP_Play_Video;
                             //第一个点抬起如果还能继续识别，会自动让第二个点数据成为第一个（应该是最先出现的成为第一个框，然后取数值，所以会发生这种情况）
                             //会导致生成特效位置与第一个点不一致
-                            if (PhoneStateValue.spawnPosTouchId == -876)
+                            if (PhoneStateValue.spawnPosTouchId == PhoneStateValue.DEFUALTTOUCHID)
                             {
                                 PhoneStateValue.spawnPosTouchId = touchId;
                             }
@@ -189,7 +189,7 @@ namespace LordeTra.Phone
                     if (PhoneStateValue.PhoneStateValues.Count <= 0)
                     {
                         spawn = false;
-                        PhoneStateValue.spawnPosTouchId = -876;
+                        PhoneStateValue.spawnPosTouchId = PhoneStateValue.DEFUALTTOUCHID;
                         updatedByScript = false;
                         touchUpEvent = ExitPhoneEffect;
                     }
@@ -389,7 +389,7 @@ namespace LordeTra.Phone
                     OceanMainCamera._instace.allCanvas[0].gameObject.SetActive(false);
                     PhoneStateValue temp = new PhoneStateValue();
                     temp.checkingTime = Time.realtimeSinceStartup;
-                    if (PhoneStateValue.spawnPosTouchId == -876)
+                    if (PhoneStateValue.spawnPosTouchId == PhoneStateValue.DEFUALTTOUCHID)
                     {
                         PhoneStateValue.spawnPosTouchId = id;
                     }
@@ -421,7 +421,7 @@ namespace LordeTra.Phone
                 {
                     OceanMainCamera._instace.allCanvas[0].gameObject.SetActive(true);
                     spawn = false;
-                    PhoneStateValue.spawnPosTouchId = -876;
+                    PhoneStateValue.spawnPosTouchId = PhoneStateValue.DEFUALTTOUCHID;
                     updatedByScript = false;
                     touchUpEvent = ExitPhoneEffect;
                 }
