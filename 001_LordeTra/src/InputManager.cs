@@ -273,14 +273,14 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 
 		// 小车领航
 		if (!hasSpecialModel) {
-			if ((m_obj.type == 4 || m_obj.type == 5)) {
+			if ((m_obj.type == (int)ObjectType.CAR_0 || m_obj.type == (int)ObjectType.CAR_1)) {
 				Vector2 pos = new Vector2 (m_obj.cx * Screen.width, (1.0f - m_obj.cy) * Screen.height);
 				ResourceMgr._Instance.LoadAllAniamtion (pos, m_obj.id, (ObjectType)m_obj.type);
 				hasCarModel = true;
 				carModelId = m_obj.id;
 				LordeTra.LogShow.log += " carType: " + m_obj.type  +" Pos" + pos;
 			} else  
-			if (hasCarModel && (m_obj.type == 32)) {
+			if (hasCarModel && (m_obj.type == (int)ObjectType.UNKNOWN)) {
 				ResourceMgr._Instance.RemoveCarEffect ();
 				hasCarModel = false;
 			}

@@ -47,7 +47,7 @@ public class MagicTableInterface
 		lTags.Clear ();
 		lBigPoints.Clear ();
 		m_pqDetectionSDKTool.InitObjectDetail (ref obj);
-		obj.type = 32;
+		obj.type = (int)ObjectType.UNKNOWN;
 		int ret = m_pqDetectionSDKTool.ProcessDetectedFrameEx (ref data);
 		if (ret == 0) {
 			//转换TAG
@@ -60,10 +60,10 @@ public class MagicTableInterface
 			for (int i = 0; i < data.objectsCount; i++) {
 				if(data.objects[i].type == -1)
 				{
-					data.objects[i].type = 32;
+					data.objects[i].type = (int)ObjectType.UNKNOWN;
 				}
 				// If several objects have type 4 or 5, the last one in the frame becomes obj.
-				if (data.objects[i].type == 4 || data.objects[i].type == 5)
+				if (data.objects[i].type == (int)ObjectType.CAR_0 || data.objects[i].type == (int)ObjectType.CAR_1)
 				{
 					obj = data.objects[i];
 				}
