@@ -203,7 +203,7 @@ public class InputManager: LordeTra.SingletonClass<InputManager> {
 					LordeTra.Phone.Boot.me.rippleEffect.onTouchUp(id);
 					if(bigPoint.status != 2) curIds[i] = id;
 
-					ResourceMgr._Instance.LoadAllAniamtion(pos, (int)id ,type);
+					ResourceMgr._Instance.LoadAllAniamtion(pos, id ,type);
 					break;
 				}
 			}

@@ -166,7 +166,7 @@ public class MoveTarget : ShipTarget {
 			return _ShipInfo.TouchPosition;
 		}
 		
-		Vector3 pos = (Vector3)CameraViewManager._Instance.GetRangdomValueInView();
+		Vector3 pos = CameraViewManager._Instance.GetRangdomValueInView();
 		pos.z = 100;
 		pos = shipCamera.ScreenToWorldPoint(pos);
 

@@ -356,7 +356,7 @@ namespace LordeTra.Phone
                         {
                             // Capture the current last child, the add button, before the new item
                             // is instantiated after it.
-                            Transform addBtn = horizontalLayoutGroups[index].transform.GetChild(horizontalLayoutGroups[(int) index].transform.childCount -
+                            Transform addBtn = horizontalLayoutGroups[index].transform.GetChild(horizontalLayoutGroups[index].transform.childCount -
                                                                                  1);
                             GameObject DetectItem = Instantiate(prefab, horizontalLayoutGroups[index].transform);
                             RectTransform rect = DetectItem.transform as RectTransform;
