@@ -463,11 +463,11 @@ public class PQNormalCupEffect : PQNormalBaseEffect
         {
             // Profile entries are semicolon-separated paths with a trailing separator, so the last
             // split piece is dropped.
-            string[] mesh = tempFilesDir[index].Split(';');
-            files = new FileInfo[mesh.Length - 1];
+            string[] paths = tempFilesDir[index].Split(';');
+            files = new FileInfo[paths.Length - 1];
             for (int i = 0; i < files.Length; i++)
             {
-                files[i] = new FileInfo(mesh[i]);
+                files[i] = new FileInfo(paths[i]);
             }
         }
         else

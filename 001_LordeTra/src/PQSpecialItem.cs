@@ -109,17 +109,17 @@ public class PQSpecialItem : MonoBehaviour
             // middle. For example, width 400, scale 0.76 and pivot x going from 0 to 0.5 give a
             // shift of 152.
             rect.pivot = new Vector2(0.5f, 0.5f);
-            float scaleZ = rect.localScale.x;
-            Vector2 pivotOffset = new Vector2((0.5f - oldPivot.x) * rect.sizeDelta.x * scaleZ, (0.5f - oldPivot.y) * rect.sizeDelta.y * scaleZ);
+            float scale = rect.localScale.x;
+            Vector2 pivotOffset = new Vector2((0.5f - oldPivot.x) * rect.sizeDelta.x * scale, (0.5f - oldPivot.y) * rect.sizeDelta.y * scale);
             rect.anchoredPosition += pivotOffset;
             transformer.enabled = true;
             // A tap enlarges the card to 2x. A card already at 2x or larger keeps its scale.
-            if (scaleZ < 2f)
+            if (scale < 2f)
             {
-                scaleZ = 2f;
+                scale = 2f;
                 isOldScale = false;
                 transformer.enabled = true;
-                transform.DOScale(new Vector3(scaleZ, scaleZ, scaleZ), 0.2f);
+                transform.DOScale(new Vector3(scale, scale, scale), 0.2f);
             }
         }
         

@@ -38,7 +38,7 @@ namespace LordeTra
             else
             {
                 result = PluginCore.LoadCameraConfiguration(path);
-                PluginCore.GetCameraData(ref ad);
+                PluginCore.GetCameraData(ref cameraData);
             }
             if (result != 0)
             {
@@ -87,7 +87,7 @@ namespace LordeTra
             return result;
         }
 
-        public static CameraData ad = new CameraData();
+        public static CameraData cameraData = new CameraData();
         static AndroidJavaObject ElberexAndroidPluginClass = null;
         public static void Restart()
         {

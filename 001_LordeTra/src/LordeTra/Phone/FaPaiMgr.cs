@@ -216,7 +216,7 @@ namespace LordeTra.Phone
             {
                 if (faPaiAnimations != null && faPaiAnimations.Count > 0)
                 {
-                    bool isNull = false;
+                    bool phoneHasCard = false;
                     string[] phoneInfos = phoneInfo.Split('|');
                     int phoneId = -1;
                     string IMEI = " ";
@@ -237,10 +237,10 @@ namespace LordeTra.Phone
                         // shared video player is stopped and released.
                         if (animationValue.phoneId == phoneId)
                         {
-                            isNull = true;
+                            phoneHasCard = true;
                         }
                     }
-                    if (isNull)
+                    if (phoneHasCard)
                     {
                         curAnimation = null;
                         RemoveAllImages("all");

@@ -68,7 +68,7 @@ namespace LordeTra.Phone
             synDarkLine = false;
             Debug.Log("可以同步暗线和亮线");
             FaPaiMgr.me.DODarkLineSyn();
-            StartCoroutine(CossPlay());
+            StartCoroutine(DelayHighLineSyn());
         }
 
 
@@ -76,10 +76,10 @@ namespace LordeTra.Phone
         {
             Debug.Log("可以同步暗线和亮线");
             FaPaiMgr.me.DODarkLineSyn();
-            StartCoroutine(CossPlay());
+            StartCoroutine(DelayHighLineSyn());
         }
 
-        IEnumerator CossPlay()
+        IEnumerator DelayHighLineSyn()
         {
             yield return new WaitForSeconds(lineSynTime);
             FaPaiMgr.me.DOHighLineSyn();

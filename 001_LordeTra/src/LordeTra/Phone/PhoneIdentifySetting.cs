@@ -171,7 +171,7 @@ namespace LordeTra.Phone
                     RawImage image = iteminstance.GetComponent<RawImage>();
                     image.texture = www.texture;
                     Button minusBtn = iteminstance.GetComponentInChildren<Button>();
-                    minusBtn.onClick.AddListener(() => { HandleMinusCupItem(minusBtn, pic.Key, pic.Value.name, group); });
+                    minusBtn.onClick.AddListener(() => { HandleMinusPhoneItem(minusBtn, pic.Key, pic.Value.name, group); });
                     minusBtn.gameObject.SetActive(false);
                     minusBtnTrans[group].Add(minusBtn.transform);
                 }
@@ -192,7 +192,7 @@ namespace LordeTra.Phone
             prefab = null;
         }
 
-        private void HandleMinusCupItem(Button minusBtn, int picDicIndex, string path, int group)
+        private void HandleMinusPhoneItem(Button minusBtn, int picDicIndex, string path, int group)
         {
             if(isUploading)
             {
@@ -369,7 +369,7 @@ namespace LordeTra.Phone
                             RawImage image = DetectItem.GetComponent<RawImage>();
                             image.texture = image_www.texture;
                             Button minusBtn = DetectItem.GetComponentInChildren<Button>();
-                            minusBtn.onClick.AddListener(() => { HandleMinusCupItem(minusBtn, -1, string.Empty, index); });
+                            minusBtn.onClick.AddListener(() => { HandleMinusPhoneItem(minusBtn, -1, string.Empty, index); });
                             minusBtn.gameObject.SetActive(true);
                             minusBtnTrans[index].Add(minusBtn.transform);
 
@@ -378,7 +378,7 @@ namespace LordeTra.Phone
                             if (addBtn != null) addBtn.SetAsLastSibling();
 
                             // The key is the item's sibling index, read after the add button was
-                            // moved back to the end. HandleMinusCupItem looks the entry up by the
+                            // moved back to the end. HandleMinusPhoneItem looks the entry up by the
                             // same index, so it must be taken from the same position.
                             int key = DetectItem.transform.GetSiblingIndex();
                             if (uploadList.ContainsKey(key))
@@ -421,7 +421,7 @@ namespace LordeTra.Phone
                     parentRect.sizeDelta = new Vector2(parentRect.sizeDelta.x + rect.sizeDelta.x + spacing,
                         parentRect.sizeDelta.y);
                     Button minusBtn = DetectItem.GetComponentInChildren<Button>();
-                    minusBtn.onClick.AddListener(() => { HandleMinusCupItem(minusBtn, -1, string.Empty, index); });
+                    minusBtn.onClick.AddListener(() => { HandleMinusPhoneItem(minusBtn, -1, string.Empty, index); });
                     minusBtn.gameObject.SetActive(true);
                     minusBtnTrans[index].Add(minusBtn.transform);
                     if (addBtn != null) addBtn.SetAsLastSibling();
@@ -752,15 +752,15 @@ namespace LordeTra.Phone
             {
                 if (string.IsNullOrEmpty(msg))
                 {
-                    foreach (var vali in horizontalLayoutGroups)
+                    foreach (var layoutGroup in horizontalLayoutGroups)
                     {
                         // Children are destroyed from the end because DestroyImmediate shrinks
                         // childCount at once.
-                        for (int i = vali.transform.childCount; i > 0; i--)
+                        for (int i = layoutGroup.transform.childCount; i > 0; i--)
                         {
-                            DestroyImmediate(vali.transform.GetChild(i - 1).gameObject);
+                            DestroyImmediate(layoutGroup.transform.GetChild(i - 1).gameObject);
                         }
-                        RectTransform parentRect = vali.transform as RectTransform;
+                        RectTransform parentRect = layoutGroup.transform as RectTransform;
                         parentRect.sizeDelta = new Vector2(0, parentRect.sizeDelta.y);
                     }
                     curTipText.text = SingletonClass<PQLocalizationMgr>._Instance.GetText("文件上传完成.");
@@ -965,13 +965,13 @@ namespace LordeTra.Phone
                 curEditBtn.interactable = true;
             }
             curEditBtn = null;
-            foreach (var vali in horizontalLayoutGroups)
+            foreach (var layoutGroup in horizontalLayoutGroups)
             {
-                for (int i = vali.transform.childCount; i > 0; i--)
+                for (int i = layoutGroup.transform.childCount; i > 0; i--)
                 {
-                    DestroyImmediate(vali.transform.GetChild(i - 1).gameObject);
+                    DestroyImmediate(layoutGroup.transform.GetChild(i - 1).gameObject);
                 }
-                RectTransform parentRect = vali.transform as RectTransform;
+                RectTransform parentRect = layoutGroup.transform as RectTransform;
                 parentRect.sizeDelta = new Vector2(0, parentRect.sizeDelta.y);
             }
             // Both flags stay set until the server reset completes. reset_clicked stays set until
