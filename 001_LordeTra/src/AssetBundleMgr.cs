@@ -124,8 +124,7 @@ public class AssetBundleMgr : SingletonClass<AssetBundleMgr> {
         {
             if (bundles.TryGetValue(bundleName, out ABInfo abInfo))
             {
-                T ob = abInfo.assetBundle.LoadAsset<T>(prefab);
-                return ob;
+                return abInfo.assetBundle.LoadAsset<T>(prefab);
                
             }
             else

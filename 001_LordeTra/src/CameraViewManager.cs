@@ -16,7 +16,7 @@ public class CameraViewManager
     /// Screen size is captured when the instance is made, so later resolution changes do not update
     /// it.
     /// </summary>
-    private Rect m_screenRect = new Rect(0f, 0f, (float)Screen.width, (float)Screen.height);
+    private Rect m_screenRect = new Rect(0f, 0f, Screen.width, Screen.height);
 
     CameraViewManager()
     {
@@ -76,10 +76,8 @@ public class CameraViewManager
     /// <returns></returns>
     public Vector3 GetViewPortLeftPos(int yDistance,bool needMinus= true)
     {
-        Vector3 result = Vector3.zero;
         // Slightly offscreen bottom-left corner at depth yDistance; needMinus is ignored.
-        result = Camera.main.ScreenToWorldPoint(new Vector3(-5, -5, yDistance));
-        return result;
+        return Camera.main.ScreenToWorldPoint(new Vector3(-5, -5, yDistance));
     }
 
 
@@ -88,9 +86,7 @@ public class CameraViewManager
         int x = Random.Range(0, Screen.width);
         int y = Random.Range(0, Screen.height);
 
-        Vector2 value=new Vector2(x,y);
-
-        return value;
+        return new Vector2(x,y);
     }
     
     public Vector2 GetViewPos()

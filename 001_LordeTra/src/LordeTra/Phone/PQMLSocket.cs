@@ -127,8 +127,7 @@ namespace LordeTra.Phone
                 tcpClient.Close();
             }
             tcpClient = new TcpClient();
-            Socket ss = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            tcpClient.Client = ss;
+            tcpClient.Client = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
            
  
@@ -198,8 +197,7 @@ namespace LordeTra.Phone
             try
             {
                 //串行方式 
-                IPAddress ipa=IPAddress.Parse(m_ip);
-                IPEndPoint endPoint = new IPEndPoint(ipa, m_port);
+                IPEndPoint endPoint = new IPEndPoint(IPAddress.Parse(m_ip), m_port);
                 sendFlag = false;
                 isConnecting = true;
                 tcpClient.Client.BeginConnect(endPoint, new AsyncCallback(EndConnect), tcpClient.Client);
@@ -373,8 +371,7 @@ namespace LordeTra.Phone
             {
                 return;
             }
-            string str=jsonData.ToJson();
-            SendStr(str);
+            SendStr(jsonData.ToJson());
         }
 
         private void SendStr(string str)

@@ -314,9 +314,7 @@ namespace LordeTra.Phone
         {
             float x = (float)e.X;
             float y = (float)e.Y;
-            Vector2 uv12 = new Vector2(x, y);
-
-            Vector2 spawnPos = uv12;
+            Vector2 spawnPos = new Vector2(x, y);
             spawnPos.y = 2160f - spawnPos.y;
             return spawnPos;
         }
@@ -325,9 +323,7 @@ namespace LordeTra.Phone
         {
             float xx = (float)x;
             float yy = (float)y;
-            Vector2 uv12 = new Vector2(xx, yy);
-
-            Vector2 spawnPos = uv12;
+            Vector2 spawnPos = new Vector2(xx, yy);
             spawnPos.y = 2160f - spawnPos.y;
             return spawnPos;
         }
