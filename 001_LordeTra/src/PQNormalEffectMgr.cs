@@ -341,8 +341,7 @@ public class PQNormalEffectMgr : SingletonClass<PQNormalEffectMgr>
         if (string.IsNullOrEmpty(json))
         {
             Dictionary<int, string> fileInfos = new Dictionary<int, string>();
-            string paths = path + ";";
-            fileInfos.Add(key, paths);
+            fileInfos.Add(key, path + ";");
 
             PlayerPrefs.SetString("PQNormalCupFiles", JsonUtility.ToJson(new Serialization<int, string>(fileInfos)));
         }
@@ -351,14 +350,12 @@ public class PQNormalEffectMgr : SingletonClass<PQNormalEffectMgr>
             Dictionary<int, string> fileInfos = JsonUtility.FromJson<Serialization<int, string>>(json).ToDictionary();
             if (fileInfos.ContainsKey(key))
             {
-                string paths = fileInfos[key] + path + ";";
-                fileInfos[key] = paths;
+                fileInfos[key] = fileInfos[key] + path + ";";
                 PlayerPrefs.SetString("PQNormalCupFiles", JsonUtility.ToJson(new Serialization<int, string>(fileInfos)));
             }
             else
             {
-                string paths = path + ";";
-                fileInfos.Add(key, paths);
+                fileInfos.Add(key, path + ";");
                 PlayerPrefs.SetString("PQNormalCupFiles", JsonUtility.ToJson(new Serialization<int, string>(fileInfos)));
             }
         }

@@ -111,8 +111,7 @@ namespace LordeTra.Phone
                 SetDefaultFiles ();
                 #endregion
                 #endregion
-                var tempStr = PlayerPrefs.GetString ("pq_table_id");
-                if (tempStr != tableId.ToString ()) {
+                if (PlayerPrefs.GetString ("pq_table_id") != tableId.ToString ()) {
                     PlayerPrefs.SetString ("pq_table_id", tableId.ToString ());
                     PlayerPrefs.Save ();
                 }
