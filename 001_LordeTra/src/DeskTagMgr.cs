@@ -63,7 +63,7 @@ public class DeskTagMgr : SingletonClass<DeskTagMgr> {
 		{
 			// Ring count is read before instantiation because it is written into the prefab asset
 			// itself, so the clone inherits it.
-			int playNumZuizuihou = UpdateRingNum (tagType);
+			int playNum = UpdateRingNum (tagType);
 
 			if (dontDestroyedWhenLoadScene== null)
 			{
@@ -75,7 +75,7 @@ public class DeskTagMgr : SingletonClass<DeskTagMgr> {
 				// These assignments modify the loaded prefab, not an instance; later clones of any
 				// tag type start from the last values set here.
 				TagObject tagObject = m_TagPrefab.GetComponent<TagObject>();
-				tagObject.playNum = playNumZuizuihou;
+				tagObject.playNum = playNum;
 				tagObject.m_ringParentTrans.anchoredPosition = pos;
 				tagObject.m_tagType = tagType;
 
@@ -161,22 +161,20 @@ public class DeskTagMgr : SingletonClass<DeskTagMgr> {
 		}
 	}
 	/// <summary>
-	/// Mapping relies on the enum order: OceanTag=0, BookTag=1, TimelineTag=2. Any other value
-	/// yields an empty string.
+	/// OceanTag, BookTag and TimelineTag have a scene; any other value yields an empty string.
 	/// </summary>
 	public string GetSceneNameByTag(TagType tagType)
 	{
 		string sceneName = string.Empty;
-		int tagTypeInt = (int)tagType;
-		if (tagTypeInt == 0)
+		if (tagType == TagType.OceanTag)
 		{
 			sceneName = "LordeTraProject";
 		}
-		else if (tagTypeInt == 1)
+		else if (tagType == TagType.BookTag)
 		{
 			sceneName = "Book";
 		}
-		else if (tagTypeInt == 2)
+		else if (tagType == TagType.TimelineTag)
 		{
 			sceneName = "Timeline";
 		}
@@ -188,16 +186,15 @@ public class DeskTagMgr : SingletonClass<DeskTagMgr> {
 	private string GetSceneNameProByTag(TagType tagType)
 	{
 		string sceneName = string.Empty;
-		int tagTypeInt = (int)tagType;
-		if (tagTypeInt == 0)
+		if (tagType == TagType.OceanTag)
 		{
 			sceneName = "Home Screen";
 		}
-		else if (tagTypeInt == 1)
+		else if (tagType == TagType.BookTag)
 		{
 			sceneName = "EBook";
 		}
-		else if (tagTypeInt == 2)
+		else if (tagType == TagType.TimelineTag)
 		{
 			sceneName = "Timeline";
 		}
