@@ -58,7 +58,7 @@ public class ResourceMgr : SingletonClass<ResourceMgr> {
 	// effect; pos is in screen pixels.
 	public void LoadAllAniamtion(Vector2 pos, int id, ObjectType type)
 	{
-		if ((int)type == 4 || (int)type == 5)
+		if (type == ObjectType.CAR_0 || type == ObjectType.CAR_1)
 		{
 			CarTagMgr carTagMgr = OceanMainCamera._instace.carTagMgr;
 			if (carTagMgr)
