@@ -22,7 +22,6 @@ public class MegaBookMgr : LordeTra.SingletonClass<MegaBookMgr> {
 
 	public void Init()
 	{
-		init = false;
 		init = true;
 	}
 

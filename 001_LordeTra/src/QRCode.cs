@@ -115,7 +115,7 @@ public class QRCode : MonoBehaviour
 
     public void ShowCodeDirect()
 	{
-        codePath = codePath = Environment.CurrentDirectory + "/qrcode.png";
+        codePath = Environment.CurrentDirectory + "/qrcode.png";
         HttpManager.me.StartCoroutine(showImageByPath());
     }
 

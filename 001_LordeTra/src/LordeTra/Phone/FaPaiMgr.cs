@@ -576,7 +576,6 @@ namespace LordeTra.Phone
                 }).OnComplete(() =>
                 {
                     this.scanLineImage.image.enabled = false;
-                    this.scanLineImage.image.enabled = false;
                     this.scanLineImage.gameObject.SetActive(false);
                 });
             }

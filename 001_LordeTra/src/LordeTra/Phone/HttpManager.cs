@@ -274,7 +274,7 @@ namespace LordeTra.Phone
                     {
                         hasUploadFile = true;
                         #region 上传图片
-                        string tempFileName = DateTime.Now.Subtract(startTime).TotalMilliseconds.ToString("0000") + String.Format("{0}", System.IO.Path.GetExtension(filePath));
+                        string tempFileName = DateTime.Now.Subtract(startTime).TotalMilliseconds.ToString("0000") + System.IO.Path.GetExtension(filePath);
 
                         form.AddBinaryData("picture", fileBuffer, tempFileName);
 
